@@ -1,0 +1,69 @@
+using System.Runtime.CompilerServices;
+using Serilog;
+
+namespace HarmonyCommon;
+
+/// <summary>
+/// SemaphoreSlim that can log its callers. The logger context comes from T, not from this class.
+/// </summary>
+public class HarmonySemaphore<T> : SemaphoreSlim
+{
+    private static readonly ILogger Log = Serilog.Log.ForContext<T>();
+    
+    private readonly bool verbose;
+
+    /// <summary>
+    /// Defaults to a single-holder lock. Only this constructor can turn verbose logging on.
+    /// </summary>
+    public HarmonySemaphore(bool verbose = false) : base(1)
+    {
+        this.verbose = verbose;
+    }
+
+    public HarmonySemaphore(int initialCount) : base(initialCount)
+    {
+    }
+    
+    public HarmonySemaphore(int initialCount, int maxCount) : base(initialCount, maxCount)
+    {
+    }
+
+    /// <summary>
+    /// Hides the base method, so the logging version runs only when called through this type.
+    /// </summary>
+    public new Task WaitAsync(CancellationToken cancellationToken, [CallerMemberName] string callerName = "")
+    {
+        if (verbose)
+        {
+            Log.Information("Locked by {CallerName} with count {CurrentCount}", callerName, CurrentCount);
+        }
+        return base.WaitAsync(cancellationToken);
+    }
+    
+    public new Task WaitAsync(TimeSpan timeout, [CallerMemberName] string callerName = "")
+    {
+        // The timeout becomes a token cancelled after that delay. Expiry raises
+        // OperationCanceledException and does not return false.
+        var cancelToken = new CancellationTokenSource();
+        cancelToken.CancelAfter(timeout);
+        if (verbose)
+        {
+            Log.Information("Locked by {CallerName} with count {CurrentCount}", callerName, CurrentCount);
+        }
+        return base.WaitAsync(cancelToken.Token);
+    }
+    
+    public new void Release([CallerMemberName] string callerName = "")
+    {
+        // Releases only while the count is zero, so extra releases are ignored and the count stays
+        // at most one above zero.
+        if (CurrentCount == 0)
+        {
+            if (verbose)
+            {
+                Log.Information("Released by {CallerName} with count {CurrentCount}", callerName, CurrentCount);
+            }
+            base.Release();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Commands;
+
+/// <summary>
+/// Query with no parameters.
+/// </summary>
+public class SoltaLinCommandGetEthConfig : SoltaLinMessage
+{
+    protected override CommandEnum Command => CommandEnum.CmdGetEthConfig;
+}

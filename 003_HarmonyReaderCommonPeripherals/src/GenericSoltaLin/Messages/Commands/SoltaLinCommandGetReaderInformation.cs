@@ -1,0 +1,6 @@
+namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Commands;
+
+public class SoltaLinCommandGetReaderInformation : SoltaLinMessage
+{
+    protected override CommandEnum Command => CommandEnum.CmdGetReaderInformation;
+}

@@ -1,0 +1,153 @@
+using HarmonyReaderCommon.Peripherals.GenericSoltaLin.Models.Enumerations;
+
+namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Commands;
+
+/// <summary>
+/// Reads or writes reader setup; the flags word says which values follow.
+/// </summary>
+public class SoltaLinCommandLoadReadSetup : SoltaLinMessage
+{
+    /// <summary>
+    /// Byte length of each setup value as the reader lays it out. It is public and is not used in
+    /// this file.
+    /// </summary>
+    public static readonly Dictionary<SetupFlagsEnum, int> SetupFlagsLength = new()
+    {
+        { SetupFlagsEnum.LinkFrequency, 4 },
+        { SetupFlagsEnum.RxDecoding, 1 },
+        { SetupFlagsEnum.TxLevel, 1 },
+        { SetupFlagsEnum.TxModulation, 1 },
+        { SetupFlagsEnum.Region, 1 },
+        { SetupFlagsEnum.InventoryQ, 1 },
+        { SetupFlagsEnum.InventorySession, 1 },
+        { SetupFlagsEnum.InventoryRounds, 1 },
+        { SetupFlagsEnum.AntennaMask, 1 },
+        { SetupFlagsEnum.SingleScanTimeout, 2 },
+        { SetupFlagsEnum.InventoryTimeout, 2 },
+        { SetupFlagsEnum.SelectedAntenna, 1 },
+        { SetupFlagsEnum.OperationFlags, 4 },
+        { SetupFlagsEnum.InventoryTarget, 1 }
+    };
+
+    protected override CommandEnum Command => CommandEnum.CmdLoadReadSetup;
+
+    public ReadWriteEnum ReadWrite { get; set; }
+
+    public SetupFlagsEnum SetupFlags { get; set; }
+
+    public int? OutputPowerAdjusted { get; set; }
+
+    public SoltaLinRegionEnum? Region { get; set; }
+
+    public byte? InventoryQ { get; set; }
+
+    public byte? Session { get; set; }
+
+    public byte? InventoryRounds { get; set; }
+
+    public TargetEnum? Target { get; set; }
+
+    public List<int>? Antennas { get; set; }
+
+    protected override List<byte> Parameters
+    {
+        get
+        {
+            var data = new List<byte>();
+
+            if (this.ReadWrite == ReadWriteEnum.Read)
+            {
+                // A read sends only the 4-byte mask of the values being requested.
+                data = new List<byte>(BitConverter.GetBytes((uint)this.SetupFlags));
+            }
+            else
+            {
+                // A write rebuilds SetupFlags from the values that are set, overwriting whatever
+                // the caller put there; the property stays changed after the getter runs.
+                this.SetupFlags = (SetupFlagsEnum)0;
+                var data2 = new List<byte>();
+
+                if (this.OutputPowerAdjusted != null)
+                {
+                    this.SetupFlags |= SetupFlagsEnum.TxLevel;
+                    // Power is sent as a signed byte, so -2 becomes 0xFE.
+                    data2.Add((byte)(sbyte)this.OutputPowerAdjusted.Value);
+                }
+
+                if (this.Region != null)
+                {
+                    this.SetupFlags |= SetupFlagsEnum.Region;
+                    // A zero byte is sent whatever Region holds.
+                    data2.Add(0);
+                }
+
+                if (this.Session != null)
+                {
+                    if (this.Session.Value > 3)
+                    {
+                        throw new SoltaLinException("Session value should be between 0 and 3");
+                    }
+
+                    this.SetupFlags |= SetupFlagsEnum.InventorySession;
+                    data2.Add(this.Session.Value);
+                }
+
+                // InventoryQ has no range check here, unlike Session and InventoryRounds.
+                if (this.InventoryQ != null)
+                {
+                    this.SetupFlags |= SetupFlagsEnum.InventoryQ;
+                    data2.Add(this.InventoryQ.Value);
+                }
+
+                if (this.InventoryRounds != null)
+                {
+                    if (this.InventoryRounds.Value > 10)
+                    {
+                        throw new SoltaLinException("InventoryRounds value should be between 0 and 10");
+                    }
+
+                    this.SetupFlags |= SetupFlagsEnum.InventoryRounds;
+                    data2.Add(this.InventoryRounds.Value);
+                }
+
+                // The AntennaMask flag is always set, but the mask byte is appended only when
+                // antennas are given. An empty list leaves a flag with no data behind it.
+                this.SetupFlags |= SetupFlagsEnum.AntennaMask;
+                if (Antennas != null && Antennas.Count > 0)
+                {
+                    var antennaMask = 0;
+                    foreach (var antenna in Antennas)
+                    {
+                        // Antennas are 1-based; antennas 1 and 2 give 0x03. Antennas numbered 1 to
+                        // 8 pass the check.
+                        var intValue = antenna - 1;
+                        if (intValue > 7)
+                        {
+                            throw new SoltaLinException("Antenna should not be larger than 7");
+                        }
+                        antennaMask |= (byte)(1 << intValue);
+                    }
+                    data2.Add((byte)(antennaMask & 0xFF));
+                }
+
+                this.SetupFlags |= SetupFlagsEnum.SelectedAntenna;
+                // SelectedAntenna is always sent as 0xFF.
+                data2.Add(0xFF);
+
+                if (this.Target != null)
+                {
+                    this.SetupFlags |= SetupFlagsEnum.InventoryTarget;
+                    data2.Add((byte)this.Target);
+                }
+
+                // The flags word is built last but goes first, ahead of the values collected in
+                // data2.
+                var flags = BitConverter.GetBytes((uint)this.SetupFlags);
+                data.AddRange(flags);
+                data.AddRange(data2);
+            }
+
+            return data;
+        }
+    }
+}

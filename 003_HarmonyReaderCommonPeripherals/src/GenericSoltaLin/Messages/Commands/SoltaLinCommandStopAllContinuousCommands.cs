@@ -1,0 +1,9 @@
+namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Commands;
+
+/// <summary>
+/// Stops continuous commands; no parameters.
+/// </summary>
+public class SoltaLinCommandStopAllContinuousCommands : SoltaLinMessage
+{
+    protected override CommandEnum Command => CommandEnum.CmdStopAllContinuousCommands;
+}

@@ -1,0 +1,122 @@
+using HarmonyCommon.Models.ReadPoints.Actions;
+
+namespace HarmonyReaderCommon.Peripherals.Keyence;
+
+public static class KeyenceBarcodeTypes
+{
+    /// <summary>
+    /// Indexed by the numeric first field of the reader output, so the order must match the
+    /// reader's type codes.
+    /// </summary>
+    private static string[] BarcodeTypes =>
+    [
+        "Code39", "ITF", "2Of5", "CodaBar", "Ean", "Code128", "Coop2Of5", "NoSetting", "Code93", "Gs1DataBar"
+    ];
+
+    private static Dictionary<string, string> EanTypes => new ()
+    {
+        {"A", "UPC-A"},
+        {"B", "UPC-E"},
+        {"D", "EAN/JAN-8"},
+        {"E", "EAN/JAN-13"},
+    };
+
+    private static Dictionary<string, string> Code128Types => new ()
+    {
+        {"0", "Code128"},
+        {"1", "Ean128"},
+        {"A", "GS1-128WithLinkFlag"}
+    };
+
+    private static Dictionary<string, string> Gs1DataBarTypes => new ()
+    {
+        {"1", "Gs1DataBarExpanded"},
+        {"2", "Gs1DataBarExpandedStacked"},
+        {"3", "RssLimited"},
+        {"4", "Gs1DataBarOmnidirectional"},
+        {"5", "Gs1DataBarStackedOmnidirectional"},
+        {"A", "Gs1DataBarExpandedWithLinkFlag"},
+        {"B", "Gs1DataBarExpandedStackedWithLinkFlag"},
+        {"C", "Gs1DataBarLimitedWithLinkFlag"},
+        {"D", "Gs1DataBarOmnidirectionalWithLinkFlag"},
+        {"E", "Gs1DataBarStackedOmnidirectionalWithLinkFlag"},
+    };
+
+    /// <summary>
+    /// Expects "type:subtype:data", for example "4:E:4901234567894" gives Ean13 with value
+    /// 4901234567894; any other part count returns the raw text with no type.
+    /// </summary>
+    public static BarcodeActionParameters ParseBarcode(string value)
+    {
+        // A colon inside the barcode data changes the part count, so such values come back
+        // untyped.
+        var parts = value.Split(":");
+        if (parts.Length != 3)
+        {
+            return new BarcodeActionParameters { Value = value };
+        }
+        
+        var barcodeType = ParseBarcodeType(parts[0], parts[1]);
+        var harmonyBarcodeType = ConvertToHarmonyBarcodeType(barcodeType);
+        
+        return new BarcodeActionParameters
+        {
+            Value = parts[2],
+            Type = harmonyBarcodeType
+        };
+    }
+    
+    private static string ParseBarcodeType(string type, string additionalInformation)
+    {
+        // A non-numeric type yields an empty name, which later maps to Unknown.
+        if (!int.TryParse(type, out var intValue))
+        {
+            return string.Empty;
+        }
+        
+        // An index outside 0-9 or a subtype missing from its table throws.
+        return BarcodeTypes[intValue] switch
+        {
+            "Ean" => EanTypes[additionalInformation],
+            "Code128" => Code128Types[additionalInformation],
+            "Gs1DataBar" => Gs1DataBarTypes[additionalInformation],
+            _ => BarcodeTypes[intValue]
+        };
+    }
+    
+    /// <summary>
+    /// Several reader variants collapse to one BarcodeType, and unlisted names fall back to
+    /// Unknown.
+    /// </summary>
+    private static BarcodeType ConvertToHarmonyBarcodeType(string barcodeType)
+    {
+        return barcodeType switch
+        {
+            "Code39" => BarcodeType.Code39,
+            "ITF" => BarcodeType.Unknown,
+            "2Of5" => BarcodeType.Industrial2Of5,
+            "CodaBar" => BarcodeType.Codabar,
+            "UPC-A" => BarcodeType.UpcA,
+            "UPC-E" => BarcodeType.UpcE,
+            "EAN/JAN-8" => BarcodeType.Ean8,
+            "EAN/JAN-13" => BarcodeType.Ean13,
+            "Code128" => BarcodeType.Code128,
+            "Ean128" => BarcodeType.GS1_128,
+            "GS1-128WithLinkFlag" => BarcodeType.GS1_128,
+            "Coop2Of5" => BarcodeType.Code2of5Coopletter,
+            "NoSetting" => BarcodeType.Unknown,
+            "Code93" => BarcodeType.Code93,
+            "Gs1DataBarExpanded" => BarcodeType.GS1_Databar_Expanded,
+            "Gs1DataBarExpandedStacked" => BarcodeType.GS1_Databar_Expanded,
+            "RssLimited" => BarcodeType.GS1_Databar_Limited,
+            "Gs1DataBarOmnidirectional" => BarcodeType.GS1_Databar_Truncated,
+            "Gs1DataBarStackedOmnidirectional" => BarcodeType.GS1_Databar_Truncated,
+            "Gs1DataBarExpandedWithLinkFlag" => BarcodeType.GS1_Databar_Expanded,
+            "Gs1DataBarExpandedStackedWithLinkFlag" => BarcodeType.GS1_Databar_Truncated,
+            "Gs1DataBarLimitedWithLinkFlag" => BarcodeType.GS1_Databar_Limited,
+            "Gs1DataBarOmnidirectionalWithLinkFlag" => BarcodeType.GS1_Databar_Truncated,
+            "Gs1DataBarStackedOmnidirectionalWithLinkFlag" => BarcodeType.GS1_Databar_Truncated,
+            _ => BarcodeType.Unknown
+        };
+    }
+}
