@@ -2,8 +2,6 @@ using System;
 using System.Collections.Concurrent;
 
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Server;
 using MQTTnet.Formatter;
 using NUlid;
 using Microsoft.Extensions.Logging;

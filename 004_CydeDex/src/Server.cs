@@ -1,4 +1,5 @@
 using System;
+using System.Buffers;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -6,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using MQTTnet;
-using MQTTnet.Client.Publishing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 namespace CydeDex
@@ -89,11 +89,11 @@ namespace CydeDex
                 try {
                     JObject payload;
                     // Don't bother parsing null JSON payload
-                    if (e.ApplicationMessage.Payload is null) {
+                    if (e.ApplicationMessage.Payload.IsEmpty) {
                         payload = new JObject();
                     } else {
                         try {
-                            using (MemoryStream m = new MemoryStream(e.ApplicationMessage.Payload)) {
+                            using (MemoryStream m = new MemoryStream(e.ApplicationMessage.Payload.ToArray())) {
                                 using (StreamReader r = new StreamReader(m, Encoding.UTF8)) {
                                     // A JSON literal "null" deserializes to null, which the
                                     // handler then receives as its payload.

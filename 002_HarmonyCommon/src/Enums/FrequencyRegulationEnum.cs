@@ -173,4 +173,10 @@ public enum FrequencyRegulationEnum
     /// </summary>
     [Display(ShortName = "Vietnam ~920 MHz")]
     Vietnam_920,
+
+    [Display(ShortName = "ETSI EN 300 220 V2.1.2")]
+    EU_EN_300_220_V2_1_2,
+
+    [Display(ShortName = "ETSI EN 300 440 V3.1.1")]
+    EU_EN_300_440_V3_1_1,
 }

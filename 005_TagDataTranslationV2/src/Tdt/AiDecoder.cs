@@ -120,7 +120,7 @@ public static class AiDecoder
             int numberOfBits = int.Parse(encodingIndicatorNumberOfBits);
             if (numberOfBits > cursor.Remainder.Length)
             {
-                TdtResult<string>.Failure("Unable to decode the encoding indicator, because there are not enough bits.");
+                return TdtResult<string>.Failure("Unable to decode the encoding indicator, because there are not enough bits.");
             }
             var encodingIndicator = cursor.Move(numberOfBits);
 

@@ -6,34 +6,6 @@ using HarmonyCommon.Models.SettingAttributes;
 namespace HarmonyCommon.Models.Settings;
 
 /// <summary>
-/// These enums are nested inside no class. Their member order fixes the underlying integer values,
-/// so reordering them changes stored numbers.
-/// </summary>
-public enum MediaType
-    {
-        ContinuousMedia,
-        DirectThermalMedia,
-        ThermalTransferMedia
-    }
-
-    public enum PrintMethod
-    {
-        DirectThermal,
-        ThermalTransfer
-    }
-
-    /// <summary>
-    /// The Description text is what gets shown, while the member name is what gets stored.
-    /// </summary>
-    public enum SensorType
-    {
-        [Description("Gap/notch")]
-        GapNotch,
-        [Description("Continuous")]
-        Continuous
-    }
-
-/// <summary>
 /// The printer settings. The code in brackets in each description names the printer command or
 /// variable that the setting belongs to.
 /// </summary>

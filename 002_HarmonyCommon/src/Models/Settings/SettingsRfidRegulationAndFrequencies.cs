@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
-using HarmonyCommon.Constants.Countries;
+using HarmonyCommon.Constants;
 using HarmonyCommon.Enums;
 using HarmonyCommon.Models.SettingAttributes;
 

@@ -61,10 +61,10 @@ public class SettingsRoot : SettingsBase
         {
             Rfid = new SettingsRfid()
             {
-                Mode = HarmonyCommon.Enums.Mode.Continuous,
+                Mode = Mode.Continuous,
                 OutputPower = power, 
-                Session = HarmonyCommon.Enums.Session.Session1,
-                Target = HarmonyCommon.Enums.Target.A,
+                Session = Session.Session1,
+                Target = Target.A,
             },
             ObservationFilter = new SettingsObservationFilter()
             {

@@ -85,4 +85,18 @@ public enum BarcodeType
     UsPlanet,
     UsPostNet,
     Webcode,
+    /// <summary>
+    /// Appended after the alphabetical list so existing numeric values keep their meaning: types
+    /// that scanners (SSI parameters, Keyence codes) decode separately from the members above.
+    /// </summary>
+    Itf14,
+    Gs1Databar14,
+    Gs1DatabarOmni,
+    Upce13,
+    UpcEanExtension,
+    KoreanPostalX2,
+    KoreanPostalX3,
+    NecCode25,
+    UkPlesseyLicensedForLetters,
+    Code2of5Coopletter,
 }

@@ -38,7 +38,6 @@ namespace HarmonyCommon.Models.ReadPoints.Triggers
         /// </summary>
         [JsonIgnore]
         [BsonIgnoreIfNull]
-        [IgnoreMember]
         public string AdditionalInformationSerialized
         {
             get

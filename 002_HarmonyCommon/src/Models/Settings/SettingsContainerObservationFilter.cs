@@ -1,0 +1,8 @@
+namespace HarmonyCommon.Models.Settings;
+
+/// <summary>
+/// Section of the container (TunnelML) filter; it has no options of its own.
+/// </summary>
+public class SettingsContainerObservationFilter : SettingsBase
+{
+}
