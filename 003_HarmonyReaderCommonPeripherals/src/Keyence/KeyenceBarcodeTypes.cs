@@ -68,7 +68,7 @@ public static class KeyenceBarcodeTypes
     
     private static string ParseBarcodeType(string type, string additionalInformation)
     {
-        // A non-numeric type yields an empty name, which later maps to Unknown.
+        // A non-numeric type yields an empty name, which later maps to Undefined.
         if (!int.TryParse(type, out var intValue))
         {
             return string.Empty;
@@ -86,37 +86,37 @@ public static class KeyenceBarcodeTypes
     
     /// <summary>
     /// Several reader variants collapse to one BarcodeType, and unlisted names fall back to
-    /// Unknown.
+    /// Undefined.
     /// </summary>
     private static BarcodeType ConvertToHarmonyBarcodeType(string barcodeType)
     {
         return barcodeType switch
         {
             "Code39" => BarcodeType.Code39,
-            "ITF" => BarcodeType.Unknown,
-            "2Of5" => BarcodeType.Industrial2Of5,
+            "ITF" => BarcodeType.Undefined,
+            "2Of5" => BarcodeType.Discrete2Of5,
             "CodaBar" => BarcodeType.Codabar,
             "UPC-A" => BarcodeType.UpcA,
-            "UPC-E" => BarcodeType.UpcE,
+            "UPC-E" => BarcodeType.UpcE0,
             "EAN/JAN-8" => BarcodeType.Ean8,
             "EAN/JAN-13" => BarcodeType.Ean13,
             "Code128" => BarcodeType.Code128,
-            "Ean128" => BarcodeType.GS1_128,
-            "GS1-128WithLinkFlag" => BarcodeType.GS1_128,
+            "Ean128" => BarcodeType.Ean128,
+            "GS1-128WithLinkFlag" => BarcodeType.Ean128,
             "Coop2Of5" => BarcodeType.Code2of5Coopletter,
-            "NoSetting" => BarcodeType.Unknown,
+            "NoSetting" => BarcodeType.Undefined,
             "Code93" => BarcodeType.Code93,
-            "Gs1DataBarExpanded" => BarcodeType.GS1_Databar_Expanded,
-            "Gs1DataBarExpandedStacked" => BarcodeType.GS1_Databar_Expanded,
-            "RssLimited" => BarcodeType.GS1_Databar_Limited,
-            "Gs1DataBarOmnidirectional" => BarcodeType.GS1_Databar_Truncated,
-            "Gs1DataBarStackedOmnidirectional" => BarcodeType.GS1_Databar_Truncated,
-            "Gs1DataBarExpandedWithLinkFlag" => BarcodeType.GS1_Databar_Expanded,
-            "Gs1DataBarExpandedStackedWithLinkFlag" => BarcodeType.GS1_Databar_Truncated,
-            "Gs1DataBarLimitedWithLinkFlag" => BarcodeType.GS1_Databar_Limited,
-            "Gs1DataBarOmnidirectionalWithLinkFlag" => BarcodeType.GS1_Databar_Truncated,
-            "Gs1DataBarStackedOmnidirectionalWithLinkFlag" => BarcodeType.GS1_Databar_Truncated,
-            _ => BarcodeType.Unknown
+            "Gs1DataBarExpanded" => BarcodeType.Gs1DataBarExpanded,
+            "Gs1DataBarExpandedStacked" => BarcodeType.Gs1DataBarExpanded,
+            "RssLimited" => BarcodeType.Gs1DataBarLimited,
+            "Gs1DataBarOmnidirectional" => BarcodeType.Gs1DataBar,
+            "Gs1DataBarStackedOmnidirectional" => BarcodeType.Gs1DataBar,
+            "Gs1DataBarExpandedWithLinkFlag" => BarcodeType.Gs1DataBarExpanded,
+            "Gs1DataBarExpandedStackedWithLinkFlag" => BarcodeType.Gs1DataBar,
+            "Gs1DataBarLimitedWithLinkFlag" => BarcodeType.Gs1DataBarLimited,
+            "Gs1DataBarOmnidirectionalWithLinkFlag" => BarcodeType.Gs1DataBar,
+            "Gs1DataBarStackedOmnidirectionalWithLinkFlag" => BarcodeType.Gs1DataBar,
+            _ => BarcodeType.Undefined
         };
     }
 }

@@ -111,7 +111,7 @@ public abstract class GenericPeripheralService : IAsyncDisposable
         if (this is IPeripheralRfidInterface peripheralRfidInterface)
         {
             // Reading restarts only when the new settings enable it, whatever the state before.
-            if (settings?.Rfid?.Mode == Mode.Enabled)
+            if (settings?.Rfid?.Mode == Mode.Continuous)
             {
                 Log.Information("Starting RFID...");
                 await peripheralRfidInterface.RfidStartReading();

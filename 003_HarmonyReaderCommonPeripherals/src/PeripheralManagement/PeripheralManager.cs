@@ -92,20 +92,22 @@ public class PeripheralManager : IAsyncDisposable
         backend.OnConnected += BackendOnOnConnected;
         backend.OnDisconnected += BackendOnOnDisconnected;
 
-        // Manual start triggers are dropped unless the RFID mode is manual; all other triggers are
+        // Start triggers are dropped unless the RFID mode is Triggered; all other triggers are
         // queued.
         triggerProcessor.OnTrigger += trigger =>
         {
             var settingsRoot = settings.Settings;
-            if (trigger.Type == ReadPointTriggerType.RfidManualStart ||
-                trigger.Type == ReadPointTriggerType.RfidManualLatchStart)
+            if (trigger.Type == ReadPointTriggerType.RfidStartReading)
             {
-                if (settingsRoot?.Rfid.Mode != Mode.Manual)
+                if (settingsRoot?.Rfid?.Mode != Mode.Triggered)
                 {
                     Log.Information("Ignoring RfidStartReading due to configuration");
                     return;
                 }
             }
+
+            if (trigger.Type is ReadPointTriggerType.RfidStartReading or ReadPointTriggerType.RfidStopReading)
+                rfidStartStopLastTriggerId = trigger.StoredIdAsString;
 
             EnqueueOperation(PeripheralOperation.FromTrigger(trigger));
         };
@@ -672,7 +674,7 @@ public class PeripheralManager : IAsyncDisposable
                                                 actionProcessor.WriteAction(new ReadPointAction
                                                 {
                                                     Timestamp = DateTime.UtcNow,
-                                                    Type = ReadPointActionType.RfidEnabled,
+                                                    Type = ReadPointActionType.RfidEnabledChange,
                                                     TriggerId = rfidStartStopLastTriggerId,
                                                     RfidEnabled = new RfidEnabledParameters
                                                     {
@@ -706,7 +708,7 @@ public class PeripheralManager : IAsyncDisposable
                                         actionProcessor.WriteAction(new ReadPointAction
                                         {
                                             Timestamp = DateTime.UtcNow,
-                                            Type = ReadPointActionType.HandheldTriggerPress,
+                                            Type = ReadPointActionType.HandheldTriggerChange,
                                             HandheldTrigger = handheldTriggerParameters,
                                         });
                                     };
@@ -787,7 +789,7 @@ public class PeripheralManager : IAsyncDisposable
                                     actionProcessor.WriteAction(new ReadPointAction
                                     {
                                         Timestamp = DateTime.UtcNow,
-                                        Type = ReadPointActionType.BarcodeReadFail,
+                                        Type = ReadPointActionType.NoBarcodeRead,
                                     });
                                     // After every barcode result the configured settings are
                                     // reapplied, undoing any per-trigger override.
@@ -805,7 +807,7 @@ public class PeripheralManager : IAsyncDisposable
                                     actionProcessor.WriteAction(new ReadPointAction
                                     {
                                         Timestamp = DateTime.UtcNow,
-                                        Type = ReadPointActionType.BarcodeReadSuccess,
+                                        Type = ReadPointActionType.BarcodeRead,
                                         Barcode = barcode,
                                     });
                                     barcodeInstance.ApplyAndSetSettings(settings.Settings)
@@ -971,7 +973,7 @@ public class PeripheralManager : IAsyncDisposable
         actionProcessor.WriteAction(new ReadPointAction
         {
             Timestamp = timestamp,
-            Type = ReadPointActionType.RfidEnabled,
+            Type = ReadPointActionType.RfidEnabledChange,
             TriggerId = rfidStartStopLastTriggerId,
             RfidEnabled = rfidEnabledParameters,
         });
@@ -1499,9 +1501,9 @@ public class PeripheralManager : IAsyncDisposable
                     // restored before reading resumes.
                     await peripheral.ApplyAndSetSettings(settings.Settings);
 
-                    // Reading resumes in latch mode regardless, or otherwise only if it was
+                    // Reading resumes in continuous mode regardless, or otherwise only if it was
                     // running before the access.
-                    if (settings?.Settings?.Rfid?.Mode == Mode.Latch || wasEnabled)
+                    if (settings?.Settings?.Rfid?.Mode == Mode.Continuous || wasEnabled)
                         await peripheral.RfidStartReading();
                 }
                 catch (Exception e)
@@ -1661,7 +1663,7 @@ public class PeripheralManager : IAsyncDisposable
         var readPointAction = new ReadPointAction
         {
             Timestamp = DateTime.UtcNow,
-            Type = ReadPointActionType.GpiStateRetrieval,
+            Type = ReadPointActionType.State,
         };
 
         // RfidEnabled is only included when an RFID peripheral is active, so consumers can tell no
@@ -1952,7 +1954,7 @@ public class PeripheralManager : IAsyncDisposable
         actionProcessor.WriteAction(new ReadPointAction
         {
             Timestamp = DateTime.UtcNow,
-            Type = ReadPointActionType.RfidEnabled,
+            Type = ReadPointActionType.RfidEnabledChange,
             TriggerId = rfidStartStopLastTriggerId,
             RfidEnabled = new RfidEnabledParameters
             {

@@ -59,14 +59,14 @@ public class SettingsConnectionManager : IConnectionManager
             // When HardwareInformation.App is false these types are skipped entirely, so they
             // never appear in the groups and never raise attach or detach.
             if (!HardwareInformation.App &&
-                settingsPeripheral.PeripheralType is PeripheralType.Advanced
-                    or PeripheralType.FxRfid or PeripheralType.FxrRfid
-                    or PeripheralType.SoltaLinSampo or PeripheralType.SoltaLinFr or PeripheralType.Jadak)
+                settingsPeripheral.PeripheralType is PeripheralType.Impinj
+                    or PeripheralType.Zebra or PeripheralType.ZebraFxr
+                    or PeripheralType.SoltaLin or PeripheralType.SoltaLinFr or PeripheralType.Jadak)
                 continue;
             
             switch (settingsPeripheral.PeripheralType)
             {
-                case PeripheralType.Advanced:
+                case PeripheralType.Impinj:
                     peripheralService = typeof(ImpinjPeripheralService);
                     // The ??= assigns into inputPort as well, so the group name built below shows
                     // this default port when none was configured.
@@ -78,7 +78,7 @@ public class SettingsConnectionManager : IConnectionManager
                     };
                     break;
 
-                case PeripheralType.Sales:
+                case PeripheralType.ImpinjTransitionSales:
                     peripheralService = typeof(ImpinjTransitionSalesPeripheralService);
                     var transitionSalesPort = inputPort ??= 5084;
                     transportParameters = new EthernetTcpTransportParameters()
@@ -88,7 +88,7 @@ public class SettingsConnectionManager : IConnectionManager
                     };
                     break;
 
-                case PeripheralType.TransitionStock:
+                case PeripheralType.ImpinjTransitionStock:
                     peripheralService = typeof(ImpinjTransitionStockPeripheralService);
                     var transitionStockPort = inputPort ??= 5084;
                     transportParameters = new EthernetTcpTransportParameters()
@@ -97,7 +97,7 @@ public class SettingsConnectionManager : IConnectionManager
                         Port = transitionStockPort
                     };
                     break;
-                case PeripheralType.FxRfid:
+                case PeripheralType.Zebra:
                     peripheralService = typeof(ZebraFxPeripheralService);
                     var zebraFxPort = inputPort ??= 5084;
                     transportParameters = new EthernetTcpTransportParameters()
@@ -107,7 +107,7 @@ public class SettingsConnectionManager : IConnectionManager
                     };
                     break;
 
-                case PeripheralType.SoltaLinSampo:
+                case PeripheralType.SoltaLin:
                     peripheralService = typeof(SoltaLinSampoPeripheralService);
                     // The SoltaLin types default to 4333, not the 5084 shared by the Impinj,
                     // Zebra FX and Jadak types.
@@ -147,7 +147,7 @@ public class SettingsConnectionManager : IConnectionManager
                         Port = kathreinPort
                     };
                     break;
-                case PeripheralType.KeyenceBlRfid:
+                case PeripheralType.KeyenceBl:
                     peripheralService = typeof(KeyenceBlPeripheralService);
                     var keyencePort = inputPort ??= 9004;
                     transportParameters = new EthernetTcpTransportParameters()
@@ -156,7 +156,7 @@ public class SettingsConnectionManager : IConnectionManager
                         Port = keyencePort
                     };
                     break;
-                case PeripheralType.FxBarcode:
+                case PeripheralType.ZebraFs:
                     peripheralService = typeof(ZebraFsPeripheralService);
                     // A Zebra FS barcode reader with no port set uses 107.
                     var zebraFsPort = inputPort ??= 107;
@@ -175,7 +175,7 @@ public class SettingsConnectionManager : IConnectionManager
                         Port = chainwayPort
                     };
                     break;
-                case PeripheralType.FxrRfid:
+                case PeripheralType.ZebraFxr:
                     peripheralService = typeof(ZebraIotConnectorPeripheralService);
                     // Zebra FXR connects over a secure WebSocket at the "ws" path, defaulting to
                     // 443.
@@ -188,7 +188,7 @@ public class SettingsConnectionManager : IConnectionManager
                         PostFix = "ws"
                     };
                     break;
-                case PeripheralType.ObrovanIdPosPlus:
+                case PeripheralType.ObrovanIdPos2:
                     peripheralService = typeof(ObrovanIdPos2PeripheralService);
                     // Obrovan uses a plain WebSocket on 10921 and sends a newline with every
                     // message.

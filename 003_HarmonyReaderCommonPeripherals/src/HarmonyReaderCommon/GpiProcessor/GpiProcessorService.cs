@@ -23,7 +23,7 @@ public class GpiProcessorService : IDisposable, IGpiProcessorInterface
         // Only GPI actions with a state list are handled; every other action is ignored.
         ActionProcessor.OnAction += action =>
         {
-            if (action.Type == ReadPointActionType.Gpi)
+            if (action.Type == ReadPointActionType.GpiChange)
             {
                 if (action.Gpi != null)
                 {
@@ -64,7 +64,7 @@ public class GpiProcessorService : IDisposable, IGpiProcessorInterface
                 {
                     Log.Information("Executing RFID Start behaviour for GPI portNumber {PortNumber} state {State}", gpiState.PortNumber, gpiState.Level);
 
-                    TriggerProcessor.Trigger(new ReadPointTrigger { Type = ReadPointTriggerType.Start });
+                    TriggerProcessor.Trigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStartReading });
                 }
             }
 
@@ -75,7 +75,7 @@ public class GpiProcessorService : IDisposable, IGpiProcessorInterface
                 {
                     Log.Information("Executing RFID Stop behaviour for GPI portNumber {PortNumber} state {State}", gpiState.PortNumber, gpiState.Level);
 
-                    TriggerProcessor.Trigger(new ReadPointTrigger { Type = ReadPointTriggerType.Stop });
+                    TriggerProcessor.Trigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStopReading });
                 }
             }
         }

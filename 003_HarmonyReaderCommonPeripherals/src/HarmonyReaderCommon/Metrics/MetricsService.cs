@@ -70,7 +70,7 @@ public class MetricsService : IMetricsInterface, IDisposable
 
     private void TriggerProcessorOnOnTrigger(ReadPointTrigger trigger)
     {
-        if (trigger.Type == ReadPointTriggerType.Stream)
+        if (trigger.Type == ReadPointTriggerType.StreamMetrics)
         {
             // Without an explicit expiration, a stream request lasts five minutes from now; a
             // later trigger replaces the end time rather than extending it.

@@ -136,7 +136,7 @@ public sealed class ObservationFilterService : IObservationFilterInterface, IDis
         // Subscribe to actions
         this.actionProcessor.OnAction += action =>
         {
-            if (action.Type == ReadPointActionType.RfidEnabled)
+            if (action.Type == ReadPointActionType.RfidEnabledChange)
             {
                 if (action.RfidEnabled?.Enabled??false)
                 {
@@ -311,14 +311,14 @@ public sealed class ObservationFilterService : IObservationFilterInterface, IDis
     {
         switch (trigger.Type)
         {
-            case ReadPointTriggerType.ClearEpcs:
+            case ReadPointTriggerType.RfidClear:
                 // ClearEpcs resets the tag state, the beep history and the counts. Currently
                 // present tags then arrive again and beep again.
                 epcStateOverallDictionary?.Clear();
                 observationSoundPlayedDictionary?.Clear();
                 rfidTagObservationCountDictionary?.Clear();
                 break;
-            case ReadPointTriggerType.StartStream:
+            case ReadPointTriggerType.StreamObservations:
                 // Without an expiration in the trigger, streaming lasts five minutes from now. A
                 // later StartStream replaces the end time and does not extend it.
                 sendObservationsUntil = trigger.Stream?.Expiration ?? DateTime.UtcNow.AddMinutes(5);
@@ -450,7 +450,7 @@ public sealed class ObservationFilterService : IObservationFilterInterface, IDis
         {
             ReadPointAction readPointActionForArrive = new()
             {
-                Type = ReadPointActionType.Rfid,
+                Type = ReadPointActionType.RfidArrive,
                 Rfid = new RfidActionParameters
                 {
                     Epcs =  epcsForArrive.Select(rfidTag => rfidTag.Epc),
@@ -478,7 +478,7 @@ public sealed class ObservationFilterService : IObservationFilterInterface, IDis
         {
             ReadPointAction readPointActionForMoveAcrossAntennas = new()
             {
-                Type = ReadPointActionType.RfidMoveOverAntennas,
+                Type = ReadPointActionType.RfidAntennaChange,
                 Rfid = new RfidActionParameters
                 {
                     PerAntenna = new List<RfidPerAntennaParameters>(),
@@ -533,7 +533,7 @@ public sealed class ObservationFilterService : IObservationFilterInterface, IDis
             // Make a rfid tag action parameters list
             ReadPointAction readPointActionForLeave = new()
             {
-                Type = ReadPointActionType.RfidDepart,
+                Type = ReadPointActionType.RfidLeave,
                 Rfid = new RfidActionParameters
                 {
                     RfidTags = epcsForLeave,
@@ -940,7 +940,7 @@ public sealed class ObservationFilterService : IObservationFilterInterface, IDis
                                 soundPlayed = true;
                                 triggerProcessor.Trigger(new ReadPointTrigger
                                 {
-                                    Type = ReadPointTriggerType.SetSound, Sound = new SoundParameters
+                                    Type = ReadPointTriggerType.SoundPlay, Sound = new SoundParameters
                                     {
                                         FrequencyInHz = (uint)frequency, DurationInMs = (uint)duration
                                     }

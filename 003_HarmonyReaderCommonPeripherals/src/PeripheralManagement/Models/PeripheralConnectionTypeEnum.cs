@@ -11,4 +11,5 @@ public enum PeripheralConnectionTypeEnum
     Bluetooth,
     AppleExternalAccessory,
     Ethernet,
+    Rfid,
 }

@@ -49,39 +49,39 @@ public class PeripheralOperation
     {
         switch (trigger.Type)
         {
-            case ReadPointTriggerType.Rfid:
+            case ReadPointTriggerType.RfidStartReading:
                 // AutomaticallyStop must be exactly true; a null Rfid falls through to a plain
                 // start with null parameters.
                 if (trigger.Rfid?.AutomaticallyStop == true)
                     return new AutomaticStopOperation(trigger);
                 return new RfidStartReadingOperation(trigger.Rfid);
 
-            case ReadPointTriggerType.RfidStop:
+            case ReadPointTriggerType.RfidStopReading:
                 return new RfidStopReadingOperation();
 
             case ReadPointTriggerType.RfidAccess:
                 if (trigger.RfidAccess == null) return null;
                 return new RfidAccessOperation(trigger);
 
-            case ReadPointTriggerType.Firmware:
+            case ReadPointTriggerType.UpdateDeviceFirmware:
                 return new FirmwareUpdateOperation(trigger);
 
-            case ReadPointTriggerType.Gpo:
+            case ReadPointTriggerType.GpoChange:
                 return new GpoChangeOperation(trigger);
 
-            case ReadPointTriggerType.Barcode:
+            case ReadPointTriggerType.BarcodeRead:
                 return new BarcodeStartReadingOperation(trigger);
 
-            case ReadPointTriggerType.Sound:
+            case ReadPointTriggerType.SoundPlay:
                 return new SoundPlayOperation(trigger);
 
             case ReadPointTriggerType.Reboot:
                 return new RebootOperation();
 
-            case ReadPointTriggerType.Gpi:
+            case ReadPointTriggerType.SendState:
                 return new GpiStateRetrievalOperation();
 
-            case ReadPointTriggerType.RotateAntenna:
+            case ReadPointTriggerType.RotateAntennas:
                 return new RotateAntennasOperation(trigger.RotateAntennaParameters);
 
             default:

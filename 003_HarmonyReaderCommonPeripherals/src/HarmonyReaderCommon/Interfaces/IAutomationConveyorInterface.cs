@@ -1,0 +1,5 @@
+namespace HarmonyReaderCommon.Interfaces;
+
+public interface IAutomationConveyorInterface
+{
+}

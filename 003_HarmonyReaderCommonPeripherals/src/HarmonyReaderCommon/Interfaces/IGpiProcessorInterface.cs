@@ -1,0 +1,6 @@
+namespace HarmonyReaderCommon.Interfaces;
+
+public interface IGpiProcessorInterface
+{
+    public bool ReaderCanBeDirectlyControlledByGpi { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace HarmonyReaderCommon.Interfaces.PeripheralInterface;
+
+public interface IPeripheralBackendConnectionStateInterface : IPeripheralInterface
+{
+    public Task SetBackendConnectionState(bool connected);
+}

@@ -1,0 +1,6 @@
+namespace HarmonyReaderCommon.Interfaces.PeripheralInterface;
+
+public interface IPeripheralRebootInterface : IPeripheralInterface
+{
+    public Task Reboot();
+}
