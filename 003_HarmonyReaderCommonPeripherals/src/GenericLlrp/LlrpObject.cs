@@ -3,7 +3,6 @@ using System;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.DataTypes;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Enums;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters;
-using HarmonyReaderCommon.Peripherals.GenericLlrp.Utilities;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
@@ -13,6 +12,9 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp;
 public abstract class LlrpObject
 {
     protected int Cursor;
+
+    protected const int BitsInByte = 8;
+    protected const int BitsIn2Bytes = 16;
 
     public abstract LlrpListBool GetBoolList();
 

@@ -5,7 +5,6 @@ using HarmonyCommon.Models.ReadPoints;
 using HarmonyCommon.Models.ReadPoints.Actions;
 using HarmonyCommon.Models.ReadPoints.Triggers;
 using HarmonyCommon.Models.Settings;
-using HarmonyCommon.Models.System;
 using HarmonyReaderCommon.Enums;
 using HarmonyReaderCommon.Interfaces;
 using HarmonyReaderCommon.Interfaces.PeripheralInterface;
@@ -13,6 +12,7 @@ using HarmonyReaderCommon.Peripherals.GenericLlrp;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.DataTypes;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Enums;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Enums.Custom.Impinj;
+using HarmonyReaderCommon.Peripherals.GenericLlrp.Extensions;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Messages;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Messages.Custom.Impinj;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters;
@@ -36,6 +36,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using HarmonyReaderCommon.Transport;
+using Session = HarmonyCommon.Models.Settings.Session;
 
 namespace HarmonyReaderCommon.Peripherals.Impinj;
 
@@ -466,7 +467,7 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
                 RfidCapabilities.SupportedFrequencyRegulations = new List<FrequencyRegulationEnum>();
 
                 // The position in the comma list is kept so that an unknown ID can be logged with
-                // its "SelectableRegion{index}" description. IDs 0 and 26 both map to FCC. IDs 1,
+                // its "SelectableRegion{index}" description. IDs 0, 23, 26 and 27 map to FCC. IDs 1,
                 // 2, 5, 6 and 11 are only logged, so they never become selectable. Every
                 // regulation added here must map back to an ID in RegulationToString, or
                 // ApplySettings would send "255".
@@ -475,7 +476,7 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
                     switch (value)
                     {
                         case "0":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.FCC_Part_15_Subpart_C);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.FccSection15_247_B);
                             break;
                         case "1":
                             log.Warning("This reader still supports ETSI EN 300-220");
@@ -484,10 +485,10 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
                             log.Warning("This reader still supports ETSI EN 302-208 pre-1.4.1");
                             break;
                         case "3":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.China_2020);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.China_920);
                             break;
                         case "4":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.China_Oct_2020);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.China_920);
                             break;
                         case "5":
                             log.Warning("This reader still supports Japan 952-954 MHz");
@@ -499,74 +500,73 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
                             RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.EU_EN_300_220_V2_1_2);
                             break;
                         case "8":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Thailand_Oct_2020);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Thailand_920);
                             break;
                         case "9":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Japan_960_2020);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Japan_916_HighPower);
                             break;
                         case "10":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Japan_2017_40_2020);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Japan_916_HighPower);
                             break;
                         case "11":
                             log.Warning("This reader still supports Japan 952-956 MHz (without LBT)");
                             break;
                         case "12":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Japan_2020);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Japan_916_HighPower);
                             break;
                         case "13":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Japan_Oct_2020);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Japan_916_HighPower);
                             break;
                         case "14":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.EU_EN_302_208_V3_1_1);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Etsi302208_865);
                             break;
                         case "15":
                             RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.EU_EN_300_440_V3_1_1);
                             break;
                         case "16":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Brazil_May_2021);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Brazil_902);
                             break;
                         case "17":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.New_Zealand_150mW_May_2021);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.NewZealand_920);
                             break;
                         case "18":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.New_Zealand_LBT_May_2021);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.NewZealand_920);
                             break;
                         case "19":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.India_May_2022);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.India_865_4Channels_Impinj);
                             break;
                         case "20":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Vietnam_May_2022);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Vietnam_918);
                             break;
                         case "21":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Australia_May_2023);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Australia_920_HighPower);
                             break;
                         case "22":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Singapore_May_2023);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Singapore_920_HighPower);
                             break;
                         case "23":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.MEXICO_2019);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.FccSection15_247_B);
                             break;
                         case "24":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.KCC_LOWPWR);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Korea_917_LowPower);
                             break;
                         case "25":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.indonesia_april_2018);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Indonesia_923);
                             break;
                         case "26":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.FCC_Part_15_Subpart_C);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.FccSection15_247_B);
                             break;
                         case "27":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Argentina_Dec_2023);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.FccSection15_247_B);
                             break;
                         case "28":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Taiwan_April_2020);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Taiwan_922);
                             break;
                         case "29":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.EU_EN_302_208_V2_1_1);
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.ETSI_EN302208_2_0_LBT);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Etsi302208_865);
                             break;
                         case "30":
-                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Philippines_Apr_2019);
+                            RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Philippines_918);
                             break;
                         case "255":
                             log.Information("Unsupported region ID {RegionId}", value);
@@ -837,7 +837,7 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
             {
                 OpSpecId = opSpecId,
                 AccessPassword = rfidAccessParameters.AccessPassword.ToUInt(), 
-                SendRep = authParameters.SendResponse == RfidAuthenticateSendResponseEnum.ReaderSend,
+                SendRep = authParameters.SendResponse == RfidAuthenticateSendResponseEnum.Send,
                 IncRepLen = authParameters.IncludeReplyLength, 
                 Csi = authParameters.CryptoSuite, 
                 Message = authParameters.Message.ToWordList()
@@ -880,9 +880,9 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
             }
         };
 
-        // State-aware singulation is used only for SingleB, and only when the reader reports the
+        // State-aware singulation is used only for target B, and only when the reader reports the
         // capability.
-        if (settingsRfid is { Target: Target.SingleB } && CanDoTagInventoryStateAwareSingulation)
+        if (settingsRfid is { Target: Target.B } && CanDoTagInventoryStateAwareSingulation)
         {
             // TagInventoryStateAwareSingulation feature is available
             airProtocolTagInventoryCommandSettings.TagInventoryStateAware = true;
@@ -949,10 +949,10 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
         var impinjInventorySearchMode = settingsRfid?.Target switch
         {
             Target.A => ImpinjInventorySearchModeEnum.SingleTargetInventory,
-            Target.B => ImpinjInventorySearchModeEnum.DualTargetInventory,
-            Target.SingleWithTwoSubstates => ImpinjInventorySearchModeEnum.SingleTargetInventoryWithSuppression,
-            Target.SingleWithTwoSubstatesManual => ImpinjInventorySearchModeEnum.SingleTargetReset,
-            Target.DualWithPreselectB => ImpinjInventorySearchModeEnum.DualTargetInventoryWithReset,
+            Target.Ab => ImpinjInventorySearchModeEnum.DualTargetInventory,
+            Target.TagFocus => ImpinjInventorySearchModeEnum.SingleTargetInventoryWithSuppression,
+            Target.SingleTargetReset => ImpinjInventorySearchModeEnum.SingleTargetReset,
+            Target.DualTargetBToASelect => ImpinjInventorySearchModeEnum.DualTargetInventoryWithReset,
             _ => ImpinjInventorySearchModeEnum.ReaderSelected
         };
 
@@ -966,22 +966,22 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
             {
                 var impinjSelectTarget = tagFilter.Target switch
                 {
-                    SessionWithSl.Session0 => ImpinjSelectTargetEnum.InventoriedFlagSession0,
-                    SessionWithSl.Session1 => ImpinjSelectTargetEnum.InventoriedFlagSession1,
-                    SessionWithSl.Session2 => ImpinjSelectTargetEnum.InventoriedFlagSession2,
-                    SessionWithSl.Session3 => ImpinjSelectTargetEnum.InventoriedFlagSession3,
+                    SessionWithSl.InventoriedS0 => ImpinjSelectTargetEnum.InventoriedFlagSession0,
+                    SessionWithSl.InventoriedS1 => ImpinjSelectTargetEnum.InventoriedFlagSession1,
+                    SessionWithSl.InventoriedS2 => ImpinjSelectTargetEnum.InventoriedFlagSession2,
+                    SessionWithSl.InventoriedS3 => ImpinjSelectTargetEnum.InventoriedFlagSession3,
                     _ => ImpinjSelectTargetEnum.InventoriedFlagSession0
                 };
 
                 var impinjSelectAction = tagFilter.Action switch
                 {
-                    SelectAction.Action0 => ImpinjSelectActionEnum.AssertSLOrA_DeassertSLOrB,
-                    SelectAction.Action1 => ImpinjSelectActionEnum.AssertSLOrA_Noop,
-                    SelectAction.Action2 => ImpinjSelectActionEnum.Noop_DeassertSLOrB,
-                    SelectAction.Action3 => ImpinjSelectActionEnum.NegateSLOrABBA_Noop,
-                    SelectAction.Action4 => ImpinjSelectActionEnum.DeassertSLOrB_AssertSLOrA,
-                    SelectAction.Action5 => ImpinjSelectActionEnum.DeassertSLOrB_Noop,
-                    SelectAction.Action6 => ImpinjSelectActionEnum.Noop_AssertSLOrA,
+                    SelectAction.MatchingAssertSlInventoriedToAAndNotMatchingDeassertSlInventoriedToB => ImpinjSelectActionEnum.AssertSLOrA_DeassertSLOrB,
+                    SelectAction.MatchingAssertSlInventoriedToAAndNotMatchingDoNothing => ImpinjSelectActionEnum.AssertSLOrA_Noop,
+                    SelectAction.MatchingDoNothingAndNotMatchingDeassertSlOrInventoriedToB => ImpinjSelectActionEnum.Noop_DeassertSLOrB,
+                    SelectAction.MatchingNegateSlOrInventoriedAToBBtoAAndNotMatchingDoNothing => ImpinjSelectActionEnum.NegateSLOrABBA_Noop,
+                    SelectAction.MatchingDeassertSlOrInventoriedToBAndNotMatchingAssertSlOrInventoriedToA => ImpinjSelectActionEnum.DeassertSLOrB_AssertSLOrA,
+                    SelectAction.MatchingDeassertSlOrInventoriedToBAndNotMatchingDoNothing => ImpinjSelectActionEnum.DeassertSLOrB_Noop,
+                    SelectAction.MatchingDoNothingAndNotMatchingAssertSlOrInventoriedToA => ImpinjSelectActionEnum.Noop_AssertSLOrA,
                     _ => ImpinjSelectActionEnum.AssertSLOrA_DeassertSLOrB
                 };
 
@@ -990,7 +990,7 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
                     MemoryBank.Epc => MemoryBankEnum.Epc,
                     MemoryBank.Tid => MemoryBankEnum.Tid,
                     MemoryBank.User => MemoryBankEnum.User,
-                    MemoryBank.Resrvd => MemoryBankEnum.Reserved,
+                    MemoryBank.Reserved => MemoryBankEnum.Reserved,
                     _ => MemoryBankEnum.Epc
                 };
 
@@ -1002,7 +1002,7 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
                     {
                         Mb = memoryBank,
                         Pointer = (ushort)tagFilter.Pointer,
-                        TagMask = new BitArray(tagFilter.Length)
+                        TagMask = tagFilter.Mask.ToMsbFirstBitArray(tagFilter.Length)
                     }
                 };
 
@@ -1107,9 +1107,9 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
         const ushort systemConfiguredModeIndex = clampedWidebandModeIndex;
         var rfMode = settingsRfid?.RadioMode switch
         {
-            RadioMode.ClampedWideband => clampedWidebandModeIndex,
-            RadioMode.UnclampedWideband => unclampedModeIndex,
-            RadioMode.AutoDetectOptimized => autoModeIndex,
+            RadioMode.Auto => clampedWidebandModeIndex,
+            RadioMode.AutoFast => unclampedModeIndex,
+            RadioMode.HighestThroughput => autoModeIndex,
             _ => systemConfiguredModeIndex
         };
 
@@ -1164,12 +1164,12 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
             action.Result = authenticateOpSpecResult.Result switch
             {
                 ImpinjAuthenticateResultTypeEnum.Success => RfidAccessResultType.Success,
-                ImpinjAuthenticateResultTypeEnum.InsufficientPower => RfidAccessResultType.InsufficientPower,
-                ImpinjAuthenticateResultTypeEnum.NotSupportedError => RfidAccessResultType.NotSupported,
-                ImpinjAuthenticateResultTypeEnum.NonSpecificTagError => RfidAccessResultType.TagError,
-                ImpinjAuthenticateResultTypeEnum.NonSpecificReaderError => RfidAccessResultType.ReaderError,
-                ImpinjAuthenticateResultTypeEnum.NoResponseFromTag => RfidAccessResultType.NoTagResponse,
-                _ => RfidAccessResultType.Unspecified
+                ImpinjAuthenticateResultTypeEnum.InsufficientPower => RfidAccessResultType.TagInsufficientPowerError,
+                ImpinjAuthenticateResultTypeEnum.NotSupportedError => RfidAccessResultType.TagNotSupportedError,
+                ImpinjAuthenticateResultTypeEnum.NonSpecificTagError => RfidAccessResultType.TagNonSpecificError,
+                ImpinjAuthenticateResultTypeEnum.NonSpecificReaderError => RfidAccessResultType.ReaderNonSpecificError,
+                ImpinjAuthenticateResultTypeEnum.NoResponseFromTag => RfidAccessResultType.ReaderNoResponseFromTagError,
+                _ => RfidAccessResultType.Unknown
             };
             return action;
         }
@@ -1182,7 +1182,7 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
         var opSpecResultList = base.GetOpSpecResultList(tagReportData);
 
         // Only the first authenticate result in a report is added.
-        var customParameter = tagReportData?.CustomExtensionPointList.FirstOrDefault(p => p is ImpinjAuthenticateOpSpecResultParameter);
+        var customParameter = tagReportData?.CustomExtensionPointList?.FirstOrDefault(p => p is ImpinjAuthenticateOpSpecResultParameter);
         if (customParameter is not null)
         {
             opSpecResultList.Add(customParameter);
@@ -1277,41 +1277,32 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
     }
     
     /// <summary>
-    /// Inverse of the region switch in Connect, and the two must be kept in step. Both
-    /// EU_EN_302_208_V2_1_1 and ETSI_EN302208_2_0_LBT give "29", matching the two entries Connect
-    /// adds for ID 29. ApplySettings only calls this for regulations Connect added, so "255" is
-    /// reached only if the two lists differ.
+    /// Inverse of the region switch in Connect, and the two must be kept in step. Where Connect maps
+    /// several IDs to one regulation (e.g. 14 and 29, or 0, 23, 26 and 27), the lowest ID is given.
+    /// ApplySettings only calls this for regulations Connect added, so "255" is reached only if the
+    /// two lists differ.
     /// </summary>
     private static string RegulationToString(FrequencyRegulationEnum regulation)
     {
         var regulationString = regulation switch
         {
-            FrequencyRegulationEnum.FCC_Part_15_Subpart_C => "0",
-            FrequencyRegulationEnum.China_2020 => "3",
-            FrequencyRegulationEnum.China_Oct_2020 => "4",
+            FrequencyRegulationEnum.FccSection15_247_B => "0",
+            FrequencyRegulationEnum.China_920 => "3",
             FrequencyRegulationEnum.EU_EN_300_220_V2_1_2 => "7",
-            FrequencyRegulationEnum.Thailand_Oct_2020 => "8",
-            FrequencyRegulationEnum.Japan_960_2020 => "9",
-            FrequencyRegulationEnum.Japan_2017_40_2020 => "10",
-            FrequencyRegulationEnum.Japan_2020 => "12",
-            FrequencyRegulationEnum.Japan_Oct_2020 => "13",
-            FrequencyRegulationEnum.EU_EN_302_208_V3_1_1 => "14",
+            FrequencyRegulationEnum.Thailand_920 => "8",
+            FrequencyRegulationEnum.Japan_916_HighPower => "9",
+            FrequencyRegulationEnum.Etsi302208_865 => "14",
             FrequencyRegulationEnum.EU_EN_300_440_V3_1_1 => "15",
-            FrequencyRegulationEnum.Brazil_May_2021 => "16",
-            FrequencyRegulationEnum.New_Zealand_150mW_May_2021 => "17",
-            FrequencyRegulationEnum.New_Zealand_LBT_May_2021 => "18",
-            FrequencyRegulationEnum.India_May_2022 => "19",
-            FrequencyRegulationEnum.Vietnam_May_2022 => "20",
-            FrequencyRegulationEnum.Australia_May_2023 => "21",
-            FrequencyRegulationEnum.Singapore_May_2023 => "22",
-            FrequencyRegulationEnum.MEXICO_2019 => "23",
-            FrequencyRegulationEnum.KCC_LOWPWR => "24",
-            FrequencyRegulationEnum.indonesia_april_2018 => "25",
-            FrequencyRegulationEnum.Argentina_Dec_2023 => "27",
-            FrequencyRegulationEnum.Taiwan_April_2020 => "28",
-            FrequencyRegulationEnum.EU_EN_302_208_V2_1_1 => "29",
-            FrequencyRegulationEnum.ETSI_EN302208_2_0_LBT => "29",
-            FrequencyRegulationEnum.Philippines_Apr_2019 => "30",
+            FrequencyRegulationEnum.Brazil_902 => "16",
+            FrequencyRegulationEnum.NewZealand_920 => "17",
+            FrequencyRegulationEnum.India_865_4Channels_Impinj => "19",
+            FrequencyRegulationEnum.Vietnam_918 => "20",
+            FrequencyRegulationEnum.Australia_920_HighPower => "21",
+            FrequencyRegulationEnum.Singapore_920_HighPower => "22",
+            FrequencyRegulationEnum.Korea_917_LowPower => "24",
+            FrequencyRegulationEnum.Indonesia_923 => "25",
+            FrequencyRegulationEnum.Taiwan_922 => "28",
+            FrequencyRegulationEnum.Philippines_918 => "30",
             _ => "255"
         };
 

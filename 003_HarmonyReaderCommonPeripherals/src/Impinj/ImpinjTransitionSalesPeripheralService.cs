@@ -5,7 +5,7 @@ using HarmonyReaderCommon.Interfaces;
 namespace HarmonyReaderCommon.Peripherals.Impinj;
 
 /// <summary>
-/// Sales transition setup: tag session S3, target A_plus_B, antenna 1 only, then the general Impinj
+/// Sales transition setup: tag session S3, target Ab, antenna 1 only, then the general Impinj
 /// setup.
 /// </summary>
 public class ImpinjTransitionSalesPeripheralService(ITransport transport) : ImpinjPeripheralService(transport)
@@ -13,8 +13,8 @@ public class ImpinjTransitionSalesPeripheralService(ITransport transport) : Impi
     public override Task ApplySettings(SettingsRoot harmonySettings)
     {
         harmonySettings.Rfid ??= new SettingsRfid();
-        harmonySettings.Rfid.Session = Session.S3;
-        harmonySettings.Rfid.Target = Target.A_plus_B;
+        harmonySettings.Rfid.Session = Session.Session3;
+        harmonySettings.Rfid.Target = Target.Ab;
 
         // An empty list replaces any active frequencies the caller set.
         harmonySettings.Rfid.RegulationAndFrequencies.ActiveFrequencies = [];

@@ -5,7 +5,7 @@ using HarmonyReaderCommon.Interfaces;
 namespace HarmonyReaderCommon.Peripherals.Impinj;
 
 /// <summary>
-/// Stock transition setup: tag session S2, target A_plus_B, antenna 4 only, then the general Impinj
+/// Stock transition setup: tag session S2, target Ab, antenna 4 only, then the general Impinj
 /// setup.
 /// </summary>
 public class ImpinjTransitionStockPeripheralService(ITransport transport) : ImpinjPeripheralService(transport)
@@ -14,8 +14,8 @@ public class ImpinjTransitionStockPeripheralService(ITransport transport) : Impi
     {
         // Rfid may be null; only RegulationAndFrequencies is then assumed non-null.
         harmonySettings.Rfid ??= new SettingsRfid();
-        harmonySettings.Rfid.Session = Session.S2;
-        harmonySettings.Rfid.Target = Target.A_plus_B;
+        harmonySettings.Rfid.Session = Session.Session2;
+        harmonySettings.Rfid.Target = Target.Ab;
 
         harmonySettings.Rfid.RegulationAndFrequencies.ActiveFrequencies = [];
 

@@ -92,7 +92,7 @@ public class KathreinPeripheralService : GenericPeripheralService, IPeripheralRf
                 RfidCapabilities.MinimumOutputPowerInDbm, RfidCapabilities.MaximumOutputPowerInDbm);
 
             RfidCapabilities.SupportedFrequencyRegulations = new List<FrequencyRegulationEnum>
-                { FrequencyRegulationEnum.America };
+                { FrequencyRegulationEnum.FccSection15_247_B };
 
             HardwareInformation.SetHardwareInformation("Kathrein",
                 deviceModelMessage.DeviceTypeNumber,
@@ -125,7 +125,7 @@ public class KathreinPeripheralService : GenericPeripheralService, IPeripheralRf
             {
                 // An unsupported or unset target falls back to A, and an unsupported session falls
                 // back to S1. Session and target are only sent when both are set.
-                var targetSupported = readerSettings.Target is Target.A or Target.B or Target.AB;
+                var targetSupported = readerSettings.Target is Target.A or Target.B or Target.Ab;
                 var verifiedTarget = targetSupported ? readerSettings.Target : Target.A;
                 if (!targetSupported)
                 {
@@ -133,8 +133,8 @@ public class KathreinPeripheralService : GenericPeripheralService, IPeripheralRf
                         readerSettings.Target, verifiedTarget);
                 }
 
-                var sessionSupported = readerSettings.Session.Value is Session.S1 or Session.S2 or Session.S3;
-                var verifiedSession = sessionSupported ? readerSettings.Session : Session.S1;
+                var sessionSupported = readerSettings.Session.Value is Session.Session1 or Session.Session2 or Session.Session3;
+                var verifiedSession = sessionSupported ? readerSettings.Session : Session.Session1;
                 if (!sessionSupported)
                 {
                     Log.Warning("This reader does not support Session: {Session}, falling back {verifiedSession}",

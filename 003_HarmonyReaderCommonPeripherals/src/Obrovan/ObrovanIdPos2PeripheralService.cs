@@ -55,7 +55,7 @@ public class ObrovanIdPos2PeripheralService:GenericPeripheralService, IPeriphera
         RfidCapabilities = new RfidCapabilities
         {
             AntennaCount = 1,
-            SupportedFrequencyRegulations = [FrequencyRegulationEnum.Etsi]
+            SupportedFrequencyRegulations = [FrequencyRegulationEnum.Etsi302208_865]
         };
 
         // The identify request goes out before the receiver starts; its reply is read by that
@@ -77,7 +77,7 @@ public class ObrovanIdPos2PeripheralService:GenericPeripheralService, IPeriphera
 
     public async Task RfidStartReading()
     {
-        Log.Information("Sending stop reading request, {StartScanMessage}", StartScanMessage);
+        Log.Information("Sending start reading request, {StartScanMessage}", StartScanMessage);
         await Transport.WriteToTransmitChannel(Encoding.UTF8.GetBytes(StartScanMessage), cancellationTokenSource.Token);
         
     }

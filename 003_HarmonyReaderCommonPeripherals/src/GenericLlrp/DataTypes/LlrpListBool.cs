@@ -188,7 +188,9 @@ public class LlrpListBool
         return bitArray;
     }
 
-    public object ToObject<T>(ref int cursor, int? length = null)
+    public T ToObject<T>(ref int cursor, int? length = null) => (T)ToBoxedObject<T>(ref cursor, length);
+
+    private object ToBoxedObject<T>(ref int cursor, int? length = null)
     {
         Type type = typeof(T);
         // An enum is read at the width of its underlying type.

@@ -326,5 +326,8 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Messages
         protected LlrpResponseMessage(VersionEnum version, uint messageId) : base(version, messageId)
         {
         }
+
+        protected static List<LlrpParameter> ParseLlrpParameters(LlrpListBool messageValue, ref int cursor) =>
+            LlrpParameter.ParseLlrpParameters(messageValue, ref cursor);
     }
 }

@@ -14,6 +14,11 @@ public abstract class LlrpParameter : LlrpObject
     public abstract ParameterTypeEnum     ParameterType { get; }
     public abstract override LlrpListBool GetBoolList();
 
+    /// <summary>
+    /// The body after the header. Parse-only parameters keep the empty default.
+    /// </summary>
+    internal virtual LlrpListBool GetParameterValue() => new LlrpListBool();
+
     internal static List<LlrpParameter> ParseLlrpParameters(LlrpListBool messageValue, ref int cursor)
     {
         var llrpParameters = new List<LlrpParameter>();

@@ -88,6 +88,9 @@ public class ZebraFsPeripheralService : GenericPeripheralService, IPeripheralBar
         // Detaches the watchdog handler, so after any disconnect this instance no longer
         // disconnects on silence.
         keepAliveCheckTimer!.Elapsed -= KeepAliveCheckTimerElapsed;
+        backgroundReceiverCancellationTokenSource?.Cancel();
+        if (resultTransport != null)
+            await resultTransport.Disconnect(cancellationToken);
         await base.Disconnect(cancellationToken);
     }
     
@@ -203,7 +206,7 @@ public class ZebraFsPeripheralService : GenericPeripheralService, IPeripheralBar
     }
 
     /// <summary>
-    /// Unlisted or differently cased type names map to Unknown instead of failing.
+    /// Unlisted or differently cased type names map to Undefined instead of failing.
     /// </summary>
     private static BarcodeType ConvertStringToBarcodeType(string barcodeTypeString)
     {
@@ -211,10 +214,10 @@ public class ZebraFsPeripheralService : GenericPeripheralService, IPeripheralBar
         switch (barcodeTypeString)
         {
             case "I25":
-                barcodeType = BarcodeType.Interleaved25;
+                barcodeType = BarcodeType.Interleaved2Of5;
                 break;
             case "QRCODE":
-                barcodeType = BarcodeType.Qr;
+                barcodeType = BarcodeType.QrCode;
                 break;    
             case "EAN13":
                 barcodeType = BarcodeType.Ean13;
@@ -230,7 +233,7 @@ public class ZebraFsPeripheralService : GenericPeripheralService, IPeripheralBar
                 break; 
 
             default:
-                barcodeType = BarcodeType.Unknown;
+                barcodeType = BarcodeType.Undefined;
                 break;
         }
         return barcodeType;

@@ -17,13 +17,11 @@ using HarmonyCommon.Models.ReadPoints.Actions;
 using HarmonyCommon.Models.ReadPoints.Triggers;
 using HarmonyCommon.Models.Rfid;
 using HarmonyCommon.Models.Settings;
-using HarmonyReaderCommon.Constants;
 using HarmonyReaderCommon.Enums;
 using HarmonyReaderCommon.Interfaces;
 using HarmonyReaderCommon.Interfaces.PeripheralInterface;
 using HarmonyReaderCommon.Peripherals.GenericLlrp;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Enums;
-using HarmonyReaderCommon.Peripherals.GenericLlrp.Enums.AirProtocol.C1G2;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Enums.Custom.Zebra;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Messages;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters;
@@ -31,7 +29,6 @@ using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.AirProtocol.C1G2;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.Configuration;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.Custom;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.Custom.Zebra;
-using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.Management;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderOperation;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReportsNotificationsAndKeepAlives;
 using HarmonyReaderCommon.Peripherals.PeripheralManagement;
@@ -526,8 +523,8 @@ public class ZebraFxPeripheralService : GenericLlrpPeripheralService, IPeriphera
                                             var autoSelectChannels = harmonySettings.Rfid?.RegulationAndFrequencies?.ActiveFrequencies
                                                     ?.Select(item => ((int)(item * 1000)).ToString(CultureInfo.InvariantCulture)).ToArray() ??
                                                 // We want to reduce idle time, using limited number of channels makes a lot of sense
-                                                (frequencyRegulation == FrequencyRegulationEnum.Europe_EN_300_220_No_Gap
-                                                 || frequencyRegulation == FrequencyRegulationEnum.Europe_EN_300_220
+                                                (frequencyRegulation == FrequencyRegulationEnum.Etsi302208_916_3Channel
+                                                 || frequencyRegulation == FrequencyRegulationEnum.Etsi302208_916_2Channel
                                                     ? regulationConfiguration?.ChannelsInMhz?.Select(item => item > 900 ? ((int)(item * 1000)).ToString(CultureInfo.InvariantCulture) : "").ToArray()
                                                     : null);
 
@@ -630,12 +627,12 @@ public class ZebraFxPeripheralService : GenericLlrpPeripheralService, IPeriphera
         // Mode indexes per frequency regulation
         ushort modeIndex = frequencyRegulation switch
         {
-            FrequencyRegulationEnum.Europe_EN_302_208 => 19,
-            FrequencyRegulationEnum.Europe_EN_300_220 => 19,
-            FrequencyRegulationEnum.Europe_EN_300_220_No_Gap => 19,
-            FrequencyRegulationEnum.USA_FCC_Part_15 => 17,
-            FrequencyRegulationEnum.Japan_ARIB_STD_T89_TTC_JSS_TR_107 => 8,
-            FrequencyRegulationEnum.China_With_Gap => 8,
+            FrequencyRegulationEnum.Etsi302208_865 => 19,
+            FrequencyRegulationEnum.Etsi302208_916_2Channel => 19,
+            FrequencyRegulationEnum.Etsi302208_916_3Channel => 19,
+            FrequencyRegulationEnum.FccSection15_247_B => 17,
+            FrequencyRegulationEnum.Japan_916_HighPower => 8,
+            FrequencyRegulationEnum.China_920 => 8,
             _ => 19
         };
 
@@ -869,7 +866,7 @@ public class ZebraFxPeripheralService : GenericLlrpPeripheralService, IPeriphera
                     message = SerializeObject(command);
                     content = new StringContent(message, Encoding.UTF8, "application/x-www-form-urlencoded");
 
-                    result = await httpsClient.PostAsync("/control", content, cancellationToken);
+                    result = await httpClient.PostAsync("/control", content, cancellationToken);
                     return await ParseReaderManagementResult(result, message);
                 }
 
@@ -1287,120 +1284,120 @@ public class ZebraFxPeripheralService : GenericLlrpPeripheralService, IPeriphera
                     case "South Africa":
                     case "UAE":
                     case "SANS/EN 302.208":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Europe_EN_302_208, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Europe_EN_302_208);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Etsi302208_865, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Etsi302208_865);
                         break;
                     case "Costa Rica":
                     case "Canada":
                     case "Mexico":
                     case "Argentina":
                     case "US FCC 15":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.USA_FCC_Part_15, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.USA_FCC_Part_15);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.FccSection15_247_B, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.FccSection15_247_B);
                         break;
                     case "Australia":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Australia_ACMA_LIPD_Class_Licence, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Australia_ACMA_LIPD_Class_Licence);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Australia_920_HighPower, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Australia_920_HighPower);
                         break;
                     case "Bangladesh":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Bangladesh, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Bangladesh);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Bangladesh_925, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Bangladesh_925);
                         break;
                     case "Brazil":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Brazil, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Brazil);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Brazil_902, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Brazil_902);
                         break;
                     case "Chile":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Chile, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Chile);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Chile_913_HighPower, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Chile_913_HighPower);
                         break;
                     case "China":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.China, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.China);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.China_920, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.China_920);
                         break;
                     case "Colombia":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Colombia, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Colombia);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Colombia_915, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Colombia_915);
                         break;
                     case "EU Plus 900M 2 Channels":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Europe_EN_300_220, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Europe_EN_300_220);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Etsi302208_916_2Channel, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Etsi302208_916_2Channel);
                         break;
                     case "EU Plus 900M 3 Channels":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Europe_EN_300_220_No_Gap, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Europe_EN_300_220_No_Gap);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Etsi302208_916_3Channel, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Etsi302208_916_3Channel);
                         break;
                     case "Ghana-A":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Ghana, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Ghana);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Ghana_866, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Ghana_866);
                         break;
                     case "Ghana-B":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Ghana_Alt, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Ghana_Alt);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Ghana_920, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Ghana_920);
                         break;
                     case "Hong Kong-B":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Hong_Kong, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Hong_Kong);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.HongKong_920, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.HongKong_920);
                         break;
                     case "India":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.India, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.India);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.India_865_3Channels_Zebra, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.India_865_3Channels_Zebra);
                         break;
                     case "Indonesia":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Indonesia, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Indonesia);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Indonesia_923, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Indonesia_923);
                         break;
                     case "Korea":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Korea, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Korea);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Korea_923_HighPower, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Korea_923_HighPower);
                         break;
                     case "Laos-B":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Lao, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Lao);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Laos_923, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Laos_923);
                         break;
                     case "Malaysia":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Malaysia, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Malaysia);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Malaysia_919, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Malaysia_919);
                         break;
                     case "Morocco":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Morocco, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Morocco);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Morocco_865_HighPower, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Morocco_865_HighPower);
                         break;
                     case "New Zealand-B":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.New_Zealand, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.New_Zealand);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.NewZealand_920, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.NewZealand_920);
                         break;
                     case "Peru":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Peru, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Peru);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Peru_915, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Peru_915);
                         break;
                     case "Philippines":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Philippines, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Philippines);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Philippines_918, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Philippines_918);
                         break;
                     case "Singapore":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Singapore, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Singapore);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Singapore_920_HighPower, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Singapore_920_HighPower);
                         break;
                     case "FCC15 FHSS":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.South_Africa, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.South_Africa);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.SouthAfrica_916, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.SouthAfrica_916);
                         break;
                     case "Taiwan":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Taiwan, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Taiwan);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Taiwan_922, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Taiwan_922);
                         break;
                     case "Venezuela":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Venezuela, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Venezuela);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Venezuela_922, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Venezuela_922);
                         break;
                     case "Vietnam":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Vietnam, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Vietnam);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Vietnam_918, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Vietnam_918);
                         break;
                     case "Vietnam-B":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Vietnam_B, supportedStandard));
-                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Vietnam_B);
+                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Vietnam_920, supportedStandard));
+                        RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Vietnam_920);
                         break;
                     case "US FCC A":
                     case "US FCC B":
@@ -1606,10 +1603,10 @@ public class ZebraFxPeripheralService : GenericLlrpPeripheralService, IPeriphera
             result.Result = authenticateOpSpecResult.Result switch
             {
                 ZebraAuthenticateResultTypeEnum.Success => RfidAccessResultType.Success,
-                ZebraAuthenticateResultTypeEnum.InsufficientPower => RfidAccessResultType.InsufficientPower,
-                ZebraAuthenticateResultTypeEnum.NonSpecificTagError => RfidAccessResultType.NonSpecificTagError,
-                ZebraAuthenticateResultTypeEnum.NoResponseFromTag => RfidAccessResultType.NoResponseFromTag,
-                ZebraAuthenticateResultTypeEnum.NonSpecificReaderError => RfidAccessResultType.NonSpecificReaderError,
+                ZebraAuthenticateResultTypeEnum.InsufficientPower => RfidAccessResultType.TagInsufficientPowerError,
+                ZebraAuthenticateResultTypeEnum.NonSpecificTagError => RfidAccessResultType.TagNonSpecificError,
+                ZebraAuthenticateResultTypeEnum.NoResponseFromTag => RfidAccessResultType.ReaderNoResponseFromTagError,
+                ZebraAuthenticateResultTypeEnum.NonSpecificReaderError => RfidAccessResultType.ReaderNonSpecificError,
                 _ => RfidAccessResultType.Unknown
             };
 
@@ -1651,7 +1648,7 @@ public class ZebraFxPeripheralService : GenericLlrpPeripheralService, IPeriphera
                         {
                             MotoAntennaQueryConfig = new MotoAntennaQueryConfigParameter()
                             {
-                                EnableABFlip = target == HarmonyCommon.Models.Settings.Target.Multiple,
+                                EnableABFlip = target == HarmonyCommon.Models.Settings.Target.Ab,
                             },
                             MotoAntennaStopCondition = new MotoAntennaStopConditionParameter()
                             {
@@ -1684,7 +1681,7 @@ public class ZebraFxPeripheralService : GenericLlrpPeripheralService, IPeriphera
             {
                 OpSpecId = opSpecId,
                 AccessPassword = rfidAccessParameters.AccessPassword!.ToUInt(),
-                SendRep = authenticateParameters.SendResponse == RfidAuthenticateSendResponseEnum.AlwaysSend,
+                SendRep = authenticateParameters.SendResponse == RfidAuthenticateSendResponseEnum.Send,
                 IncRepLen = authenticateParameters.IncludeReplyLength,
                 Csi = authenticateParameters.CryptoSuite,
                 Message = authenticateParameters.Message!.ToWordList()
@@ -1712,7 +1709,7 @@ public class ZebraFxPeripheralService : GenericLlrpPeripheralService, IPeriphera
     {
         var observation = base.ProcessTagReportData(tagReportData);
 
-        if (tagReportData.CustomExtensionPointList?.FirstOrDefault(p => p is MotoTagPhaseParameter) is MotoTagPhaseParameter tagPhaseParameter)
+        if (observation != null && tagReportData.CustomExtensionPointList?.FirstOrDefault(p => p is MotoTagPhaseParameter) is MotoTagPhaseParameter tagPhaseParameter)
         {
             observation.Phase = tagPhaseParameter.PhaseAngleInRadians;
         }

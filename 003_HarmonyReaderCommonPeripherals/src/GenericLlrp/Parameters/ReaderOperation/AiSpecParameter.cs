@@ -10,7 +10,6 @@ using Custom;
 
 using DataTypes;
 
-using Commands;
 
 /// <summary>
 /// Used to specify the inventory parameters for antennae within an antenna inventory ROSpec
@@ -62,7 +61,7 @@ public class AiSpecParameter : SpecParameter
         // The count is written as a 16-bit value ahead of the IDs, so more than 65535 antennas
         // would wrap around. For example, 3 antennas give a count of 3 followed by three 16-bit
         // IDs.
-        ret.AppendObject<ushort>((ushort)this.AntennaIds.Count);
+        ret.AppendObject((ushort)this.AntennaIds.Count);
         ret.AppendObject(this.AntennaIds);
         ret.AppendObject(this.AiSpecStopTrigger);
         ret.AppendObject(this.InventoryParameterSpecs);

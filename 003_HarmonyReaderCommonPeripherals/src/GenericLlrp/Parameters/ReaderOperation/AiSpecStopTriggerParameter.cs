@@ -6,7 +6,6 @@ using Enums;
 
 using DataTypes;
 
-using Commands;
 
 /// <summary>
 /// 16.2.6.3 AISpecStopTrigger Parameter

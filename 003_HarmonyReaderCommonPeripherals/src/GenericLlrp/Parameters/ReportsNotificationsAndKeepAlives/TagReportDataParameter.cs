@@ -10,7 +10,6 @@ using Custom;
 
 using DataTypes;
 
-using Commands;
 
 /// <summary>
 /// 16.2.1.1.45 TagReportData Parameter

@@ -1,3 +1,4 @@
+using HarmonyReaderCommon.Peripherals.GenericSoltaLin.Models.Enumerations;
 using HarmonyReaderCommon.Peripherals.GenericSoltaLin.Models;
 
 namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Commands;

@@ -1,3 +1,5 @@
+using HarmonyReaderCommon.Peripherals.GenericSoltaLin.Models.Enumerations;
+
 namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Commands;
 
 /// <summary>

@@ -81,6 +81,15 @@ public class SoltaLinCommandLoadReadSetup : SoltaLinMessage
                     data2.Add(0);
                 }
 
+                // Values go in flag bit order (Q 0x20 before Session 0x40), as the module and the
+                // reply parser read them. InventoryQ has no range check here, unlike Session and
+                // InventoryRounds.
+                if (this.InventoryQ != null)
+                {
+                    this.SetupFlags |= SetupFlagsEnum.InventoryQ;
+                    data2.Add(this.InventoryQ.Value);
+                }
+
                 if (this.Session != null)
                 {
                     if (this.Session.Value > 3)
@@ -90,13 +99,6 @@ public class SoltaLinCommandLoadReadSetup : SoltaLinMessage
 
                     this.SetupFlags |= SetupFlagsEnum.InventorySession;
                     data2.Add(this.Session.Value);
-                }
-
-                // InventoryQ has no range check here, unlike Session and InventoryRounds.
-                if (this.InventoryQ != null)
-                {
-                    this.SetupFlags |= SetupFlagsEnum.InventoryQ;
-                    data2.Add(this.InventoryQ.Value);
                 }
 
                 if (this.InventoryRounds != null)

@@ -1,3 +1,4 @@
+using HarmonyReaderCommon.Peripherals.GenericSoltaLin.Models.Enumerations;
 using HarmonyCommon.Models.Settings;
 
 namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Commands;

@@ -48,20 +48,20 @@ namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Responses
                         _ => throw new System.ArgumentOutOfRangeException()
                     };
                     Log.Warning("Write error {CodeDescription}", issue);
-                    this.Result = RfidAccessResultType.GeneralError;
+                    this.Result = RfidAccessResultType.ReaderNonSpecificError;
                     break;
                 } 
                     
                 case 0x22: // Memory overrun
-                    this.Result = RfidAccessResultType.MemoryOverrun;
+                    this.Result = RfidAccessResultType.TagMemoryOverrunError;
                     break;
                 
                 case 0x24: // Missing RN16
-                    this.Result = RfidAccessResultType.MissingRn;
+                    this.Result = RfidAccessResultType.ReaderNoResponseFromTagError;
                     break;
                 
                 // Status 0x42 carries a tag error code in the first byte; unknown codes fall back
-                // to TagMemoryLocked, as code 0 does.
+                // to TagMemoryLockedError, as code 0 does.
                 case 0x42:
                 {
                     var errorCode = payload[0];
@@ -74,25 +74,25 @@ namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Responses
                     switch (errorCode)
                     {
                         case 0x00:
-                            this.Result = RfidAccessResultType.TagMemoryLocked;
+                            this.Result = RfidAccessResultType.TagMemoryLockedError;
                             break;
                         case 0x01:
-                            this.Result = RfidAccessResultType.TagError00;
+                            this.Result = RfidAccessResultType.TagOtherError;
                             break;
                         case 0x02:
-                            this.Result = RfidAccessResultType.TagError01;
+                            this.Result = RfidAccessResultType.TagOtherError;
                             break;
                         case 0x03:
                             this.Result = RfidAccessResultType.TagOtherError;
                             break;
                         case 0x04:
-                            this.Result = RfidAccessResultType.TagGeneralError;
+                            this.Result = RfidAccessResultType.TagNonSpecificError;
                             break;
                         case 0x05:
                             this.Result = RfidAccessResultType.TagNotSupportedError;
                             break;
                         case 0x06:
-                            this.Result = RfidAccessResultType.TagNoDataIncorrectPasswordError;
+                            this.Result = RfidAccessResultType.ReaderIncorrectPasswordError;
                             break;
                         case 0x07:
                             this.Result = RfidAccessResultType.TagInsufficientPowerError;
@@ -101,13 +101,13 @@ namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Responses
                             this.Result = RfidAccessResultType.TagNonSpecificError;
                             break;
                         case 0x09:
-                            this.Result = RfidAccessResultType.TagNoReply;
+                            this.Result = RfidAccessResultType.ReaderNoResponseFromTagError;
                             break;
                         case 0x0a:
-                            this.Result = RfidAccessResultType.TagIncorrectPasswordError;
+                            this.Result = RfidAccessResultType.ReaderIncorrectPasswordError;
                             break;
                         default:
-                            this.Result = RfidAccessResultType.TagMemoryLocked;
+                            this.Result = RfidAccessResultType.TagMemoryLockedError;
                             break;
                     }
 
@@ -116,14 +116,14 @@ namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Responses
 
                 case 0x41: // Tag lock violation
                 {
-                    this.Result = RfidAccessResultType.TagIncorrectPasswordError;
+                    this.Result = RfidAccessResultType.ReaderIncorrectPasswordError;
                     // A lock violation reply must carry at least one byte, or this read throws.
                     this.WordsWritten = payload[0];
                     break;
                 }
 
                 default:
-                    this.Result = RfidAccessResultType.GeneralError;
+                    this.Result = RfidAccessResultType.ReaderNonSpecificError;
                     break;
             }
         }

@@ -84,4 +84,11 @@ public enum ZebraCustomParameterSubtypeEnum  : uint
     MotoTagPhase = 709,
 
     MotoAntennaQueryConfig = 710,
+
+    /// <summary>
+    /// Seen on the wire but undocumented; the numbers are placeholders that clash with no other
+    /// subtype.
+    /// </summary>
+    MotoCommandCenterCreateConnection = 1000,
+    MotoCommandCenterCloseConnection = 1001,
 }

@@ -1,0 +1,6 @@
+namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Enums;
+
+public enum AiSpecEventEventTypeEnum : byte
+{
+    EndOfAiSpec
+}

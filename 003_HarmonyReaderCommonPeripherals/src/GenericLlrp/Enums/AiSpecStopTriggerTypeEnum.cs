@@ -1,0 +1,9 @@
+namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Enums;
+
+public enum AiSpecStopTriggerTypeEnum : byte
+{
+    Null,
+    Duration,
+    GpiWithATimeoutValue,
+    TagObservation
+}

@@ -1,0 +1,12 @@
+namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Enums;
+
+public enum C1G2KillOpSpecResultEnum : byte
+{
+    Success,
+    ZeroKillPasswordError,
+    InsufficientPower,
+    NonspecificTagError,
+    NoResponseFromTag,
+    NonspecificReaderError,
+    IncorrectPasswordError
+}

@@ -1,0 +1,8 @@
+namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Enums;
+
+public enum CurrentStateEnum : byte
+{
+    Disabled,
+    Inactive,
+    Active
+}

@@ -1,0 +1,7 @@
+namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Enums;
+
+public enum IdTypeEnum : byte
+{
+    MacAddress,
+    Epc
+}

@@ -1,0 +1,12 @@
+namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Enums;
+
+public enum MemoryBankEnum : byte
+{
+    /// <summary>
+    /// Two bits on the wire.
+    /// </summary>
+    Reserved,
+    Epc,
+    Tid,
+    User
+}

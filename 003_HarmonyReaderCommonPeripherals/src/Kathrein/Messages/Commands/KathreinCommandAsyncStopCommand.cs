@@ -1,0 +1,9 @@
+namespace HarmonyReaderCommon.Peripherals.Kathrein.Messages.Commands;
+
+/// <summary>
+/// Stops the continuous inventory.
+/// </summary>
+public class KathreinCommandAsyncStopCommand : KathreinMessage
+{
+    protected override CommandEnum Command => CommandEnum.CommandAsyncStopCommand;
+}
