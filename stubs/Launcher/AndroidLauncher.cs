@@ -1,0 +1,152 @@
+// Stand-in for the Android host's part in starting and driving the app (what the OS does on launch and what the
+// user, the devices and the cloud deliver afterwards). Lines it understands:
+//   key <code> down|up      a hardware key (to MainActivity.DispatchKeyEvent, on the main thread)
+//   js <json>               the page calls jsBridge.invokeCodeInCs(json) (on a WebView thread)
+//   tap <text>              the user taps the visible button with that text
+//   screen                  prints the visible texts and the web view's URL
+//   settings <json>         the backend pushes settings;  trigger <json>: the backend sends a trigger
+//   wait <ms>               pauses;  quit: stops the app (also Ctrl+C / end of input)
+// It prints what the app sends back: "page <script>" (messages to the page), "broadcast <intent>", and the backend
+// stand-in's "action/metrics/observations <json>" lines. Logs go to stderr.
+using Android;
+using Android.Runtime;
+using Android.Views;
+using Backend;
+using HarmonyApp.Platforms.Android;
+using HarmonyReaderCommon.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+
+namespace Launcher;
+
+public class AndroidLauncher
+{
+    public const string PackageName = "com.obrovan.harmony";
+    private readonly TextWriter output;
+
+    private AndroidLauncher(TextWriter output)
+    {
+        this.output = output;
+    }
+
+    public MainApplication Application { get; private set; } = null!;
+    public MainActivity Activity { get; private set; } = null!;
+    public IServiceProvider Services => Application.Services;
+
+    /// <summary>
+    /// Boots the host and launches the app as Android does: the application's OnCreate, then the main activity's,
+    /// both on the main thread. beforeActivity runs in between (tests use it to point the app at a loopback page).
+    /// </summary>
+    public static AndroidLauncher Start(TextWriter output, Action<IServiceProvider>? beforeActivity = null,
+        string? dataDirectory = null)
+    {
+        var launcher = new AndroidLauncher(output);
+        AndroidHost.Start(PackageName, dataDirectory);
+        AndroidHost.ScriptEvaluated += (_, script) => launcher.Print($"page {script}");
+        AndroidHost.BroadcastSent += intent => launcher.Print($"broadcast {intent}");
+        AndroidHost.Invoke(() =>
+        {
+            launcher.Application = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+            launcher.Application.OnCreate();
+        });
+        beforeActivity?.Invoke(launcher.Services);
+        AndroidHost.Invoke(() =>
+        {
+            launcher.Activity = new MainActivity();
+            launcher.Activity.PerformCreate(null);
+        });
+        return launcher;
+    }
+
+    /// <summary>Handles one input line; returns false on quit.</summary>
+    public bool Process(string line)
+    {
+        var parts = line.Trim().Split(' ', 2);
+        var argument = parts.Length > 1 ? parts[1] : string.Empty;
+        switch (parts[0])
+        {
+            case "":
+                break;
+            case "quit":
+                return false;
+            case "key":
+                var key = argument.Split(' ');
+                var action = key[1] == "down" ? KeyEventActions.Down : KeyEventActions.Up;
+                AndroidHost.Invoke(() => Activity.DispatchKeyEvent(new KeyEvent(action, (Keycode)int.Parse(key[0]))));
+                break;
+            case "js":
+                Task.Run(() => AndroidHost.WebViews.Last().CallFromPage("jsBridge", "invokeCodeInCs", argument)).Wait();
+                break;
+            case "tap":
+                AndroidHost.Invoke(() =>
+                {
+                    var button = Visible().OfType<Button>().First(b => b.Text == argument);
+                    ((IButtonController)button).SendClicked();
+                });
+                break;
+            case "screen":
+                foreach (var text in AndroidHost.Invoke(Screen))
+                {
+                    Print($"screen {text}");
+                }
+
+                break;
+            case "wait":
+                Thread.Sleep(int.Parse(argument));
+                break;
+            default:
+                if (!Services.GetRequiredService<StandInBackend>().ProcessCommand(line.Trim()))
+                {
+                    Print($"unknown command: {line}");
+                }
+
+                break;
+        }
+
+        return true;
+    }
+
+    public void Stop() => Services.GetRequiredService<ICancellationInterface>().Cancel();
+
+    private List<string> Screen()
+    {
+        var texts = Visible().Select(element => element switch
+        {
+            Label label => $"label {label.Text}",
+            Button button => $"button {button.Text}",
+            ActivityIndicator => "busy",
+            _ => null
+        }).Where(text => text != null).ToList();
+        texts.AddRange(AndroidHost.WebViews.Select(view => $"webview {view.Url}"));
+        return texts!;
+    }
+
+    private IEnumerable<IVisualTreeElement> Visible()
+    {
+        var window = (IVisualTreeElement)Activity.Window!;
+        return Walk(window);
+
+        static IEnumerable<IVisualTreeElement> Walk(IVisualTreeElement element)
+        {
+            if (element is VisualElement { IsVisible: false })
+            {
+                yield break;
+            }
+
+            yield return element;
+            foreach (var child in element.GetVisualChildren().SelectMany(Walk))
+            {
+                yield return child;
+            }
+        }
+    }
+
+    private void Print(string line)
+    {
+        lock (output)
+        {
+            output.WriteLine(line);
+        }
+    }
+}
