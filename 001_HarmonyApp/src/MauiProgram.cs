@@ -2,6 +2,7 @@ using System.Reflection;
 using Backend;
 using HarmonyApp.Models;
 using HarmonyApp.Peripherals;
+using HarmonyApp.Platforms.Android.ConnectionManagers;
 using HarmonyApp.Platforms.Android.Views;
 using HarmonyApp.Views;
 using HarmonyReaderCommon;
@@ -60,6 +61,7 @@ public static class MauiProgram
         builder.Services.AddSingleton<IObservationFilterInterface, ObservationFilterService>();
         builder.Services.AddSingleton<IGpiProcessorInterface, GpiProcessorService>();
         builder.Services.AddSingleton<IConnectionManager, SettingsConnectionManager>();
+        builder.Services.AddSingleton<IConnectionManager, AndroidZebraDataWedgeConnectionManager>();
         builder.Services.AddSingleton<ScanningPeripheralManager>();
 
         builder.Services.AddTransient<HarmonyWebView>();

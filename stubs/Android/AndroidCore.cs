@@ -1,5 +1,6 @@
 // Stand-in for the core Android API of Mono.Android that the app calls (Android.App, Android.Content, Android.OS,
-// Android.Runtime, Android.Views and the constants of Android.Bluetooth / Android.Hardware.Usb). The system side lives in AndroidHost.
+// Android.Runtime, Android.Views and the constants of Android.Hardware.Usb). The system side lives in AndroidHost; Bluetooth
+// is in Bluetooth.cs.
 namespace Android.Runtime
 {
     public enum JniHandleOwnership
@@ -19,17 +20,112 @@ namespace Android.Runtime
 
         public string Name { get; }
     }
+
+    /// <summary>A managed object with a Java peer.</summary>
+    public interface IJavaObject : IDisposable
+    {
+    }
+
+    public static class Extensions
+    {
+        /// <summary>Here every peer is its managed object, so the cast is a plain one.</summary>
+        public static TResult? JavaCast<TResult>(this IJavaObject? instance) where TResult : class, IJavaObject =>
+            (TResult?)instance;
+    }
 }
 
 namespace Android.OS
 {
-    public class Bundle : Java.Lang.Object
+    /// <summary>What the device reports about itself; the host (or a test) says which device this is.</summary>
+    public static class Build
     {
+        public static string? Brand { get; set; } = "Android";
+        public static string? Model { get; set; } = "Generic";
+
+        public static class VERSION
+        {
+            /// <summary>The Android version the device runs (Android 14 unless the host says otherwise).</summary>
+            public static BuildVersionCodes SdkInt { get; set; } = (BuildVersionCodes)34;
+        }
+    }
+
+    public enum BuildVersionCodes
+    {
+        S = 31,
+        Tiramisu = 33
+    }
+
+    public interface IParcelable : Android.Runtime.IJavaObject
+    {
+    }
+
+    public interface IBinder : Android.Runtime.IJavaObject
+    {
+    }
+
+    public interface IInterface : Android.Runtime.IJavaObject
+    {
+    }
+
+    public class Binder : Java.Lang.Object, IBinder
+    {
+    }
+
+    /// <summary>A key-value map as Android's: strings, bundles, string lists and arrays, parcelables.</summary>
+    public class Bundle : Java.Lang.Object, IParcelable
+    {
+        private readonly Dictionary<string, object?> values = new();
+
+        public void PutString(string? key, string? value) => values[key!] = value;
+        public void PutBundle(string? key, Bundle? value) => values[key!] = value;
+        public void PutStringArrayList(string? key, IList<string>? value) => values[key!] = value?.ToList();
+        public void PutStringArray(string? key, string[]? value) => values[key!] = value;
+        public void PutParcelableArray(string? key, IParcelable[]? value) => values[key!] = value;
+        public void PutParcelableArrayList(string? key, IList<IParcelable>? value) => values[key!] = value?.ToList();
+        internal void Put(string key, object? value) => values[key] = value;
+        internal object? Value(string key) => values.GetValueOrDefault(key);
+
+        public string? GetString(string? key) => values.GetValueOrDefault(key!) as string;
+        public Bundle? GetBundle(string? key) => values.GetValueOrDefault(key!) as Bundle;
+        public bool GetBoolean(string? key) => values.GetValueOrDefault(key!) is true;
+        public bool ContainsKey(string? key) => values.ContainsKey(key!);
+        public ICollection<string> KeySet() => values.Keys.ToList();
+
+        /// <summary>As Android boxes them: a string as java.lang.String, a list as java.util.ArrayList.</summary>
+        public Java.Lang.Object? Get(string? key) => values.GetValueOrDefault(key!) switch
+        {
+            string text => new Java.Lang.String(text),
+            List<string> list => new Java.Util.ArrayList(list.Select(t => (Java.Lang.Object)new Java.Lang.String(t))),
+            List<IParcelable> list => new Java.Util.ArrayList(list.Cast<Java.Lang.Object>()),
+            Java.Lang.Object value => value,
+            _ => null
+        };
+
+        public override string ToString() =>
+            $"Bundle[{{{string.Join(", ", values.Select(v => $"{v.Key}={Show(v.Value)}"))}}}]";
+
+        private static string? Show(object? value) => value switch
+        {
+            IEnumerable<string> list => $"[{string.Join(", ", list)}]",
+            IEnumerable<IParcelable> list => $"[{string.Join(", ", list)}]",
+            _ => value?.ToString()
+        };
     }
 }
 
 namespace Android.Content.PM
 {
+    public enum Permission
+    {
+        Denied = -1,
+        Granted = 0
+    }
+
+    public class ApplicationInfo : Java.Lang.Object
+    {
+        public string? PackageName { get; set; }
+    }
+
     [Flags]
     public enum ConfigChanges
     {
@@ -77,7 +173,7 @@ namespace Android.Content
     public class Intent : Java.Lang.Object
     {
         public const string CategoryDefault = "android.intent.category.DEFAULT";
-        private readonly Dictionary<string, object?> extras = new();
+        private readonly Android.OS.Bundle extras = new();
 
         public Intent()
         {
@@ -90,6 +186,9 @@ namespace Android.Content
 
         public string? Action { get; set; }
 
+        /// <summary>Null while the intent has no extras, as on Android.</summary>
+        public Android.OS.Bundle? Extras => extras.KeySet().Count == 0 ? null : extras;
+
         public Intent SetAction(string? action)
         {
             Action = action;
@@ -99,17 +198,20 @@ namespace Android.Content
         public Intent PutExtra(string name, int value) => Put(name, value);
         public Intent PutExtra(string name, bool value) => Put(name, value);
         public Intent PutExtra(string name, string? value) => Put(name, value);
+        public Intent PutExtra(string name, Android.OS.Bundle? value) => Put(name, value);
 
-        public int GetIntExtra(string name, int defaultValue) => extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
-        public bool GetBooleanExtra(string name, bool defaultValue) => extras.TryGetValue(name, out var v) && v is bool b ? b : defaultValue;
-        public string? GetStringExtra(string name) => extras.TryGetValue(name, out var v) ? v as string : null;
+        public bool HasExtra(string name) => extras.ContainsKey(name);
+        public int GetIntExtra(string name, int defaultValue) => extras.Value(name) is int i ? i : defaultValue;
+        public bool GetBooleanExtra(string name, bool defaultValue) => extras.Value(name) is bool b ? b : defaultValue;
+        public string? GetStringExtra(string name) => extras.GetString(name);
+        public Android.OS.Bundle? GetBundleExtra(string name) => extras.GetBundle(name);
 
         public override string ToString() =>
-            $"Intent {{ act={Action}{string.Concat(extras.Select(e => $" {e.Key}={e.Value}"))} }}";
+            $"Intent {{ act={Action}{string.Concat(extras.KeySet().Select(k => $" {k}={extras.Value(k)}"))} }}";
 
         private Intent Put(string name, object? value)
         {
-            extras[name] = value;
+            extras.Put(name, value);
             return this;
         }
     }
@@ -117,6 +219,7 @@ namespace Android.Content
     public class IntentFilter : Java.Lang.Object
     {
         public List<string> Actions { get; } = new();
+        public List<string> Categories { get; } = new();
 
         public IntentFilter()
         {
@@ -128,6 +231,7 @@ namespace Android.Content
         }
 
         public void AddAction(string action) => Actions.Add(action);
+        public void AddCategory(string category) => Categories.Add(category);
         public bool MatchAction(string? action) => action != null && Actions.Contains(action);
     }
 
@@ -141,6 +245,13 @@ namespace Android.Content
     /// </summary>
     public class Context : Java.Lang.Object
     {
+        public const string BluetoothService = "bluetooth";
+
+        public virtual Android.Content.PM.ApplicationInfo? ApplicationInfo => global::Android.App.Application.Context.ApplicationInfo;
+
+        public virtual Java.Lang.Object? GetSystemService(string name) =>
+            global::Android.App.Application.Context.GetSystemService(name);
+
         public virtual Intent? RegisterReceiver(BroadcastReceiver? receiver, IntentFilter? filter, ReceiverFlags flags) =>
             global::Android.App.Application.Context.RegisterReceiver(receiver, filter, flags);
 
@@ -148,6 +259,9 @@ namespace Android.Content
             global::Android.App.Application.Context.UnregisterReceiver(receiver);
 
         public virtual void SendBroadcast(Intent? intent) => global::Android.App.Application.Context.SendBroadcast(intent);
+
+        public virtual Android.Content.PM.Permission CheckSelfPermission(string permission) =>
+            global::Android.App.Application.Context.CheckSelfPermission(permission);
     }
 }
 
@@ -246,14 +360,6 @@ namespace Android.Views
 
         public KeyEventActions Action { get; }
         public Keycode KeyCode { get; }
-    }
-}
-
-namespace Android.Bluetooth
-{
-    public class BluetoothDevice : Java.Lang.Object
-    {
-        public const string ActionFound = "android.bluetooth.device.action.FOUND";
     }
 }
 

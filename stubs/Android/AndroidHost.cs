@@ -1,5 +1,5 @@
 // Stand-in for the Android system the app runs on: the application context (runtime-registered broadcast receivers,
-// broadcast delivery), the main thread (looper, its SynchronizationContext and MAUI dispatcher) and, for MAUI-Android,
+// broadcast delivery, system services, the installed DataWedge), the main thread (looper, its SynchronizationContext and MAUI dispatcher) and, for MAUI-Android,
 // rendering of the views whose platform view is a stand-in Android view. The launcher (stubs/Launcher) starts it.
 using System.Collections.Concurrent;
 using Android.Content;
@@ -15,11 +15,23 @@ public class AndroidHost : Context
     private static readonly BlockingCollection<Action> MainQueue = new();
     private static Thread? mainThread;
     private readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> receivers = new();
+    private readonly global::Android.Bluetooth.BluetoothManager bluetoothManager = new();
 
     private AndroidHost(string packageName)
     {
         PackageName = packageName;
     }
+
+    public override global::Android.Content.PM.ApplicationInfo? ApplicationInfo => new() { PackageName = PackageName };
+
+    /// <summary>The Zebra DataWedge service; the app finds it on Zebra devices (Build.Brand).</summary>
+    public DataWedgeApp DataWedge { get; private set; } = null!;
+
+    public override Java.Lang.Object? GetSystemService(string name) => name switch
+    {
+        BluetoothService => bluetoothManager,
+        _ => null
+    };
 
     public static AndroidHost? Current { get; private set; }
     public string PackageName { get; }
@@ -48,6 +60,7 @@ public class AndroidHost : Context
             Environment.SetEnvironmentVariable("HOME", dataDirectory);
             Current = new AndroidHost(packageName);
             global::Android.App.Application.Context = Current;
+            Current.DataWedge = new DataWedgeApp(Current);
             mainThread = new Thread(Loop) { IsBackground = true, Name = "main" };
             mainThread.Start();
             DispatcherProvider.SetCurrent(new MainDispatcherProvider());

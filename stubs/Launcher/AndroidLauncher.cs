@@ -5,6 +5,8 @@
 //   tap <text>              the user taps the visible button with that text
 //   screen                  prints the visible texts and the web view's URL
 //   settings <json>         the backend pushes settings;  trigger <json>: the backend sends a trigger
+//   scan <code> [<type>]    the scan trigger is pressed on a label (DataWedge label type, e.g. EAN13; CODE128 if left out)
+//   label [<code> [<type>]] puts a label in front of the scanner for soft scans (none: takes it away)
 //   wait <ms>               pauses;  quit: stops the app (also Ctrl+C / end of input)
 // It prints what the app sends back: "page <script>" (messages to the page), "broadcast <intent>", and the backend
 // stand-in's "action/metrics/observations <json>" lines. Logs go to stderr.
@@ -91,6 +93,15 @@ public class AndroidLauncher
                     Print($"screen {text}");
                 }
 
+                break;
+            case "scan":
+                var scanned = argument.Split(' ');
+                AndroidHost.Current!.DataWedge.Scan(scanned[0], scanned.ElementAtOrDefault(1) ?? "CODE128");
+                break;
+            case "label":
+                var label = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                AndroidHost.Current!.DataWedge.LabelInView =
+                    label.Length == 0 ? null : (label[0], label.ElementAtOrDefault(1) ?? "CODE128");
                 break;
             case "wait":
                 Thread.Sleep(int.Parse(argument));

@@ -3,13 +3,17 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using Android;
+using Auth0.OidcClient;
+using Devices;
 using HarmonyApp;
 using HarmonyApp.Models;
 using HarmonyApp.Peripherals;
 using HarmonyApp.Views;
+using HarmonyCommon.Models.ReadPoints.Actions;
 using HarmonyCommon.Models.ReadPoints.Triggers;
 using HarmonyCommon.Models.Settings;
 using HarmonyReaderCommon;
+using HarmonyReaderCommon.Enums;
 using HarmonyReaderCommon.Interfaces;
 using Launcher;
 using Microsoft.Extensions.DependencyInjection;
@@ -18,8 +22,8 @@ using Microsoft.Maui.Controls;
 namespace Harmony.Tests.App;
 
 /// <summary>
-/// The app started once, as the launcher starts it, with its web page served on 127.0.0.1: "/" loads, "/flaky"
-/// answers 404 until Healthy is set.
+/// The app started once, as the launcher starts it, with its web page served on 127.0.0.1: "/" (after login) and
+/// "/logged-out" load, "/flaky" answers 404 until Healthy is set.
 /// </summary>
 public sealed class AppFixture : IDisposable
 {
@@ -38,7 +42,11 @@ public sealed class AppFixture : IDisposable
         pageServer.Start();
         _ = Serve();
         Launcher = AndroidLauncher.Start(new LineWriter(Output),
-            services => services.GetRequiredService<Auth0Options>().PostLoginWebViewSource = BaseUrl,
+            services =>
+            {
+                var auth0 = services.GetRequiredService<Auth0Options>();
+                (auth0.PostLoginWebViewSource, auth0.PostLogoutWebViewSource) = (BaseUrl, BaseUrl + "logged-out");
+            },
             Directory.CreateTempSubdirectory("app-tests").FullName);
         Page = Launcher.Services.GetRequiredService<MainPage>();
     }
@@ -84,8 +92,61 @@ public sealed class AppFixture : IDisposable
 
 /// <summary>In "Network" because the app sets HardwareInformation.App, which is process-wide.</summary>
 [Collection("Network")]
-public class AppStartTests(AppFixture app) : IClassFixture<AppFixture>
+public partial class AppStartTests(AppFixture app) : IClassFixture<AppFixture>, IAsyncLifetime
 {
+    private const int KeyencePort = 19014;
+    private KeyenceBlDevice? keyence;
+
+    private ScanningPeripheralManager Manager => app.Launcher.Services.GetRequiredService<ScanningPeripheralManager>();
+
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    /// <summary>The sign-in page signs in again, and a test that listed the Keyence reader takes it out of the settings.</summary>
+    public async Task DisposeAsync()
+    {
+        Auth0Client.SignInPage = _ => null;
+        if (keyence == null) return;
+        app.Launcher.Process("""settings {"Peripherals":[]}""");
+        AppFixture.Eventually(() => Manager.PeripheralGroups!.Count == 0);
+        await keyence.DisposeAsync();
+    }
+
+    /// <summary>The backend sends settings listing the Keyence stand-in; returns once the app is connected to it.</summary>
+    private void ListKeyence()
+    {
+        keyence = new KeyenceBlDevice(KeyencePort);
+        app.Launcher.Process($$"""settings {"Peripherals":[{"PeripheralType":"KeyenceBl","IpAddress":"127.0.0.1","Port":{{KeyencePort}}}]}""");
+        AppFixture.Eventually(() => Manager.PeripheralGroups!.SelectMany(g => g.Peripherals)
+            .Any(p => p.PeripheralInstance?.ConnectionState == ConnectionStateEnum.Connected));
+    }
+
+    [Fact]
+    public void NetworkReaderInTheSettings_IsConnected_AndABarcodeReadTriggerReturnsItsBarcode()
+    {
+        var actions = new BlockingCollection<ReadPointAction>();
+        app.Launcher.Services.GetRequiredService<IActionProcessorInterface>().OnAction += actions.Add;
+        ListKeyence();
+
+        app.Launcher.Process("""trigger {"Type":"BarcodeRead"}""");
+
+        Assert.True(actions.TryTake(out var action, 5000));
+        Assert.Equal((ReadPointActionType.BarcodeRead, "4901234567894"), (action.Type, action.Barcode.Value));
+    }
+
+    [Fact]
+    public void ChangePeripheralGroupActiveFromThePage_StopsTheGroup_AndAgainStartsIt()
+    {
+        ListKeyence();
+        var group = Manager.PeripheralGroups!.Single();
+        var toggle = $$"""js {"type":3,"data":{{group.Id}}}""";
+
+        app.Launcher.Process(toggle);
+        AppFixture.Eventually(() => group.Active == false && keyence!.ConnectionCount == 0);
+
+        app.Launcher.Process(toggle);
+        AppFixture.Eventually(() => group.Active == true && keyence!.ConnectionCount == 1);
+    }
+
     [Fact]
     public void Start_LoadsThePageWithTheBridgeScriptAndHidesTheLoadingView()
     {

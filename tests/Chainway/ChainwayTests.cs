@@ -1,7 +1,7 @@
 using System.Collections.Concurrent;
 using System.Threading.Channels;
 using Devices.Chainway;
-using Harmony.Tests.Kathrein;
+using Harmony.Tests.Shared;
 using HarmonyCommon.Models.ElectronicProductCode;
 using HarmonyCommon.Models.ReadPoints.Actions;
 using HarmonyCommon.Models.ReadPoints.Triggers;
@@ -16,30 +16,30 @@ namespace Harmony.Tests.Chainway;
 
 /// <summary>
 /// ChainwayPeripheralService from settings through SettingsConnectionManager and PeripheralManager
-/// against the Chainway stand-in on 127.0.0.1, and the frame rules.
+/// against the Chainway stand-in on 127.0.0.1, and the frame rules. In "Network" because
+/// HardwareInformation is shared.
 /// </summary>
+[Collection("Network")]
 public sealed class ChainwayTests : IAsyncLifetime
 {
     private readonly ChainwayDevice device = new();
-    private NetworkReaderHost? host;
+    private PeripheralRig? rig;
 
     public Task InitializeAsync() => Task.CompletedTask;
 
     public async Task DisposeAsync()
     {
-        if (host != null) await host.DisposeAsync();
+        if (rig != null) await rig.DisposeAsync();
         await device.DisposeAsync();
     }
 
-    private async Task<NetworkReaderHost> Start()
+    private async Task<PeripheralRig> Start()
     {
-        host = new NetworkReaderHost(new SettingsRoot
-        {
-            Peripherals = [new SettingsPeripheral { PeripheralType = PeripheralType.Chainway, IpAddress = "127.0.0.1", Port = device.Port }],
-            Rfid = new SettingsRfid { Mode = Mode.Triggered, OutputPower = 33, Session = Session.Session2, Target = Target.B, TagPopulationEstimate = 100 },
-        });
-        await host.Connected();
-        return host;
+        var settings = PeripheralRig.For(PeripheralType.Chainway, "127.0.0.1", device.Port);
+        settings.Rfid = new SettingsRfid { Mode = Mode.Triggered, OutputPower = 33, Session = Session.Session2, Target = Target.B, TagPopulationEstimate = 100 };
+        rig = new PeripheralRig(settings);
+        await rig.WaitConnected(5000);
+        return rig;
     }
 
     [Fact]
@@ -47,7 +47,7 @@ public sealed class ChainwayTests : IAsyncLifetime
     {
         await Start();
 
-        await NetworkReaderHost.WaitFor(() => device.Q != null);
+        await PeripheralRig.WaitFor(() => device.Q != null);
         Assert.Equal(30m, device.PowerInDbm);
         Assert.Equal((2, 1, 7), (device.Session, device.Target, device.Q));
     }
@@ -61,7 +61,7 @@ public sealed class ChainwayTests : IAsyncLifetime
 
         await Start();
 
-        await NetworkReaderHost.WaitFor(() => device.Q != null);
+        await PeripheralRig.WaitFor(() => device.Q != null);
         Assert.Contains(sink.Events, e => e.Level == LogEventLevel.Warning && e.MessageTemplate.Text.Contains("refused the transmit power"));
         Assert.Null(device.PowerInDbm);
     }
@@ -70,14 +70,14 @@ public sealed class ChainwayTests : IAsyncLifetime
     public async Task StartAndStopGiveArriveFromTagAnswers()
     {
         var reader = await Start();
-        await NetworkReaderHost.WaitFor(() => device.Q != null);
+        await PeripheralRig.WaitFor(() => device.Q != null);
 
         reader.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStartReading });
-        await NetworkReaderHost.WaitFor(() => reader.Seen(ReadPointActionType.RfidArrive) != null);
+        await PeripheralRig.WaitFor(() => reader.Seen(ReadPointActionType.RfidArrive) != null);
         Assert.Equal(new Epc(device.Epc), reader.Seen(ReadPointActionType.RfidArrive)!.Rfid.Epcs!.Single());
 
         reader.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStopReading });
-        await NetworkReaderHost.WaitFor(() => reader.Seen(ReadPointActionType.RfidEnabledChange)?.RfidEnabled.Enabled == false);
+        await PeripheralRig.WaitFor(() => reader.Seen(ReadPointActionType.RfidEnabledChange)?.RfidEnabled.Enabled == false);
         Assert.False(device.Reading);
     }
 

@@ -1,4 +1,5 @@
 using Devices.Obrovan;
+using Harmony.Tests.Shared;
 using HarmonyCommon.Models.ElectronicProductCode;
 using HarmonyCommon.Models.ReadPoints.Actions;
 using HarmonyCommon.Models.ReadPoints.Triggers;

@@ -1,4 +1,5 @@
 using Devices.ZebraFs;
+using Harmony.Tests.Shared;
 using HarmonyCommon.Models.ReadPoints.Actions;
 using HarmonyCommon.Models.ReadPoints.Triggers;
 using HarmonyCommon.Models.Settings;

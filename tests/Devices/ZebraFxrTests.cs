@@ -1,5 +1,6 @@
 using System.Net;
 using Devices.ZebraFxr;
+using Harmony.Tests.Shared;
 using HarmonyCommon.Enums;
 using HarmonyCommon.Models.ElectronicProductCode;
 using HarmonyCommon.Models.Readers;

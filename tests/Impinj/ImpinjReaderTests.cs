@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using Devices.Llrp;
-using Harmony.Tests.Devices;
+using Harmony.Tests.Shared;
 using HarmonyCommon.Constants;
 using HarmonyCommon.Enums;
 using HarmonyCommon.Models.ElectronicProductCode;

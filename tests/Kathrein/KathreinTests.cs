@@ -1,5 +1,6 @@
 using System.Threading.Channels;
 using Devices.Kathrein;
+using Harmony.Tests.Shared;
 using HarmonyCommon.Models.ElectronicProductCode;
 using HarmonyCommon.Models.Readers;
 using HarmonyCommon.Models.ReadPoints.Actions;
@@ -22,25 +23,23 @@ namespace Harmony.Tests.Kathrein;
 public sealed class KathreinTests : IAsyncLifetime
 {
     private readonly KathreinDevice device = new();
-    private NetworkReaderHost? host;
+    private PeripheralRig? rig;
 
     public Task InitializeAsync() => Task.CompletedTask;
 
     public async Task DisposeAsync()
     {
-        if (host != null) await host.DisposeAsync();
+        if (rig != null) await rig.DisposeAsync();
         await device.DisposeAsync();
     }
 
-    private async Task<NetworkReaderHost> Start(SettingsRfid rfid)
+    private async Task<PeripheralRig> Start(SettingsRfid rfid)
     {
-        host = new NetworkReaderHost(new SettingsRoot
-        {
-            Peripherals = [new SettingsPeripheral { PeripheralType = PeripheralType.Kathrein, IpAddress = "127.0.0.1", Port = device.Port }],
-            Rfid = rfid,
-        });
-        await host.Connected();
-        return host;
+        var settings = PeripheralRig.For(PeripheralType.Kathrein, "127.0.0.1", device.Port);
+        settings.Rfid = rfid;
+        rig = new PeripheralRig(settings);
+        await rig.WaitConnected(5000);
+        return rig;
     }
 
     private static SettingsRfid Rfid(Session session = Session.Session2, Target target = Target.B) => new()
@@ -62,7 +61,7 @@ public sealed class KathreinTests : IAsyncLifetime
             (HardwareInformation.Brand, HardwareInformation.Model, HardwareInformation.Serial, HardwareInformation.MacAddress));
         var capabilities = ((IPeripheralRfidInterface)reader.Peripheral!).RfidCapabilities;
         Assert.Equal((6.0m, 30.0m), (capabilities.MinimumOutputPowerInDbm, capabilities.MaximumOutputPowerInDbm));
-        await NetworkReaderHost.WaitFor(() => reader.Metrics.RfidMetrics?.AntennaConnectionStatuses != null);
+        await PeripheralRig.WaitFor(() => reader.Metrics.RfidMetrics?.AntennaConnectionStatuses != null);
         Assert.Equal([true, false, true, false], reader.Metrics.RfidMetrics.AntennaConnectionStatuses.Select(a => a.Connected));
     }
 
@@ -73,7 +72,7 @@ public sealed class KathreinTests : IAsyncLifetime
 
         // Antenna 1 has its own power, antenna 3 takes the reader's 33 dBm clamped to the 30 dBm
         // maximum, and the antennas not listed stay off.
-        await NetworkReaderHost.WaitFor(() => device.EnabledAntennas.Count == 2 && device.Target != null);
+        await PeripheralRig.WaitFor(() => device.EnabledAntennas.Count == 2 && device.Target != null);
         Assert.Equal([(1, 20m), (2, 0m), (3, 30m), (4, 0m)], device.PortPower.OrderBy(p => p.Key).Select(p => (p.Key, p.Value)));
         Assert.Equal([1, 3], device.EnabledAntennas.Keys.Order());
         Assert.Equal((0, 2, 1), (device.InitialQ, device.Session, device.Target));
@@ -84,7 +83,7 @@ public sealed class KathreinTests : IAsyncLifetime
     {
         await Start(Rfid(Session.Session0, Target.TagFocus));
 
-        await NetworkReaderHost.WaitFor(() => device.Target != null);
+        await PeripheralRig.WaitFor(() => device.Target != null);
         Assert.Equal((1, 0), (device.Session, device.Target));
     }
 
@@ -92,15 +91,15 @@ public sealed class KathreinTests : IAsyncLifetime
     public async Task StartAndStopGiveArriveFromAsynchronousReports()
     {
         var reader = await Start(Rfid());
-        await NetworkReaderHost.WaitFor(() => device.EnabledAntennas.Count == 2);
+        await PeripheralRig.WaitFor(() => device.EnabledAntennas.Count == 2);
 
         reader.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStartReading });
-        await NetworkReaderHost.WaitFor(() => reader.Seen(ReadPointActionType.RfidArrive) != null);
+        await PeripheralRig.WaitFor(() => reader.Seen(ReadPointActionType.RfidArrive) != null);
         Assert.Equal(new Epc(device.Epc), reader.Seen(ReadPointActionType.RfidArrive)!.Rfid.Epcs!.Single());
         Assert.True(device.Reading);
 
         reader.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStopReading });
-        await NetworkReaderHost.WaitFor(() => reader.Seen(ReadPointActionType.RfidEnabledChange)?.RfidEnabled.Enabled == false);
+        await PeripheralRig.WaitFor(() => reader.Seen(ReadPointActionType.RfidEnabledChange)?.RfidEnabled.Enabled == false);
         Assert.False(device.Reading);
     }
 

@@ -1,28 +1,14 @@
-using System.Collections.Concurrent;
-using Backend;
 using Devices.Llrp;
+using Harmony.Tests.Shared;
 using HarmonyCommon.Models.ElectronicProductCode;
 using HarmonyCommon.Models.Readers;
 using HarmonyCommon.Models.ReadPoints.Actions;
 using HarmonyCommon.Models.ReadPoints.Triggers;
 using HarmonyCommon.Models.Settings;
-using HarmonyReaderCommon;
-using HarmonyReaderCommon.ActionProcessor;
-using HarmonyReaderCommon.ConnectionManagers;
-using HarmonyReaderCommon.Enums;
-using HarmonyReaderCommon.GpiProcessor;
-using HarmonyReaderCommon.Metrics;
-using HarmonyReaderCommon.Models;
-using HarmonyReaderCommon.ObservationFilter;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.DataTypes;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.AirProtocol.C1G2;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderOperation;
 using HarmonyReaderCommon.Peripherals.Jadak;
-using HarmonyReaderCommon.Peripherals.PeripheralManagement;
-using HarmonyReaderCommon.Settings;
-using HarmonyReaderCommon.TriggerProcessor;
-using Microsoft.Extensions.Options;
-using Serilog.Core;
 
 namespace Harmony.Tests.Llrp;
 
@@ -36,36 +22,14 @@ public sealed class JadakReaderTests : IAsyncLifetime
     private const int LlrpPort = 19084;
     private const string ReadId = "65a1b2c3d4e5f60718293a03";
     private const string WriteId = "65a1b2c3d4e5f60718293a04";
-    private readonly CancellationTokenSource run = new();
-    private readonly TriggerProcessorService triggers = new();
-    private readonly ActionProcessorService actions = new();
-    private readonly ConcurrentQueue<ReadPointAction> actionsSeen = new();
-    private readonly SettingsService settings;
-    private readonly StandInBackend backend;
-    private readonly MetricsService metrics;
-    private readonly ObservationFilterService filter;
-    private readonly GpiProcessorService gpi;
     private readonly LlrpReaderStandIn reader = new(LlrpPort);
-    private readonly bool wasApp = HardwareInformation.App;
-    private PeripheralManager? manager;
+    private PeripheralRig? rig;
     private JadakPeripheralService jadak = null!;
-
-    public JadakReaderTests()
-    {
-        HardwareInformation.LocationPath = Directory.CreateTempSubdirectory("llrp-tests").FullName;
-        settings = new SettingsService(Options.Create(new DeviceOptions { LevelSwitch = new LoggingLevelSwitch() }));
-        backend = new StandInBackend(settings, triggers, actions, TextWriter.Null);
-        metrics = new MetricsService(backend, triggers);
-        filter = new ObservationFilterService(backend, actions, triggers, metrics, settings);
-        gpi = new GpiProcessorService(actions, triggers, settings);
-        actions.OnAction += actionsSeen.Enqueue;
-    }
 
     /// <summary>Network readers are only created in the app.</summary>
     public async Task InitializeAsync()
     {
-        HardwareInformation.App = true;
-        settings.Settings = new SettingsRoot
+        rig = new PeripheralRig(new SettingsRoot
         {
             Peripherals = [new SettingsPeripheral { PeripheralType = PeripheralType.Jadak, IpAddress = "127.0.0.1", Port = LlrpPort }],
             Rfid = new SettingsRfid
@@ -74,40 +38,22 @@ public sealed class JadakReaderTests : IAsyncLifetime
                 Antennae = [new SettingsRfidAntenna { AntennaId = 1, Enabled = true, OutputPower = 20m }, new SettingsRfidAntenna { AntennaId = 3, Enabled = true }],
             },
             GpioBehaviour = new SettingsGpioBehaviour { GpiChangeActionEnabled = true },
-        };
-        manager = new PeripheralManager(backend, settings, filter, metrics, actions, triggers,
-            [new SettingsConnectionManager(settings)], gpi);
-        _ = manager.Run(run.Token);
-        _ = backend.Run(run.Token);
-        await WaitFor(() => manager.PeripheralGroups?.SelectMany(g => g.Peripherals)
-            .Any(p => p.PeripheralInstance?.ConnectionState == ConnectionStateEnum.Connected) == true);
-        jadak = (JadakPeripheralService)manager.PeripheralGroups!.SelectMany(g => g.Peripherals).First().PeripheralInstance;
+        }, app: true);
+        await rig.WaitConnected(5000);
+        jadak = (JadakPeripheralService)rig.Peripheral!;
         // The settings are applied after the connection: DELETE, ADD, ENABLE ROSpec.
         await WaitFor(() => reader.Received.Any(m => m.Type == 24));
     }
 
     public async Task DisposeAsync()
     {
-        run.Cancel();
-        if (manager != null) await manager.DisposeAsync();
+        if (rig != null) await rig.DisposeAsync();
         await reader.DisposeAsync();
-        metrics.Dispose();
-        filter.Dispose();
-        gpi.Dispose();
-        HardwareInformation.App = wasApp;
     }
 
-    private static async Task WaitFor(Func<bool> condition, int timeoutMs = 5000)
-    {
-        var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-        while (!condition())
-        {
-            Assert.True(DateTime.UtcNow < until, "condition not reached in time");
-            await Task.Delay(20);
-        }
-    }
+    private static Task WaitFor(Func<bool> condition) => PeripheralRig.WaitFor(condition);
 
-    private List<ReadPointAction> Seen(ReadPointActionType type) => actionsSeen.Where(a => a.Type == type).ToList();
+    private IEnumerable<ReadPointAction> Seen(ReadPointActionType type) => rig.All(type);
 
     private static LlrpListBool Bits(byte[] bytes) =>
         new(bytes.SelectMany(b => Enumerable.Range(0, 8).Select(i => (b & (0x80 >> i)) != 0)));
@@ -138,13 +84,13 @@ public sealed class JadakReaderTests : IAsyncLifetime
     [Fact]
     public async Task StartReadingGivesArriveActionsAndStopEndsIt()
     {
-        backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStartReading, StoredIdAsString = "65a1b2c3d4e5f60718293a01" });
+        rig.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStartReading, StoredIdAsString = "65a1b2c3d4e5f60718293a01" });
 
         await WaitFor(() => Seen(ReadPointActionType.RfidArrive).SelectMany(a => a.Rfid.Epcs).Distinct().Count() == reader.Tags.Count);
         Assert.Equal(reader.Tags.Order(), Seen(ReadPointActionType.RfidArrive).SelectMany(a => a.Rfid.Epcs).Select(e => e.Hexadecimal).Distinct().Order());
         Assert.True(jadak.RfidEnabled);
 
-        backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStopReading, StoredIdAsString = "65a1b2c3d4e5f60718293a02" });
+        rig.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStopReading, StoredIdAsString = "65a1b2c3d4e5f60718293a02" });
 
         await WaitFor(() => Seen(ReadPointActionType.RfidEnabledChange).Any(a => a.RfidEnabled.Enabled == false));
         Assert.False(reader.RoSpecRunning);
@@ -154,14 +100,14 @@ public sealed class JadakReaderTests : IAsyncLifetime
     public async Task AccessReadAndWriteGiveAccessResults()
     {
         var target = new Epc(reader.Tags[0]);
-        backend.PushTrigger(new ReadPointTrigger
+        rig.Backend.PushTrigger(new ReadPointTrigger
         {
             Type = ReadPointTriggerType.RfidAccess, StoredIdAsString = ReadId,
             RfidAccess = new RfidAccessParameters { TargetEpc = target, Read = new RfidReadParameters { MemoryBank = MemoryBank.Tid, WordCount = 2 } },
         });
         await WaitFor(() => Seen(ReadPointActionType.RfidAccessResult).Any(a => a.TriggerId == ReadId));
 
-        backend.PushTrigger(new ReadPointTrigger
+        rig.Backend.PushTrigger(new ReadPointTrigger
         {
             Type = ReadPointTriggerType.RfidAccess, StoredIdAsString = WriteId,
             RfidAccess = new RfidAccessParameters { TargetEpc = target, Write = new RfidWriteParameters { Epc = new Epc("E28011606000020000000099") } },
@@ -181,7 +127,7 @@ public sealed class JadakReaderTests : IAsyncLifetime
     [Fact]
     public async Task GpoGpiAndAntennaEventsTravelBothWays()
     {
-        backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.GpoChange, Gpo = [new GpioState(2, true)] });
+        rig.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.GpoChange, Gpo = [new GpioState(2, true)] });
         await WaitFor(() => reader.GpoStates.TryGetValue(2, out var level) && level);
 
         await reader.SendGpiEvent(3, true);

@@ -1,5 +1,5 @@
 using Devices.SoltaLin;
-using Harmony.Tests.Devices;
+using Harmony.Tests.Shared;
 using HarmonyCommon.Enums;
 using HarmonyCommon.Models.ElectronicProductCode;
 using HarmonyCommon.Models.Readers;

@@ -1,7 +1,7 @@
 using System.Net;
 using Devices.Llrp;
 using Devices.ZebraRm;
-using Harmony.Tests.Devices;
+using Harmony.Tests.Shared;
 using HarmonyCommon.Enums;
 using HarmonyCommon.Models.ReadPoints.Actions;
 using HarmonyCommon.Models.ReadPoints.Triggers;

@@ -1,4 +1,7 @@
 using System.Text.Json;
+using AsyncAwaitBestPractices;
+using Auth0.OidcClient;
+using HarmonyApp.Models;
 using HarmonyApp.Peripherals;
 using HarmonyCommon;
 using HarmonyCommon.Models.ReadPoints.Triggers;
@@ -23,12 +26,24 @@ public class HarmonyWebView : View
 
     private readonly ScanningPeripheralManager peripheralManager;
     private readonly ITriggerProcessorInterface triggerProcessor;
+    private readonly Auth0Options auth0Options;
+    private readonly Auth0Client auth0Client;
     private bool bridgeReady;
 
-    public HarmonyWebView(ScanningPeripheralManager peripheralManager, ITriggerProcessorInterface triggerProcessor)
+    public HarmonyWebView(ScanningPeripheralManager peripheralManager, ITriggerProcessorInterface triggerProcessor,
+        Auth0Options auth0Options)
     {
         this.peripheralManager = peripheralManager;
         this.triggerProcessor = triggerProcessor;
+        this.auth0Options = auth0Options;
+        auth0Client = new Auth0Client(new Auth0ClientOptions
+        {
+            Domain = auth0Options.Domain,
+            ClientId = auth0Options.ClientId,
+            Scope = auth0Options.Scope,
+            RedirectUri = auth0Options.RedirectUri,
+            PostLogoutRedirectUri = auth0Options.PostLogoutRedirectUri
+        });
 
         // The page learns of every change of the peripheral groups once its bridge is up.
         peripheralManager.PeripheralGroupsChanged += () =>
@@ -89,6 +104,12 @@ public class HarmonyWebView : View
                 var primary = Color.FromArgb(message.Data.Value<string>("primary"));
                 Dispatcher.Dispatch(() => Application.Current!.Resources["Primary"] = primary);
                 break;
+            case JavaScriptMessageType.TriggerAuth0Login:
+                Login().SafeFireAndForget(ex => Log.Error(ex, "Exception in the login"));
+                break;
+            case JavaScriptMessageType.TriggerAuth0Logout:
+                Logout().SafeFireAndForget(ex => Log.Error(ex, "Exception in the logout"));
+                break;
             case JavaScriptMessageType.BridgeReady:
                 bridgeReady = true;
                 SendReaderStatus();
@@ -97,6 +118,27 @@ public class HarmonyWebView : View
                 Log.Warning("Message {Type} from the page is not handled", message.Type);
                 break;
         }
+    }
+
+    /// <summary>
+    /// A failed or cancelled login is only logged; the page stays.
+    /// </summary>
+    private async Task Login()
+    {
+        var result = await auth0Client.LoginAsync(new { audience = auth0Options.Audience });
+        if (result.IsError)
+        {
+            Log.Warning("Login failed: {Error}", result.Error);
+            return;
+        }
+
+        Dispatcher.Dispatch(() => Source = auth0Options.PostLoginWebViewSource);
+    }
+
+    private async Task Logout()
+    {
+        await auth0Client.LogoutAsync();
+        Dispatcher.Dispatch(() => Source = auth0Options.PostLogoutWebViewSource);
     }
 
     private void SendReaderStatus()

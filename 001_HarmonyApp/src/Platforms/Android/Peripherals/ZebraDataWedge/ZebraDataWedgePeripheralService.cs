@@ -1,6 +1,5 @@
 using HarmonyApp.Platforms.Android.Transport;
 using HarmonyCommon.Constants;
-using HarmonyCommon.Interfaces.Platforms.Android;
 using HarmonyCommon.Models.ReadPoints.Actions;
 using HarmonyCommon.Models.Settings;
 using HarmonyReaderCommon.Interfaces;
@@ -93,7 +92,7 @@ namespace HarmonyApp.Platforms.Android.Peripherals.ZebraDataWedge
 
             // With no settings or no barcode section, the default type list is used. Because of
             // that, the new list is never null here.
-            var currentSettingsBarcodeTypes = settings?.Barcode?.Types ?? Barcode.DefaultTypes;
+            var currentSettingsBarcodeTypes = settings?.Barcode?.Types ?? HarmonyCommon.Constants.Barcode.DefaultTypes;
 
             Log.Information("Current barcode types {@Current}", currentBarcodeTypes);
             Log.Information("New barcode types {@New}", currentSettingsBarcodeTypes);

@@ -19,51 +19,65 @@ using HarmonyReaderCommon.TriggerProcessor;
 using Microsoft.Extensions.Options;
 using Serilog.Core;
 
-namespace Harmony.Tests.Devices;
+namespace Harmony.Tests.Shared;
 
 /// <summary>
-/// The program's wiring as in tests/Core: settings → SettingsConnectionManager → PeripheralManager
-/// with the processors, filter, metrics and backend stand-in; every action is recorded.
+/// The program's wiring: settings, trigger/action processors, metrics, observation filter, GPI
+/// processor and backend stand-in; Start adds SettingsConnectionManager (or the given one) →
+/// PeripheralManager. Every action and trigger is recorded.
 /// </summary>
 public sealed class PeripheralRig : IAsyncDisposable
 {
     private readonly CancellationTokenSource run = new();
-    private readonly MetricsService metrics;
-    private readonly ObservationFilterService filter;
-    private readonly GpiProcessorService gpi;
+    public readonly TriggerProcessorService TriggerProcessor = new();
+    public readonly ActionProcessorService ActionProcessor = new();
     public readonly SettingsService Settings;
     public readonly StandInBackend Backend;
-    public readonly PeripheralManager Manager;
+    public readonly MetricsService Metrics;
+    public readonly ObservationFilterService Filter;
+    public readonly GpiProcessorService Gpi;
+    public PeripheralManager Manager { get; private set; }
     public readonly ConcurrentQueue<ReadPointAction> Actions = new();
-    private readonly Task managerRun;
+    public readonly ConcurrentQueue<ReadPointTrigger> Triggers = new();
+    private Task managerRun = Task.CompletedTask;
 
     private readonly bool appBefore = HardwareInformation.App;
 
-    /// <param name="app">HardwareInformation.App while running: the app lets the on-reader types (FXR) through.</param>
-    public PeripheralRig(SettingsRoot settingsRoot, bool app = false)
+    /// <summary>The chain without a peripheral manager; Start runs one.</summary>
+    public PeripheralRig()
     {
-        HardwareInformation.LocationPath = Directory.CreateTempSubdirectory("device-tests").FullName;
-        var triggers = new TriggerProcessorService();
-        var actions = new ActionProcessorService();
+        HardwareInformation.LocationPath = Directory.CreateTempSubdirectory("reader-tests").FullName;
         Settings = new SettingsService(Options.Create(new DeviceOptions { LevelSwitch = new LoggingLevelSwitch() }));
-        Backend = new StandInBackend(Settings, triggers, actions, TextWriter.Null);
-        metrics = new MetricsService(Backend, triggers);
-        filter = new ObservationFilterService(Backend, actions, triggers, metrics, Settings);
-        gpi = new GpiProcessorService(actions, triggers, Settings);
-        actions.OnAction += Actions.Enqueue;
-        settingsRoot.ObservationFilter ??= new SettingsObservationFilter { TimeToLeave = 1, ActionProcessingInterval = 0.1 };
+        Backend = new StandInBackend(Settings, TriggerProcessor, ActionProcessor, TextWriter.Null);
+        Metrics = new MetricsService(Backend, TriggerProcessor);
+        Filter = new ObservationFilterService(Backend, ActionProcessor, TriggerProcessor, Metrics, Settings);
+        Gpi = new GpiProcessorService(ActionProcessor, TriggerProcessor, Settings);
+        ActionProcessor.OnAction += Actions.Enqueue;
+        TriggerProcessor.OnTrigger += Triggers.Enqueue;
+    }
+
+    /// <param name="app">HardwareInformation.App while running: the app lets the on-reader types (FXR) through.</param>
+    public PeripheralRig(SettingsRoot settingsRoot, bool app = false) : this() => Start(settingsRoot, app);
+
+    public void Start(SettingsRoot settingsRoot, bool app = false, IConnectionManager? connections = null)
+    {
         Settings.Settings = settingsRoot;
         HardwareInformation.App = app;
-        Manager = new PeripheralManager(Backend, Settings, filter, metrics, actions, triggers,
-            [new SettingsConnectionManager(Settings)], gpi);
+        // The backend connects (and pushes the settings again) first: a settings push while a
+        // peripheral is still connecting is applied to it unconnected.
+        _ = RunBackend();
+        Manager = new PeripheralManager(Backend, Settings, Filter, Metrics, ActionProcessor, TriggerProcessor,
+            [connections ?? new SettingsConnectionManager(Settings)], Gpi);
         managerRun = Manager.Run(run.Token);
-        _ = Backend.Run(run.Token);
     }
+
+    public Task RunBackend() => Backend.Run(run.Token);
 
     public static SettingsRoot For(PeripheralType type, string address, int port, Mode mode = Mode.Triggered) => new()
     {
         Peripherals = [new SettingsPeripheral { PeripheralType = type, IpAddress = address, Port = port }],
         Rfid = new SettingsRfid { Mode = mode },
+        ObservationFilter = new SettingsObservationFilter { TimeToLeave = 1, ActionProcessingInterval = 0.1 },
     };
 
     public IPeripheralInterface? Peripheral =>
@@ -97,10 +111,10 @@ public sealed class PeripheralRig : IAsyncDisposable
     {
         run.Cancel();
         await managerRun.WaitAsync(TimeSpan.FromSeconds(10));
-        await Manager.DisposeAsync();
-        metrics.Dispose();
-        filter.Dispose();
-        gpi.Dispose();
+        if (Manager != null) await Manager.DisposeAsync();
+        Metrics.Dispose();
+        Filter.Dispose();
+        Gpi.Dispose();
         HardwareInformation.App = appBefore;
     }
 }
