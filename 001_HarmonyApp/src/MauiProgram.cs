@@ -2,6 +2,7 @@ using System.Reflection;
 using Backend;
 using HarmonyApp.Models;
 using HarmonyApp.Peripherals;
+using HarmonyApp.Platforms.Android;
 using HarmonyApp.Platforms.Android.ConnectionManagers;
 using HarmonyApp.Platforms.Android.Views;
 using HarmonyApp.Views;
@@ -62,6 +63,14 @@ public static class MauiProgram
         builder.Services.AddSingleton<IGpiProcessorInterface, GpiProcessorService>();
         builder.Services.AddSingleton<IConnectionManager, SettingsConnectionManager>();
         builder.Services.AddSingleton<IConnectionManager, AndroidZebraDataWedgeConnectionManager>();
+        builder.Services.AddSingleton<IConnectionManager, AndroidBluetoothConnectionManager>();
+        builder.Services.AddSingleton<IConnectionManager, AndroidBluetoothLowEnergyConnectionManager>();
+        builder.Services.AddSingleton<IConnectionManager, AndroidUsbConnectionManager>();
+        // Only these devices have the Zebra RFID service; elsewhere its Start would never complete.
+        if (DeviceInformation.ZebraModel is ZebraModel.Tc20 or ZebraModel.Mc33)
+        {
+            builder.Services.AddSingleton<IConnectionManager, AndroidZebraRfidServiceConnectionManager>();
+        }
         builder.Services.AddSingleton<ScanningPeripheralManager>();
 
         builder.Services.AddTransient<HarmonyWebView>();

@@ -170,7 +170,7 @@ namespace Android.Content
         NotExported = 4
     }
 
-    public class Intent : Java.Lang.Object
+    public partial class Intent : Java.Lang.Object
     {
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         private readonly Android.OS.Bundle extras = new();
@@ -243,7 +243,7 @@ namespace Android.Content
     /// <summary>
     /// An application or activity context: every call goes to the system (the host's context, Application.Context).
     /// </summary>
-    public class Context : Java.Lang.Object
+    public partial class Context : Java.Lang.Object
     {
         public const string BluetoothService = "bluetooth";
 
@@ -365,7 +365,7 @@ namespace Android.Views
 
 namespace Android.Hardware.Usb
 {
-    public class UsbManager : Java.Lang.Object
+    public partial class UsbManager : Java.Lang.Object
     {
         public const string ActionUsbDeviceAttached = "android.hardware.usb.action.USB_DEVICE_ATTACHED";
         public const string ActionUsbDeviceDetached = "android.hardware.usb.action.USB_DEVICE_DETACHED";

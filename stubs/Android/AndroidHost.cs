@@ -10,7 +10,7 @@ using Microsoft.Maui.Platform;
 
 namespace Android;
 
-public class AndroidHost : Context
+public partial class AndroidHost : Context
 {
     private static readonly BlockingCollection<Action> MainQueue = new();
     private static Thread? mainThread;
@@ -30,6 +30,7 @@ public class AndroidHost : Context
     public override Java.Lang.Object? GetSystemService(string name) => name switch
     {
         BluetoothService => bluetoothManager,
+        UsbService => UsbManager,
         _ => null
     };
 

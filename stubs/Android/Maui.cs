@@ -1,6 +1,6 @@
 // Stand-in for MAUI's Android part (Microsoft.Maui.MauiApplication / MauiAppCompatActivity of the net10.0-android
 // build), which the plain net10.0 MAUI package lacks: the application builds the MauiApp, the activity creates the
-// app's window and shows it on the host.
+// app's window and shows it on the host; the activity becomes the current one.
 using Android.OS;
 using Android.Runtime;
 using Microsoft.Extensions.DependencyInjection;
@@ -38,6 +38,7 @@ public class MauiAppCompatActivity : global::Android.App.Activity
     protected override void OnCreate(Bundle? savedInstanceState)
     {
         base.OnCreate(savedInstanceState);
+        global::Android.AndroidHost.CurrentActivity = this;
         var mauiContext = new MauiContext(MauiApplication.Current.Services);
         Window = MauiApplication.Current.Application.CreateWindow(new ActivationState(mauiContext));
         global::Android.AndroidHost.ShowWindow(Window, mauiContext);

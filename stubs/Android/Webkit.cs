@@ -217,26 +217,38 @@ namespace Android.Webkit
             exported.Invoke(target, new object[] { argument });
         }
 
+        /// <summary>A new load stops the one in flight: the stopped load reports nothing more.</summary>
         private async Task Load(string url)
         {
+            var load = Interlocked.Increment(ref loads);
+            void Post(Action callback) => AndroidHost.Post(() =>
+            {
+                if (load == loads)
+                {
+                    callback();
+                }
+            });
+
             var request = new Request("GET", new global::Android.Net.Uri(url));
-            AndroidHost.Post(() => client.OnPageStarted(this, url, null));
+            Post(() => client.OnPageStarted(this, url, null));
             try
             {
                 using var response = await Http.GetAsync(url);
                 if (!response.IsSuccessStatusCode)
                 {
                     var errorResponse = new WebResourceResponse { StatusCode = (int)response.StatusCode, ReasonPhrase = response.ReasonPhrase };
-                    AndroidHost.Post(() => client.OnReceivedHttpError(this, request, errorResponse));
+                    Post(() => client.OnReceivedHttpError(this, request, errorResponse));
                 }
             }
             catch (Exception e)
             {
-                AndroidHost.Post(() => client.OnReceivedError(this, request, new WebResourceError { Description = e.Message }));
+                Post(() => client.OnReceivedError(this, request, new WebResourceError { Description = e.Message }));
             }
 
-            AndroidHost.Post(() => client.OnPageFinished(this, url));
+            Post(() => client.OnPageFinished(this, url));
         }
+
+        private int loads;
 
         private sealed record Request(string? Method, global::Android.Net.Uri? Url) : IWebResourceRequest;
     }

@@ -7,13 +7,21 @@
 //   settings <json>         the backend pushes settings;  trigger <json>: the backend sends a trigger
 //   scan <code> [<type>]    the scan trigger is pressed on a label (DataWedge label type, e.g. EAN13; CODE128 if left out)
 //   label [<code> [<type>]] puts a label in front of the scanner for soft scans (none: takes it away)
+//   usb attach|detach       a Zebra RFD40 is plugged into / unplugged from the USB port
+//   pair tsl|ssi|cs108 <address>  a TSL reader or Zebra sled's SSI scanner is paired / a CS108 comes in BLE range
+//   press down|up           the trigger of the handheld paired last;  tag <epc>: a tag comes into its field
 //   wait <ms>               pauses;  quit: stops the app (also Ctrl+C / end of input)
+// On a Zebra TC20 or MC33 the Zebra RFID service is installed, serving the built-in reader (RFD2000 sled, MC3300R).
 // It prints what the app sends back: "page <script>" (messages to the page), "broadcast <intent>", and the backend
 // stand-in's "action/metrics/observations <json>" lines. Logs go to stderr.
 using Android;
+using Android.Devices;
 using Android.Runtime;
 using Android.Views;
+using Android.Hardware.Usb;
 using Backend;
+using Com.Zebra.Rfid.Api3;
+using Devices.ZebraHandheld;
 using HarmonyApp.Platforms.Android;
 using HarmonyReaderCommon.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
@@ -34,7 +42,18 @@ public class AndroidLauncher
 
     public MainApplication Application { get; private set; } = null!;
     public MainActivity Activity { get; private set; } = null!;
+
+    /// <summary>The handheld paired last with "pair".</summary>
+    private object? handheld;
     public IServiceProvider Services => Application.Services;
+
+    /// <summary>The built-in reader the Zebra RFID service serves (null when the device has none), and the service.</summary>
+    public ZebraHandheldDevice? RfidReader { get; private set; }
+    public RfidManagerService? RfidService { get; private set; }
+
+    /// <summary>The Zebra RFD40 plugged in with "usb attach", and its USB device.</summary>
+    public ZebraHandheldDevice UsbReader { get; } = new() { Model = "RFD40", SerialNumber = "21345" };
+    public UsbDevice? UsbDevice { get; private set; }
 
     /// <summary>
     /// Boots the host and launches the app as Android does: the application's OnCreate, then the main activity's,
@@ -44,7 +63,8 @@ public class AndroidLauncher
         string? dataDirectory = null)
     {
         var launcher = new AndroidLauncher(output);
-        AndroidHost.Start(PackageName, dataDirectory);
+        var host = AndroidHost.Start(PackageName, dataDirectory);
+        launcher.InstallRfidService(host);
         AndroidHost.ScriptEvaluated += (_, script) => launcher.Print($"page {script}");
         AndroidHost.BroadcastSent += intent => launcher.Print($"broadcast {intent}");
         AndroidHost.Invoke(() =>
@@ -103,6 +123,35 @@ public class AndroidLauncher
                 AndroidHost.Current!.DataWedge.LabelInView =
                     label.Length == 0 ? null : (label[0], label.ElementAtOrDefault(1) ?? "CODE128");
                 break;
+            case "usb" when argument == "attach":
+                UsbDevice = new UsbDevice(0x05E0, 0x1381, "S/N:" + UsbReader.SerialNumber, "Zebra Technologies", "RFD40",
+                    UsbReader.OpenStream);
+                AndroidHost.Current!.UsbManager.Attach(UsbDevice);
+                break;
+            case "usb" when argument == "detach" && UsbDevice != null:
+                AndroidHost.Current!.UsbManager.Detach(UsbDevice);
+                UsbDevice = null;
+                break;
+            case "pair":
+                var pair = argument.Split(' ');
+                handheld = pair[0] switch
+                {
+                    "tsl" => new TslReader(pair[1]),
+                    "ssi" => new SsiScanner(pair[1]),
+                    _ => new Cs108Reader(pair[1])
+                };
+                (handheld as TslReader)?.Pair();
+                (handheld as SsiScanner)?.Pair();
+                (handheld as Cs108Reader)?.PowerOn();
+                break;
+            case "press":
+                (handheld as TslReader)?.PressTrigger(argument == "down");
+                (handheld as Cs108Reader)?.PressTrigger(argument == "down");
+                break;
+            case "tag":
+                var field = (handheld as TslReader)?.TagsInField ?? (handheld as Cs108Reader)?.TagsInField;
+                lock (field!) field.Add((argument, 0x3000, -55));
+                break;
             case "wait":
                 Thread.Sleep(int.Parse(argument));
                 break;
@@ -116,6 +165,30 @@ public class AndroidLauncher
         }
 
         return true;
+    }
+
+    /// <summary>
+    /// The device image's part: a TC20 has the Zebra RFID service as a bound service for its RFD2000 sled, an MC33 as a
+    /// hidden system service for its MC3300R.
+    /// </summary>
+    private void InstallRfidService(AndroidHost host)
+    {
+        var model = Android.OS.Build.Model ?? string.Empty;
+        if (!model.StartsWith("TC20") && !model.StartsWith("MC33"))
+        {
+            return;
+        }
+
+        RfidReader = new ZebraHandheldDevice { Model = model.StartsWith("TC20") ? "RFD2000" : "MC3300R", SerialNumber = "S19283" };
+        RfidService = new RfidManagerService(RfidReader.Model + RfidReader.SerialNumber, RfidReader.OpenLink);
+        if (model.StartsWith("TC20"))
+        {
+            host.InstallService("com.zebra.rfid.rfidmanager", "com.zebra.rfid.rfidmanager.RFIDService", () => RfidService);
+        }
+        else
+        {
+            host.AddSystemService("com.zebra.rfid.api3.IRFIDDeviceInterface", RfidService);
+        }
     }
 
     public void Stop() => Services.GetRequiredService<ICancellationInterface>().Cancel();

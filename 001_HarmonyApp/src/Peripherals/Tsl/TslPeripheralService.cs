@@ -1,4 +1,3 @@
-using HarmonyApp.Extensions;
 using HarmonyCommon.Constants;
 using HarmonyCommon.Enums;
 using HarmonyCommon.Extensions;
@@ -114,10 +113,10 @@ public class TslPeripheralService(ITransport transport)
         switch (showRegionCommand.Region)
         {
             case "eu":
-                this.RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.FccEtsi302208);
+                this.RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Etsi302208_865);
                 break;
             case "us":
-                this.RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Fcc);
+                this.RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.FccSection15_247_B);
                 break;
             default:
                 Log.Warning("Unsupported region {Region}", showRegionCommand.Region);
@@ -303,10 +302,10 @@ public class TslPeripheralService(ITransport transport)
                 // Session values without a mapping leave the command's current session unchanged.
                 inventoryCommand.QuerySession = settingsRfid.Session switch
                 {
-                    Session.S0 => QuerySession.S0,
-                    Session.S1 => QuerySession.S1,
-                    Session.S2 => QuerySession.S2,
-                    Session.S3 => QuerySession.S3,
+                    Session.Session0 => QuerySession.S0,
+                    Session.Session1 => QuerySession.S1,
+                    Session.Session2 => QuerySession.S2,
+                    Session.Session3 => QuerySession.S3,
                     _ => inventoryCommand.QuerySession
                 };
             }
@@ -365,7 +364,7 @@ public class TslPeripheralService(ITransport transport)
         });
 
         var rfid = this.Settings?.Rfid;
-        // Target A is the default. With Target.AB the loop flips before each round, so the first
+        // Target A is the default. With Target.Ab the loop flips before each round, so the first
         // round queries B, then A, then B, and so on.
         var target = Target.A;
 
@@ -378,8 +377,8 @@ public class TslPeripheralService(ITransport transport)
         // one inventory.
         do
         {
-            // if we have selected target, and target is Target.AB we switch target A and B, looking for new tags
-            if (rfid?.Target != null && rfid.Target == Target.AB)
+            // if we have selected target, and target is Target.Ab we switch target A and B, looking for new tags
+            if (rfid?.Target != null && rfid.Target == Target.Ab)
             {
                 target = target == Target.A ? Target.B : Target.A;
             }

@@ -707,7 +707,7 @@ public class ZebraCommandSetQueryParams : ZebraCommand
                 case HarmonyCommon.Models.Settings.Sl.All:
                     sb.Append(" 0");
                     break;
-                case HarmonyCommon.Models.Settings.Sl.NotAsserted:
+                case HarmonyCommon.Models.Settings.Sl.Deasserted:
                     sb.Append(" 2");
                     break;
                 case HarmonyCommon.Models.Settings.Sl.Asserted:
@@ -724,16 +724,16 @@ public class ZebraCommandSetQueryParams : ZebraCommand
 
             switch (Session)
             {
-                case HarmonyCommon.Models.Settings.Session.S0:
+                case HarmonyCommon.Models.Settings.Session.Session0:
                     sb.Append(" 0");
                     break;
-                case HarmonyCommon.Models.Settings.Session.S1:
+                case HarmonyCommon.Models.Settings.Session.Session1:
                     sb.Append(" 1");
                     break;
-                case HarmonyCommon.Models.Settings.Session.S2:
+                case HarmonyCommon.Models.Settings.Session.Session2:
                     sb.Append(" 2");
                     break;
-                case HarmonyCommon.Models.Settings.Session.S3:
+                case HarmonyCommon.Models.Settings.Session.Session3:
                     sb.Append(" 3");
                     break;
                 default:
@@ -753,7 +753,7 @@ public class ZebraCommandSetQueryParams : ZebraCommand
                 case HarmonyCommon.Models.Settings.Target.B:
                     sb.Append(" 1");
                     break;
-                case HarmonyCommon.Models.Settings.Target.Toggle:
+                case HarmonyCommon.Models.Settings.Target.Ab:
                     sb.Append(" 2");
                     break;
                 // Unlike select and session, an unknown target does not throw; it logs a warning

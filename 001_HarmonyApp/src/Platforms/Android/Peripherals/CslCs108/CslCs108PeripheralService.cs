@@ -4,7 +4,6 @@ using CSLibrary.Barcode.Structures;
 using CSLibrary.Events;
 using CSLibrary.Notification;
 using HarmonyApp.Platforms.Android.Transport;
-using HarmonyCommon.Interfaces.Platforms.Android;
 using HarmonyCommon.Models.ElectronicProductCode;
 using HarmonyCommon.Models.ReadPoints;
 using HarmonyCommon.Models.ReadPoints.Actions;
@@ -593,7 +592,7 @@ namespace HarmonyApp.Platforms.Android.Peripherals.CslCs108
                 var session = CSLibrary.Constants.Session.S1;
                 var sessionTarget = CSLibrary.Constants.SessionTarget.A;
                 // A toggle of 1 makes Dynamic Q alternate between targets A and B, which is how
-                // Target.AB is done.
+                // Target.Ab is done.
                 uint toggle = 0;
                 if (Settings?.Rfid?.Target != null)
                 {
@@ -602,7 +601,7 @@ namespace HarmonyApp.Platforms.Android.Peripherals.CslCs108
                         case Target.B:
                             sessionTarget = CSLibrary.Constants.SessionTarget.B;
                             break;
-                        case Target.AB:
+                        case Target.Ab:
                             toggle = 1;
                             break;
                         case null:
@@ -615,16 +614,16 @@ namespace HarmonyApp.Platforms.Android.Peripherals.CslCs108
                 {
                     switch (Settings?.Rfid?.Session)
                     {
-                        case Session.S0:
+                        case Session.Session0:
                             session = CSLibrary.Constants.Session.S0;
                             break;
-                        case Session.S2:
+                        case Session.Session2:
                             session = CSLibrary.Constants.Session.S2;
                             break;
-                        case Session.S3:
+                        case Session.Session3:
                             session = CSLibrary.Constants.Session.S3;
                             break;
-                        case Session.S1:
+                        case Session.Session1:
                         case null:
                             break;
                     }
