@@ -8,18 +8,26 @@ using HarmonyCommon.Models.ReadPoints.Actions;
 using HarmonyCommon.Models.ReadPoints.Metrics;
 using HarmonyCommon.Models.ReadPoints.Triggers;
 using HarmonyCommon.Models.Settings;
+using HarmonyCommon.Constants;
+using HarmonyCommon.Enums;
+using HarmonyReaderCommon;
 using HarmonyReaderCommon.Enums;
 using HarmonyReaderCommon.Interfaces;
 using HarmonyReaderCommon.Interfaces.PeripheralInterface;
 using HarmonyReaderCommon.Peripherals.PeripheralManagement;
 using HarmonyReaderCommon.Peripherals.PeripheralManagement.Models;
+using HarmonyReaderCommon.Models;
+using HarmonyReaderCommon.Settings;
+using Microsoft.Extensions.Options;
+using Serilog.Core;
+using Serilog.Events;
 
 namespace Harmony.Tests.Core;
 
 /// <summary>
 /// The reader core as the program joins it: settings, trigger/action processors, metrics,
 /// observation filter, GPI processor, backend stand-in and the peripheral manager with the
-/// Keyence BL stand-in on 127.0.0.1.
+/// Keyence BL stand-in on 127.0.0.1 or the test RFID reader below.
 /// </summary>
 [Collection("Network")]
 public sealed class ReaderCoreTests : IAsyncLifetime
@@ -171,13 +179,27 @@ public sealed class ReaderCoreTests : IAsyncLifetime
         Assert.NotNull(received.First().Timestamp);
     }
 
-    [Fact]
-    public async Task AutomaticStopReadGivesRfidSummaryWithTheTriggerId()
+    /// <summary>The test RFID reader from settings → FixedConnectionManager → PeripheralManager → connected.</summary>
+    private async Task<OneTagRfidPeripheral> StartWithOneTag(SettingsRoot settingsRoot)
     {
         var group = new PeripheralGroup("rfid", "1", 100, PeripheralConnectionTypeEnum.Embedded)
             { Peripherals = [new Peripheral { PeripheralType = typeof(OneTagRfidPeripheral) }] };
-        rig.Start(new SettingsRoot { Rfid = new SettingsRfid { Mode = Mode.Triggered } }, connections: new FixedConnectionManager(group));
+        rig.Start(settingsRoot, connections: new FixedConnectionManager(group));
         await WaitFor(() => group.Peripherals[0].PeripheralInstance?.ConnectionState == ConnectionStateEnum.Connected);
+        return (OneTagRfidPeripheral)group.Peripherals[0].PeripheralInstance;
+    }
+
+    private static SettingsRoot RfidSettings(Mode mode, Action<SettingsRoot>? set = null)
+    {
+        var settingsRoot = new SettingsRoot { Rfid = new SettingsRfid { Mode = mode, OutputPower = 25 } };
+        set?.Invoke(settingsRoot);
+        return settingsRoot;
+    }
+
+    [Fact]
+    public async Task AutomaticStopReadGivesRfidSummaryWithTheTriggerId()
+    {
+        await StartWithOneTag(RfidSettings(Mode.Triggered));
 
         const string triggerId = "65a1b2c3d4e5f60718293a4b";
         rig.TriggerProcessor.Trigger(new ReadPointTrigger
@@ -193,6 +215,101 @@ public sealed class ReaderCoreTests : IAsyncLifetime
         Assert.Equal(triggerId, rig.Actions.First(a => a.Type == ReadPointActionType.RfidEnabledChange).TriggerId);
     }
 
+    [Fact]
+    public void SettingsAreKeptInSettingsJsonAndSetTheLogLevel()
+    {
+        var levelSwitch = new LoggingLevelSwitch();
+        var store = new SettingsService(Options.Create(new DeviceOptions { LevelSwitch = levelSwitch }));
+        SettingsRoot? announced = null;
+        store.OnNewSettings += s => announced = s;
+
+        store.Settings = new SettingsRoot { Logging = new SettingsLogging { BackendLogLevel = HarmonyLogLevel.Debug }, Peripherals = KeyenceSettings().Peripherals };
+
+        Assert.Same(store.Settings, announced);
+        Assert.Equal(LogEventLevel.Debug, levelSwitch.MinimumLevel);
+        Assert.True(File.Exists(Path.Combine(HardwareInformation.LocationPath, "settings.json")));
+        var reread = new SettingsService(Options.Create(new DeviceOptions { LevelSwitch = new LoggingLevelSwitch() })).Settings;
+        Assert.Equal((PeripheralType.KeyenceBl, KeyencePort), (reread.Peripherals[0].PeripheralType, reread.Peripherals[0].Port));
+    }
+
+    [Fact]
+    public async Task ContinuousModeGetsTheCountrysRegulationAndStartsReading()
+    {
+        var reader = await StartWithOneTag(RfidSettings(Mode.Continuous, s => s.Rfid.RegulationAndFrequencies =
+            new SettingsRfidRegulationAndFrequencies { CountryCode = CountriesISO3166.US }));
+
+        await WaitFor(() => rig.Seen(ReadPointActionType.RfidArrive) != null);
+        // The first supported regulation is ETSI; the US one is chosen instead.
+        Assert.Equal(FrequencyRegulationEnum.FccSection15_247_B, reader.Applied.Last().Rfid.RegulationAndFrequencies.FrequencyRegulation);
+    }
+
+    [Fact]
+    public async Task StartOverrideIsAppliedAndTheSettingsAreRestoredAtStop()
+    {
+        var reader = await StartWithOneTag(RfidSettings(Mode.Triggered));
+
+        rig.Trigger(ReadPointTriggerType.RfidStartReading, t => t.Rfid = new RfidTriggerParameters { OutputPower = 15 });
+        await WaitFor(() => reader.RfidEnabled);
+        Assert.Equal(15, reader.Applied.Last().Rfid.OutputPower);
+
+        rig.Trigger(ReadPointTriggerType.RfidStopReading);
+        await WaitFor(() => !reader.RfidEnabled && reader.Applied.Last().Rfid.OutputPower == 25);
+        Assert.Equal(25, rig.Settings.Settings.Rfid.OutputPower);
+    }
+
+    [Fact]
+    public async Task NewTagPlaysTheSoundOnTheReader()
+    {
+        var reader = await StartWithOneTag(RfidSettings(Mode.Triggered, s => s.ObservationFilter =
+            new SettingsObservationFilter { PlaySoundOnNewEpcs = new SettingsPlaySoundOnNewEpcs { Frequency = 800, Duration = 100 } }));
+
+        rig.Trigger(ReadPointTriggerType.RfidStartReading);
+
+        await WaitFor(() => !reader.Sounds.IsEmpty);
+        Assert.Equal((800u, 100u), (reader.Sounds.Single().FrequencyInHz, reader.Sounds.Single().DurationInMs));
+    }
+
+    [Fact]
+    public async Task StreamObservationsTriggerSendsTheReadsToTheBackend()
+    {
+        var received = new ConcurrentQueue<ReadPointObservation>();
+        rig.Backend.ObservationsReceived += o => o.ForEach(received.Enqueue);
+        await StartWithOneTag(RfidSettings(Mode.Triggered));
+
+        rig.Trigger(ReadPointTriggerType.StreamObservations);
+        rig.Trigger(ReadPointTriggerType.RfidStartReading);
+
+        await WaitFor(() => !received.IsEmpty);
+        Assert.Equal(OneTagRfidPeripheral.Tag, received.First().Epc);
+    }
+
+    [Fact]
+    public async Task AutoTriggeredModeReadsWhileAStrongTagIsSeenThenSearchesAtLowPower()
+    {
+        var reader = await StartWithOneTag(RfidSettings(Mode.AutoTriggered, s => s.Rfid.AutoTriggeredMode =
+            new SettingsRfidAutoTriggeredMode { RfidTagTimeout = 300, RfidReadingCyclePeriod = 200 }));
+
+        await WaitFor(() => rig.Seen(ReadPointActionType.RfidArrive) != null);
+        Assert.True(rig.All(ReadPointActionType.RfidEnabledChange).First().RfidEnabled.Enabled);
+
+        await WaitFor(() => rig.Seen(ReadPointActionType.RfidEnabledChange)?.RfidEnabled.Enabled == false);
+        await WaitFor(() => reader.Applied.Last().Rfid.OutputPower == 12);
+    }
+
+    [Fact]
+    public async Task ShutdownDisconnectsThePeripheral()
+    {
+        keyence = new KeyenceBlDevice(KeyencePort);
+        var program = new PeripheralRig(KeyenceSettings());
+        await program.WaitConnected(5000);
+        var peripheral = program.Peripheral!;
+
+        await program.DisposeAsync();
+
+        Assert.Equal(ConnectionStateEnum.Disconnected, peripheral.ConnectionState);
+        await WaitFor(() => keyence.ConnectionCount == 0);
+    }
+
     private sealed class FixedConnectionManager(PeripheralGroup group) : IConnectionManager
     {
         public event Action<PeripheralGroup> OnDetached;
@@ -201,10 +318,13 @@ public sealed class ReaderCoreTests : IAsyncLifetime
     }
 
     /// <summary>An RFID reader without transport that sees one tag while reading.</summary>
-    public sealed class OneTagRfidPeripheral(ITransport? transport) : GenericPeripheralService(transport), IPeripheralRfidInterface
+    public sealed class OneTagRfidPeripheral(ITransport? transport) : GenericPeripheralService(transport), IPeripheralRfidInterface, IPeripheralSoundInterface
     {
         public static readonly Epc Tag = new("303400000000000000000002");
-        public RfidCapabilities RfidCapabilities => null;
+        public readonly ConcurrentQueue<SettingsRoot> Applied = new();
+        public readonly ConcurrentQueue<SoundParameters> Sounds = new();
+        public RfidCapabilities RfidCapabilities { get; } = new()
+            { SupportedFrequencyRegulations = [FrequencyRegulationEnum.Etsi302208_865, FrequencyRegulationEnum.FccSection15_247_B] };
         public bool RfidEnabled { get; private set; }
         public event Action<DateTime, RfidEnabledParameters> OnRfidEnabledChanged;
         public event Action<AntennaConnectionStatus> OnAntennaConnectionStatusChange;
@@ -226,6 +346,18 @@ public sealed class ReaderCoreTests : IAsyncLifetime
         }
 
         public Task RfidAccess(string triggerId, RfidAccessParameters rfidAccessParameters) => Task.CompletedTask;
+
+        public override Task ApplySettings(SettingsRoot settings)
+        {
+            Applied.Enqueue(settings);
+            return Task.CompletedTask;
+        }
+
+        public Task SoundPlay(SoundParameters soundParameters)
+        {
+            Sounds.Enqueue(soundParameters);
+            return Task.CompletedTask;
+        }
 
         private void SetEnabled(bool enabled)
         {
