@@ -105,10 +105,9 @@ public class DataWedgeTests(ZebraDeviceFixture zebra) : IClassFixture<ZebraDevic
     public void BarcodeTypesInTheSettings_EnableOnlyThoseDecoders()
     {
         zebra.WaitUntilConnected();
-        zebra.App.Launcher.Process("""settings {"Barcode":{"Types":["Code128"]}}""");
+        PushSettingsAndWaitForDecoders("""{"Barcode":{"Types":["Code128"]}}""", "decoder_ean13=false");
         try
         {
-            Thread.Sleep(1000);
             while (zebra.Actions.TryTake(out _)) { }
 
             zebra.DataWedge.Scan("8712345678906", "EAN13");
@@ -118,8 +117,17 @@ public class DataWedgeTests(ZebraDeviceFixture zebra) : IClassFixture<ZebraDevic
         }
         finally
         {
-            zebra.App.Launcher.Process("settings {}");
+            PushSettingsAndWaitForDecoders("{}", "decoder_ean13=true");
         }
+    }
+
+    /// <summary>Pushes the settings and waits until DataWedge has answered the SET_CONFIG that sent it the decoders.</summary>
+    private void PushSettingsAndWaitForDecoders(string settings, string decoder)
+    {
+        var sent = zebra.App.Output.Count(l => l.Contains(decoder));
+        zebra.App.Launcher.Process("settings " + settings);
+        AppFixture.Eventually(() => zebra.App.Output.ToList() is var lines && lines.Count(l => l.Contains(decoder)) > sent &&
+            lines.Skip(lines.FindLastIndex(l => l.Contains(decoder))).Any(l => l.Contains("COMMAND=com.symbol.datawedge.api.SET_CONFIG")));
     }
 
     [Fact]

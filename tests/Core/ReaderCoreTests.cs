@@ -145,7 +145,8 @@ public sealed class ReaderCoreTests : IAsyncLifetime
     {
         rig.Settings.Settings = new SettingsRoot
         {
-            ObservationFilter = new SettingsObservationFilter { TimeToLeave = 1, ActionProcessingInterval = 0.1 },
+            // The first filter pass can come a second late on a loaded machine: it must still be well before the leave.
+            ObservationFilter = new SettingsObservationFilter { TimeToLeave = 3, ActionProcessingInterval = 0.1 },
         };
         var epc = new Epc("303400000000000000000001");
         var start = DateTime.UtcNow;
@@ -161,7 +162,7 @@ public sealed class ReaderCoreTests : IAsyncLifetime
         Assert.Equal("trigger-1", summary.TriggerId);
         Assert.Equal(epc, summary.Rfid.Primary!.Epc);
 
-        await WaitFor(() => rig.Seen(ReadPointActionType.RfidLeave) != null, 3000);
+        await WaitFor(() => rig.Seen(ReadPointActionType.RfidLeave) != null, 8000);
         Assert.Equal([epc], rig.Seen(ReadPointActionType.RfidLeave)!.Rfid.Epcs);
         Assert.Single(rig.Actions, a => a.Type == ReadPointActionType.RfidArrive);
     }

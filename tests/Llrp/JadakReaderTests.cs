@@ -136,6 +136,8 @@ public sealed class JadakReaderTests : IAsyncLifetime
         Assert.Equal((3, true), (gpiChange.PortNumber, gpiChange.Level));
         Assert.Contains(await jadak.GetCurrentGpiStateList(), s => s.PortNumber == 3 && s.Level);
 
+        // A change is reported for an antenna the manager has listed at the connection: wait for that list first.
+        await WaitFor(() => rig.Metrics.RfidMetrics?.AntennaConnectionStatuses?.Any(a => a.Id == 4) == true);
         await reader.SendAntennaEvent(4, false);
         await WaitFor(() => Seen(ReadPointActionType.RfidAntennaConnectionChanged).Any());
         var antennaChange = Seen(ReadPointActionType.RfidAntennaConnectionChanged).Single();
