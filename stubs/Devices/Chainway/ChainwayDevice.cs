@@ -9,22 +9,12 @@ using System.Net.Sockets;
 
 namespace Devices.Chainway;
 
-public sealed class ChainwayDevice : IAsyncDisposable
+public sealed class ChainwayDevice : TcpReaderDevice
 {
-    private readonly TcpListener listener;
-    private readonly CancellationTokenSource cancellation = new();
-    private readonly SemaphoreSlim writeLock = new(1);
-    private NetworkStream? stream;
-    private CancellationTokenSource? inventory;
-
-    public ChainwayDevice(int port = 0)
+    public ChainwayDevice(int port = 0) : base(port)
     {
-        listener = new TcpListener(IPAddress.Loopback, port);
-        listener.Start();
-        _ = AcceptAsync();
     }
 
-    public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
     public string Epc { get; set; } = "E28011606000020D8C5A3B42";
     public int Antenna { get; set; } = 2;
     public int ReportIntervalInMs { get; set; } = 100;
@@ -37,48 +27,16 @@ public sealed class ChainwayDevice : IAsyncDisposable
     public int? Session { get; private set; }
     public int? Target { get; private set; }
     public int? Q { get; private set; }
-    public bool Reading => inventory is not null;
 
-    private async Task AcceptAsync()
+    protected override async Task ServeFrames(NetworkStream reader)
     {
-        try
+        var header = new byte[4];
+        while (!cancellation.IsCancellationRequested)
         {
-            while (!cancellation.IsCancellationRequested)
-            {
-                var client = await listener.AcceptTcpClientAsync(cancellation.Token);
-                _ = ServeAsync(client);
-            }
-        }
-        catch (Exception)
-        {
-            // listener stopped
-        }
-    }
-
-    private async Task ServeAsync(TcpClient client)
-    {
-        using var _ = client;
-        stream = client.GetStream();
-        var reader = stream;
-        try
-        {
-            var header = new byte[4];
-            while (!cancellation.IsCancellationRequested)
-            {
-                await reader.ReadExactlyAsync(header, cancellation.Token);
-                var rest = new byte[(header[2] << 8 | header[3]) - 4];
-                await reader.ReadExactlyAsync(rest, cancellation.Token);
-                await Answer(rest[0], rest[1..^3]);
-            }
-        }
-        catch (Exception)
-        {
-            // client gone
-        }
-        finally
-        {
-            inventory?.Cancel();
-            inventory = null;
+            await reader.ReadExactlyAsync(header, cancellation.Token);
+            var rest = new byte[(header[2] << 8 | header[3]) - 4];
+            await reader.ReadExactlyAsync(rest, cancellation.Token);
+            await Answer(rest[0], rest[1..^3]);
         }
     }
 
@@ -134,22 +92,6 @@ public sealed class ChainwayDevice : IAsyncDisposable
         frame.AddRange(data);
         frame.Add(frame.Skip(2).Aggregate((byte)0, (check, b) => (byte)(check ^ b)));
         frame.AddRange(new byte[] { 0x0D, 0x0A });
-        await writeLock.WaitAsync();
-        try
-        {
-            await stream!.WriteAsync(frame.ToArray());
-        }
-        finally
-        {
-            writeLock.Release();
-        }
-    }
-
-    public ValueTask DisposeAsync()
-    {
-        cancellation.Cancel();
-        listener.Stop();
-        stream?.Dispose();
-        return ValueTask.CompletedTask;
+        await Write(frame.ToArray());
     }
 }

@@ -9,22 +9,12 @@ using System.Text;
 
 namespace Devices.Kathrein;
 
-public sealed class KathreinDevice : IAsyncDisposable
+public sealed class KathreinDevice : TcpReaderDevice
 {
-    private readonly TcpListener listener;
-    private readonly CancellationTokenSource cancellation = new();
-    private readonly SemaphoreSlim writeLock = new(1);
-    private NetworkStream? stream;
-    private CancellationTokenSource? inventory;
-
-    public KathreinDevice(int port = 0)
+    public KathreinDevice(int port = 0) : base(port)
     {
-        listener = new TcpListener(IPAddress.Loopback, port);
-        listener.Start();
-        _ = AcceptAsync();
     }
 
-    public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
     public uint SerialNumber { get; set; } = 12345;
     public string DeviceType { get; set; } = "RRU4500";
     public byte[] MacAddress { get; set; } = { 0x00, 0x17, 0x9E, 0x00, 0x00, 0x01 };
@@ -44,56 +34,24 @@ public sealed class KathreinDevice : IAsyncDisposable
     public int? Session { get; private set; }
     public int? Target { get; private set; }
     public int? ExtendedResultMask { get; private set; }
-    public bool Reading => inventory is not null;
 
-    private async Task AcceptAsync()
+    protected override async Task ServeFrames(NetworkStream reader)
     {
-        try
+        while (!cancellation.IsCancellationRequested)
         {
-            while (!cancellation.IsCancellationRequested)
+            if (await ReadExactly(reader, 1) is not [0x5A]) continue;
+            var type = (await ReadExactly(reader, 1))[0];
+            if (type == 0x5F)
             {
-                var client = await listener.AcceptTcpClientAsync(cancellation.Token);
-                _ = ServeAsync(client);
-            }
-        }
-        catch (Exception)
-        {
-            // listener stopped
-        }
-    }
-
-    private async Task ServeAsync(TcpClient client)
-    {
-        using var _ = client;
-        stream = client.GetStream();
-        var reader = stream;
-        try
-        {
-            while (!cancellation.IsCancellationRequested)
-            {
-                if (await ReadExactly(reader, 1) is not [0x5A]) continue;
-                var type = (await ReadExactly(reader, 1))[0];
-                if (type == 0x5F)
-                {
-                    await ReadExactly(reader, 1);
-                    await Write(new byte[] { 0x5A, 0x5F, 0xA5 });
-                    continue;
-                }
-
-                var length = BitConverter.ToInt32(await ReadExactly(reader, 4));
-                var payload = await ReadExactly(reader, length);
                 await ReadExactly(reader, 1);
-                await Answer(BitConverter.ToUInt16(payload), payload[2..]);
+                await Write(new byte[] { 0x5A, 0x5F, 0xA5 });
+                continue;
             }
-        }
-        catch (Exception)
-        {
-            // client gone
-        }
-        finally
-        {
-            inventory?.Cancel();
-            inventory = null;
+
+            var length = BitConverter.ToInt32(await ReadExactly(reader, 4));
+            var payload = await ReadExactly(reader, length);
+            await ReadExactly(reader, 1);
+            await Answer(BitConverter.ToUInt16(payload), payload[2..]);
         }
     }
 
@@ -183,26 +141,5 @@ public sealed class KathreinDevice : IAsyncDisposable
         frame.AddRange(payload);
         frame.Add(0xA5);
         return Write(frame.ToArray());
-    }
-
-    private async Task Write(byte[] bytes)
-    {
-        await writeLock.WaitAsync();
-        try
-        {
-            await stream!.WriteAsync(bytes);
-        }
-        finally
-        {
-            writeLock.Release();
-        }
-    }
-
-    public ValueTask DisposeAsync()
-    {
-        cancellation.Cancel();
-        listener.Stop();
-        stream?.Dispose();
-        return ValueTask.CompletedTask;
     }
 }
