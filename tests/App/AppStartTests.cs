@@ -230,6 +230,14 @@ public partial class AppStartTests(AppFixture app) : IClassFixture<AppFixture>, 
     }
 
     [Fact]
+    public void SyncWorkspaceColors_RecoloursTheLoadingView()
+    {
+        app.Launcher.Process("""js {"type":6,"data":{"primary":"#445566"}}""");
+
+        AppFixture.Eventually(() => app.LoadingView.BackgroundColor.Equals(Microsoft.Maui.Graphics.Color.FromArgb("#445566")));
+    }
+
+    [Fact]
     public void KeyPress_ReachesTheKeyEventCallbacksOnlyWhenTheKeyChanges()
     {
         var received = new BlockingCollection<(int, bool)>();

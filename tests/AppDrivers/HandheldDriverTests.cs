@@ -117,6 +117,27 @@ public class HandheldDriverTests(HandheldsFixture phone) : IClassFixture<Handhel
     }
 
     [Fact]
+    public void Ssi_Connect_DisablesTheSymbologiesOutsideTheDefaults()
+    {
+        Wait(() => !phone.Ssi.Enabled("Code93"));
+    }
+
+    [Fact]
+    public void Ssi_BarcodeReadWithNoLabelInView_GivesNoReadAfterTheScanTimeout()
+    {
+        // The TSL and the CS108 read their labels, so the no-read can only come from the SSI scanner.
+        (phone.Tsl.LabelInView, phone.Cs108.LabelInView) = ("8712345678906", "CS108-LABEL");
+        try
+        {
+            Assert.NotNull(phone.After(phone.Trigger("BarcodeRead"), a => a.Type == ReadPointActionType.NoBarcodeRead, 13000));
+        }
+        finally
+        {
+            (phone.Tsl.LabelInView, phone.Cs108.LabelInView) = (null, null);
+        }
+    }
+
+    [Fact]
     public void Ssi_DecodeWithABrokenChecksum_IsNakedAndResent()
     {
         (phone.Ssi.LabelInView, phone.Ssi.CorruptNextDecode) = (("96385074", "Ean8"), true);

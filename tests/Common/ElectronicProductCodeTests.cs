@@ -46,6 +46,13 @@ public class ElectronicProductCodeTests
     }
 
     [Fact]
+    public void Xtid_WithSerialisationBits000_HasNoSerial()
+    {
+        Assert.Null(new Xtid("0000AABBCCDDEEFF").SerialHexadecimal);
+        Assert.Null(new Xtid("0000AABBCCDDEEFF").SerialDecimal);
+    }
+
+    [Fact]
     public void Epc_WordOneForWrite_HasPcWithEpcLength()
     {
         Assert.Equal("3000" + Epc96, new Epc(Epc96).GetEpcMemoryBankFromWordOne());

@@ -125,6 +125,33 @@ public sealed class JadakReaderTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task AccessWithoutAnLlrpOpSpecFails_AndLeavesNoInventoryRunning()
+    {
+        rig.Backend.PushTrigger(new ReadPointTrigger
+        {
+            Type = ReadPointTriggerType.RfidAccess, StoredIdAsString = ReadId,
+            RfidAccess = new RfidAccessParameters { TargetEpc = new Epc(reader.Tags[0]), Authenticate = new RfidAuthenticateParameters { Message = "0000" } },
+        });
+        await WaitFor(() => Seen(ReadPointActionType.RfidAccessResult).Any(a => a.TriggerId == ReadId));
+
+        Assert.Equal(RfidAccessResultType.ReaderNonSpecificError, Seen(ReadPointActionType.RfidAccessResult).Single().RfidAccessResult.Result);
+        Assert.False(reader.RoSpecRunning);
+    }
+
+    [Fact]
+    public async Task AccessWhileNotReading_ReportsNoReadingOffChange()
+    {
+        rig.Backend.PushTrigger(new ReadPointTrigger
+        {
+            Type = ReadPointTriggerType.RfidAccess, StoredIdAsString = ReadId,
+            RfidAccess = new RfidAccessParameters { TargetEpc = new Epc(reader.Tags[0]), Read = new RfidReadParameters { MemoryBank = MemoryBank.Tid, WordCount = 2 } },
+        });
+        await WaitFor(() => Seen(ReadPointActionType.RfidAccessResult).Any(a => a.TriggerId == ReadId));
+
+        Assert.Empty(Seen(ReadPointActionType.RfidEnabledChange));
+    }
+
+    [Fact]
     public async Task GpoGpiAndAntennaEventsTravelBothWays()
     {
         rig.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.GpoChange, Gpo = [new GpioState(2, true)] });

@@ -718,7 +718,7 @@ public abstract class GenericLlrpPeripheralService : GenericPeripheralService, I
         {
             var stopped = await SendAndReceiveSpecificMessage<StopRoSpecResponseMessage>(
                 new StopRoSpecMessage { RoSpecId = RoSpecIdentifier }, RunCancellationToken);
-            if (IsSuccess(stopped))
+            if (IsSuccess(stopped) && RfidEnabled)
             {
                 RfidEnabled = false;
                 OnRfidEnabledChanged?.Invoke(DateTime.UtcNow, new RfidEnabledParameters { Enabled = false });
@@ -777,6 +777,18 @@ public abstract class GenericLlrpPeripheralService : GenericPeripheralService, I
                     AccessReportTrigger = AccessReportTriggerEnum.WheneverRoReportIsGenerated
                 }
             };
+
+            // Without an OpSpec (Authenticate) no result would come, so the access fails here.
+            if (accessSpec.AccessCommandOperation.OpSpec.Count == 0)
+            {
+                OnRfidAccessResult?.Invoke(DateTime.UtcNow, triggerId, new RfidAccessResultParameters
+                {
+                    AccessedEpc = rfidAccessParameters.TargetEpc,
+                    Operation = RfidAccessOperationType.Authenticate,
+                    Result = RfidAccessResultType.ReaderNonSpecificError
+                });
+                return;
+            }
 
             accessSpecTriggerIds[accessSpecId] = triggerId;
             var added = await SendAndReceiveSpecificMessage<AddAccessSpecResponseMessage>(

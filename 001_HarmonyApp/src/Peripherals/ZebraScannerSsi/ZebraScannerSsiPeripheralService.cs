@@ -85,8 +85,10 @@ public class ZebraScannerSsiPeripheralService : GenericPeripheralService, IPerip
         backgroundReceiverTask = BackgroundReceiver(backgroundReceiverCancellationTokenSource.Token);
 
         await SendMessageWithSemaphore(ZebraSsiOpcode.CapabilitiesRequest);
-        // receivedCapabilities is only set if the reply arrived within the semaphore wait of the
-        // next send, which is why the flag is checked after that await.
+        // The reply sets receivedCapabilities and releases messageSemaphore; waiting for that
+        // (one second at most, like the sends) lets the flag be checked after the reply.
+        await ((SemaphoreSlim)messageSemaphore).WaitAsync(TimeSpan.FromSeconds(1), cancellationToken);
+        messageSemaphore.Release();
         if (receivedCapabilities)
         {
             // After restoring defaults, every mapped type is sent explicitly, enabling the default
@@ -509,9 +511,9 @@ public class ZebraScannerSsiPeripheralService : GenericPeripheralService, IPerip
         
         await SendMessageWithSemaphore(ZebraSsiOpcode.StopSession);
 
-        // The no-read timer runs for the same ten seconds as defaultScanTimeout; the session is
-        // stopped first so the timer covers only the new scan.
-        noBarcodeReadCancellationTokenSource = new CancellationTokenSource(defaultScanTimeout);
+        // The no-read timer runs for defaultScanTimeout and only a decode cancels it; the session
+        // is stopped first so the timer covers only the new scan.
+        noBarcodeReadCancellationTokenSource = new CancellationTokenSource();
         Task.Run(async () =>
         {
             try

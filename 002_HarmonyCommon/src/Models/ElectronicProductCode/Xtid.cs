@@ -28,9 +28,9 @@ public class Xtid : HexadecimalEntity
 
     /// <summary>
     /// Three bits give a serial length: value 1 gives 48 bits, 2 gives 64, 3 gives 80. A value of 0
-    /// wraps the unsigned subtraction to a huge number, which the serial getters reject as over 64.
+    /// (no serial) gives uint.MaxValue, which the serial getters reject as over 64.
     /// </summary>
-    public uint? SerialisationLengthInBits => (GetUInt(SerialisationLengthInBitsAddress, SerialisationLengthInBitsLength).GetValueOrDefault() - 1) * 16 + 48;
+    public uint? SerialisationLengthInBits => GetUInt(SerialisationLengthInBitsAddress, SerialisationLengthInBitsLength) is > 0 and var n ? (n - 1) * 16 + 48 : uint.MaxValue;
     /// <summary>
     /// Returns the serial number in hex format.
     /// </summary>
