@@ -61,9 +61,7 @@ public class StandInBackend : IBackendInterface
     /// </summary>
     public async Task Run(CancellationToken cancellationToken)
     {
-        ConnectedSince = DateTime.UtcNow;
-        IsConnected = true;
-        OnConnected?.Invoke();
+        SetConnected(true);
         settings.Settings = settings.Settings;
 
         var metricsTask = Receive(metricsChannel.Reader, "metrics", m => MetricsReceived?.Invoke(m), cancellationToken);
@@ -71,8 +69,14 @@ public class StandInBackend : IBackendInterface
             cancellationToken);
         await Task.WhenAll(metricsTask, observationsTask);
 
-        IsConnected = false;
-        OnDisconnected?.Invoke();
+        SetConnected(false);
+    }
+
+    private void SetConnected(bool connected)
+    {
+        ConnectedSince = connected ? DateTime.UtcNow : ConnectedSince;
+        IsConnected = connected;
+        (connected ? OnConnected : OnDisconnected)?.Invoke();
     }
 
     public void PushSettings(SettingsRoot settingsRoot) => settings.Settings = settingsRoot;
@@ -80,7 +84,8 @@ public class StandInBackend : IBackendInterface
     public void PushTrigger(ReadPointTrigger trigger) => triggerProcessor.Trigger(trigger);
 
     /// <summary>
-    /// Handles a command line "settings {json}" or "trigger {json}"; returns false for anything else.
+    /// Handles a command line "settings {json}", "trigger {json}" or "backend disconnect|connect" (the connection drops or
+    /// comes back); returns false for anything else.
     /// </summary>
     public bool ProcessCommand(string line)
     {
@@ -92,6 +97,9 @@ public class StandInBackend : IBackendInterface
                 return true;
             case "trigger" when parts.Length == 2:
                 PushTrigger(JsonConvert.DeserializeObject<ReadPointTrigger>(parts[1]));
+                return true;
+            case "backend" when parts.Length == 2 && parts[1] is "disconnect" or "connect":
+                SetConnected(parts[1] == "connect");
                 return true;
             default:
                 return false;

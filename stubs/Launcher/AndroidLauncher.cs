@@ -6,10 +6,13 @@
 //   screen                  prints the visible texts and the web view's URL
 //   settings <json>         the backend pushes settings;  trigger <json>: the backend sends a trigger
 //   scan <code> [<type>]    the scan trigger is pressed on a label (DataWedge label type, e.g. EAN13; CODE128 if left out)
-//   label [<code> [<type>]] puts a label in front of the scanner for soft scans (none: takes it away)
+//   label [<code> [<type>]] puts a label in front of DataWedge's scanner for soft scans and the paired handheld's
+//                           (none: takes it away)
 //   usb attach|detach       a Zebra RFD40 is plugged into / unplugged from the USB port
 //   pair tsl|ssi|cs108 <address>  a TSL reader or Zebra sled's SSI scanner is paired / a CS108 comes in BLE range
-//   press down|up           the trigger of the handheld paired last;  tag <epc>: a tag comes into its field
+//   press down|up           the trigger of the handheld paired or attached last (else the built-in Zebra reader's);
+//   tag <epc>               a tag comes into that reader's field
+//   backend disconnect|connect  the cloud backend's connection drops / comes back
 //   wait <ms>               pauses;  quit: stops the app (also Ctrl+C / end of input)
 // On a Zebra TC20 or MC33 the Zebra RFID service is installed, serving the built-in reader (RFD2000 sled, MC3300R).
 // It prints what the app sends back: "page <script>" (messages to the page), "broadcast <intent>", and the backend
@@ -43,7 +46,7 @@ public class AndroidLauncher
     public MainApplication Application { get; private set; } = null!;
     public MainActivity Activity { get; private set; } = null!;
 
-    /// <summary>The handheld paired last with "pair".</summary>
+    /// <summary>The handheld paired last with "pair" or attached with "usb attach".</summary>
     private object? handheld;
     public IServiceProvider Services => Application.Services;
 
@@ -120,17 +123,26 @@ public class AndroidLauncher
                 break;
             case "label":
                 var label = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                AndroidHost.Current!.DataWedge.LabelInView =
-                    label.Length == 0 ? null : (label[0], label.ElementAtOrDefault(1) ?? "CODE128");
+                (string, string)? inView = label.Length == 0 ? null : (label[0], label.ElementAtOrDefault(1) ?? "CODE128");
+                AndroidHost.Current!.DataWedge.LabelInView = inView;
+                if (handheld is SsiScanner scanner)
+                {
+                    scanner.LabelInView = inView;
+                }
+
+                (handheld as TslReader)?.LabelInView = inView?.Item1;
+                (handheld as Cs108Reader)?.LabelInView = inView?.Item1;
                 break;
             case "usb" when argument == "attach":
                 UsbDevice = new UsbDevice(0x05E0, 0x1381, "S/N:" + UsbReader.SerialNumber, "Zebra Technologies", "RFD40",
                     UsbReader.OpenStream);
                 AndroidHost.Current!.UsbManager.Attach(UsbDevice);
+                handheld = UsbReader;
                 break;
             case "usb" when argument == "detach" && UsbDevice != null:
                 AndroidHost.Current!.UsbManager.Detach(UsbDevice);
                 UsbDevice = null;
+                handheld = handheld == UsbReader ? null : handheld;
                 break;
             case "pair":
                 var pair = argument.Split(' ');
@@ -147,6 +159,10 @@ public class AndroidLauncher
             case "press":
                 (handheld as TslReader)?.PressTrigger(argument == "down");
                 (handheld as Cs108Reader)?.PressTrigger(argument == "down");
+                ((handheld ?? RfidReader) as ZebraHandheldDevice)?.PressTrigger(argument == "down");
+                break;
+            case "tag" when (handheld ?? RfidReader) is ZebraHandheldDevice zebra:
+                zebra.Tags[argument] = "";
                 break;
             case "tag":
                 var field = (handheld as TslReader)?.TagsInField ?? (handheld as Cs108Reader)?.TagsInField;
