@@ -125,11 +125,7 @@ public class AndroidLauncher
                 var label = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 (string, string)? inView = label.Length == 0 ? null : (label[0], label.ElementAtOrDefault(1) ?? "CODE128");
                 AndroidHost.Current!.DataWedge.LabelInView = inView;
-                if (handheld is SsiScanner scanner)
-                {
-                    scanner.LabelInView = inView;
-                }
-
+                (handheld as SsiScanner)?.LabelInView = inView;
                 (handheld as TslReader)?.LabelInView = inView?.Item1;
                 (handheld as Cs108Reader)?.LabelInView = inView?.Item1;
                 break;

@@ -87,7 +87,7 @@ public class ZebraScannerSsiPeripheralService : GenericPeripheralService, IPerip
         await SendMessageWithSemaphore(ZebraSsiOpcode.CapabilitiesRequest);
         // The reply sets receivedCapabilities and releases messageSemaphore; waiting for that
         // (one second at most, like the sends) lets the flag be checked after the reply.
-        await ((SemaphoreSlim)messageSemaphore).WaitAsync(TimeSpan.FromSeconds(1), cancellationToken);
+        await messageSemaphore.WaitAsync(TimeSpan.FromSeconds(1), cancellationToken);
         messageSemaphore.Release();
         if (receivedCapabilities)
         {
