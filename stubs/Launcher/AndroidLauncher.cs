@@ -9,9 +9,11 @@
 //   label [<code> [<type>]] puts a label in front of DataWedge's scanner for soft scans and the paired handheld's
 //                           (none: takes it away)
 //   usb attach|detach       a Zebra RFD40 is plugged into / unplugged from the USB port
-//   pair tsl|ssi|cs108 <address>  a TSL reader or Zebra sled's SSI scanner is paired / a CS108 comes in BLE range
+//   pair tsl|ssi|cs108 <address>  a TSL reader or a Zebra sled (its SSI scanner and RFID reader) is paired / a CS108
+//                           comes in BLE range
 //   press down|up           the trigger of the handheld paired or attached last (else the built-in Zebra reader's);
 //   tag <epc>               a tag comes into that reader's field
+//   service detach|attach   the built-in reader leaves / comes back to the Zebra RFID service (TC20, MC33)
 //   backend disconnect|connect  the cloud backend's connection drops / comes back
 //   wait <ms>               pauses;  quit: stops the app (also Ctrl+C / end of input)
 // On a Zebra TC20 or MC33 the Zebra RFID service is installed, serving the built-in reader (RFD2000 sled, MC3300R).
@@ -36,6 +38,7 @@ namespace Launcher;
 public class AndroidLauncher
 {
     public const string PackageName = "com.obrovan.harmony";
+    private const string ZebraRfidServiceUuid = "2ad8a392-0e49-e52c-a6d2-60834c012263";
     private readonly TextWriter output;
 
     private AndroidLauncher(TextWriter output)
@@ -57,6 +60,12 @@ public class AndroidLauncher
     /// <summary>The Zebra RFD40 plugged in with "usb attach", and its USB device.</summary>
     public ZebraHandheldDevice UsbReader { get; } = new() { Model = "RFD40", SerialNumber = "21345" };
     public UsbDevice? UsbDevice { get; private set; }
+
+    /// <summary>The RFID reader of the Zebra sled paired with "pair ssi", on its own Bluetooth service.</summary>
+    public ZebraHandheldDevice SledReader { get; } = new();
+
+    /// <summary>The Zebra reader that "press" and "tag" reach: the handheld's, else the built-in one.</summary>
+    private ZebraHandheldDevice? ZebraReader => handheld is SsiScanner ? SledReader : (handheld ?? RfidReader) as ZebraHandheldDevice;
 
     /// <summary>
     /// Boots the host and launches the app as Android does: the application's OnCreate, then the main activity's,
@@ -149,20 +158,23 @@ public class AndroidLauncher
                     _ => new Cs108Reader(pair[1])
                 };
                 (handheld as TslReader)?.Pair();
-                (handheld as SsiScanner)?.Pair();
+                (handheld as SsiScanner)?.Pair(new() { [ZebraRfidServiceUuid] = SledReader.OpenStream });
                 (handheld as Cs108Reader)?.PowerOn();
                 break;
             case "press":
                 (handheld as TslReader)?.PressTrigger(argument == "down");
                 (handheld as Cs108Reader)?.PressTrigger(argument == "down");
-                ((handheld ?? RfidReader) as ZebraHandheldDevice)?.PressTrigger(argument == "down");
+                ZebraReader?.PressTrigger(argument == "down");
                 break;
-            case "tag" when (handheld ?? RfidReader) is ZebraHandheldDevice zebra:
+            case "tag" when ZebraReader is { } zebra:
                 zebra.Tags[argument] = "";
                 break;
             case "tag":
                 var field = (handheld as TslReader)?.TagsInField ?? (handheld as Cs108Reader)?.TagsInField;
                 lock (field!) field.Add((argument, 0x3000, -55));
+                break;
+            case "service":
+                RfidService?.AttachReader(argument == "attach");
                 break;
             case "wait":
                 Thread.Sleep(int.Parse(argument));

@@ -1,7 +1,8 @@
 // Stands in for an LLRP 1.0.1 fixed UHF RFID reader (Jadak/ThingMagic, Impinj, Zebra FX) on a
 // loopback TCP port: it answers the messages the LLRP reader services send, keeps the connection
 // alive, reports its tags every ~200 ms while the ROSpec runs, answers each enabled AccessSpec
-// once, and can raise GPI and antenna events. Written from the LLRP framing, not from the client.
+// once, reports its ROSpec starting and ending (at the next round), and can raise GPI and antenna
+// events. Written from the LLRP framing, not from the client.
 
 using System.Buffers.Binary;
 using System.Collections.Concurrent;
@@ -23,6 +24,8 @@ public sealed class LlrpReaderStandIn : IAsyncDisposable
     private bool roSpecAdded;
     private bool roSpecEnabled;
     private volatile bool roSpecRunning;
+    private bool roSpecAnnounced;
+    private uint roSpecId;
     private int keepalivePeriodMs = 10000;
     private uint nextMessageId = 1;
 
@@ -72,7 +75,7 @@ public sealed class LlrpReaderStandIn : IAsyncDisposable
             using (client)
             {
                 stream = client.GetStream();
-                roSpecAdded = roSpecEnabled = roSpecRunning = false;
+                roSpecAdded = roSpecEnabled = roSpecRunning = roSpecAnnounced = false;
                 lock (accessSpecs) accessSpecs.Clear();
                 using var session = CancellationTokenSource.CreateLinkedTokenSource(ct);
                 // READER_EVENT_NOTIFICATION{ReaderEventNotificationData{UTCTimestamp, ConnectionAttemptEvent(success)}}
@@ -123,6 +126,7 @@ public sealed class LlrpReaderStandIn : IAsyncDisposable
             case 21: roSpecAdded = roSpecEnabled = roSpecRunning = false; await Send(31, Status(0), id); break;
             case 22:
                 var canStart = roSpecAdded && roSpecEnabled;
+                roSpecId = BinaryPrimitives.ReadUInt32BigEndian(body);
                 roSpecRunning |= canStart;
                 await Send(32, Status(canStart ? (ushort)0 : (ushort)100), id);
                 break;
@@ -200,6 +204,12 @@ public sealed class LlrpReaderStandIn : IAsyncDisposable
             while (!ct.IsCancellationRequested)
             {
                 await Task.Delay(ReportIntervalMs, ct);
+                if (roSpecAnnounced != roSpecRunning)
+                {
+                    // ROSpecEvent: the ROSpec started (0) or ended (1) at this round.
+                    roSpecAnnounced = roSpecRunning;
+                    await Send(63, Tlv(246, Timestamp(), Tlv(249, new[] { (byte)(roSpecAnnounced ? 0 : 1) }, U32(roSpecId), U32(0))));
+                }
                 if (!roSpecRunning) continue;
                 var reports = new List<byte[]>();
                 lock (accessSpecs)
