@@ -253,10 +253,17 @@ public class TslPeripheralService(ITransport transport)
         this.backgroundReceiverCancellationTokenSource?.Cancel();
 
         // Awaits the receiver so that no line is processed after base.Disconnect runs. An
-        // exception the receiver rethrew surfaces here.
+        // exception the receiver rethrew is logged here and does not stop the disconnect.
         if (this.backgroundReceiverTask != null)
         {
-            await this.backgroundReceiverTask;
+            try
+            {
+                await this.backgroundReceiverTask;
+            }
+            catch (Exception e)
+            {
+                Log.Warning(e, "Background receiver ended with an error");
+            }
         }
 
         // Only signals the inventory loop. It is not awaited here, and the loop exits after its
@@ -427,7 +434,15 @@ public class TslPeripheralService(ITransport transport)
 
             // This uses None, not the inventory token, so a round always runs to completion.
             // Cancellation is only checked between rounds.
-            await this.SendAndReceiveSpecificCommand(inventoryCommand, CancellationToken.None);
+            try
+            {
+                await this.SendAndReceiveSpecificCommand(inventoryCommand, CancellationToken.None);
+            }
+            catch (TimeoutException e)
+            {
+                Log.Warning(e, "Inventory round got no reply, stopping inventory");
+                break;
+            }
 
             // A battery query requested during inventory is run here, between rounds, while the
             // semaphore is free.
