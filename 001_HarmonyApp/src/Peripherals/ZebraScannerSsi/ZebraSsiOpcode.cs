@@ -29,7 +29,7 @@ public enum ZebraSsiOpcode : byte
     ImagerMode = 0xF7,
     LedOff = 0xE8,
     LedOn = 0xE7,
-    PagerMotorActivation = 0xCA,
+    PagerMotorActivation = 0xF5,
     ParamDefaults = 0xC8,
     ParamRequest = 0xC7,
     ParamSend = 0xC6,
