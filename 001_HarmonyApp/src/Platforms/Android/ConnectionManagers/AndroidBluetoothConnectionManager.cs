@@ -107,9 +107,9 @@ public class AndroidBluetoothConnectionManager : BroadcastReceiver, IConnectionM
 
             if (grantedOrDeniedPermission == Permission.Granted)
             {
-                // The null-forgiving access throws if the device has no adapter; the null check
+                // The conditional access logs null if the device has no adapter; the null check
                 // below runs only after this line.
-                Log.Debug("Bluetooth is enabled: {Enabled}", bluetoothAdapter!.IsEnabled);
+                Log.Debug("Bluetooth is enabled: {Enabled}", bluetoothAdapter?.IsEnabled);
                 if (bluetoothAdapter?.IsEnabled == true)
                 {
                     if (bluetoothAdapter == null)
