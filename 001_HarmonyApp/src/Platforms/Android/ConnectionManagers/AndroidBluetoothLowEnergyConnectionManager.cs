@@ -111,9 +111,8 @@ public class AndroidBluetoothLowEnergyConnectionManager : IConnectionManager
         var androidDevice = (Plugin.BLE.Android.Device)deviceEventArgs.Device;
         var macAddress = androidDevice.BluetoothDevice.Address;
 
-        // Name can be null for unnamed advertisers, which would make this call throw inside the
-        // event handler.
-        if (deviceEventArgs.Device.Name.StartsWith("CS108Reader"))
+        // Name can be null for unnamed advertisers; such devices are skipped.
+        if (deviceEventArgs.Device.Name?.StartsWith("CS108Reader") == true)
         {
             // The MAC address is the group identifier, so every sighting of the same reader
             // produces a group with the same identifier.
