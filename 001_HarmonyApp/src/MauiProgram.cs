@@ -66,7 +66,7 @@ public static class MauiProgram
         builder.Services.AddSingleton<IConnectionManager, AndroidBluetoothConnectionManager>();
         builder.Services.AddSingleton<IConnectionManager, AndroidBluetoothLowEnergyConnectionManager>();
         builder.Services.AddSingleton<IConnectionManager, AndroidUsbConnectionManager>();
-        // Only these devices have the Zebra RFID service; elsewhere its Start would never complete.
+        // Only these devices have the Zebra RFID service.
         if (DeviceInformation.ZebraModel is ZebraModel.Tc20 or ZebraModel.Mc33)
         {
             builder.Services.AddSingleton<IConnectionManager, AndroidZebraRfidServiceConnectionManager>();

@@ -54,6 +54,10 @@ public class AndroidZebraRfidServiceConnectionManager : Java.Lang.Object, IConne
             serviceIntent.SetClassName("com.zebra.rfid.rfidmanager", "com.zebra.rfid.rfidmanager.RFIDService");
             var serviceBound = Application.Context.BindService(serviceIntent, this, Bind.AutoCreate);
             Log.Information("Service bound: {ServiceBound}", serviceBound);
+            if (!serviceBound)
+            {
+                serviceIntent = null;
+            }
         }
         else if(DeviceInformation.ZebraModel.Equals(ZebraModel.Mc33))
         {
@@ -69,6 +73,11 @@ public class AndroidZebraRfidServiceConnectionManager : Java.Lang.Object, IConne
             this.rfidDeviceInterface = IRFIDDeviceInterfaceStub.AsInterface(ibinder);
             
             RfidDeviceInterfaceChanged();
+        }
+
+        if (rfidDeviceInterface is null && serviceIntent is null)
+        {
+            Started.TrySetResult(false);
         }
 
         await Started.Task.WaitAsync(cancellationToken);
