@@ -161,10 +161,18 @@ public class HandheldDriverTests(HandheldsFixture phone) : IClassFixture<Handhel
             Assert.NotNull(phone.After(phone.Trigger("RfidStartReading"), a => Arrived(a, "E2801160600002054A1B0108")));
             Assert.Equal((200, "S2", "B", false), phone.Cs108.Inventory);
             Assert.NotNull(phone.After(phone.Trigger("RfidStopReading"), Stopped));
+
+            // Without an output power in the settings, the default 20 dBm is scaled the same way.
+            phone.App.Launcher.Process("""settings {"Rfid":{"Mode":"Triggered","Session":"Session1","Target":"B"}}""");
+            phone.Trigger("RfidStartReading")();
+            Wait(() => phone.Cs108.Inventory.Session == "S1");
+            Assert.Equal(200, phone.Cs108.Inventory.Power);
+            Assert.NotNull(phone.After(phone.Trigger("RfidStopReading"), Stopped));
         }
         finally
         {
             lock (phone.Cs108.TagsInField) phone.Cs108.TagsInField.Clear();
+            phone.PushSettings();
         }
     }
 

@@ -585,8 +585,8 @@ namespace HarmonyApp.Platforms.Android.Peripherals.CslCs108
                 rfid.SetInventoryDuration(1000, 0);
                 rfid.SetTagDelayTime(0);
                 // The setting is multiplied by 10 for the library's power units. For example, 30
-                // becomes 300. The default fallback is not scaled.
-                rfid.SetPowerLevel((int)(Settings?.Rfid?.OutputPower * range ?? SettingsRoot.GetDefault().Rfid.OutputPower), 0);
+                // becomes 300. The default fallback is scaled the same way.
+                rfid.SetPowerLevel((int)((Settings?.Rfid?.OutputPower ?? SettingsRoot.GetDefault().Rfid.OutputPower) * range), 0);
 
                 var target = CSLibrary.Constants.Selected.ALL;
                 var session = CSLibrary.Constants.Session.S1;
