@@ -82,6 +82,9 @@ public class AndroidZebraRfidManagerTransport : TransportBase<AndroidZebraRfidMa
     {
         Log.Information("Connecting to address {Address}", address);
 
+        androidZebraRfidDeviceCallBack.OnDataReceived -= OnDataReceived;
+        androidZebraRfidDeviceCallBack.OnDataReceived += OnDataReceived;
+
         // The service's Connect is synchronous; the result is wrapped in a completed task.
         IsConnected = rfidDeviceInterface.Connect(address);
 
