@@ -14,6 +14,7 @@ public class HarmonyQueue<T>
     private readonly Queue<T> mirroredQueue = new();
     private readonly object locker = new();
     private T? peekedObject;
+    private bool hasPeeked;
     
     public void Enqueue(T item)
     {
@@ -37,9 +38,10 @@ public class HarmonyQueue<T>
         try
         {
             var tempPopped = this.peekedObject;
-            if (tempPopped == null)
+            if (!this.hasPeeked)
             {
                 this.peekedObject = await DataflowBlock.ReceiveAsync(buffer, cancellationToken);
+                this.hasPeeked = true;
             }
         }
         catch (TaskCanceledException)
@@ -56,6 +58,7 @@ public class HarmonyQueue<T>
         lock (locker)
         {
             this.peekedObject = default;
+            this.hasPeeked = false;
             // Drains and discards every buffered item. A peeked item is dropped too.
             buffer.TryReceiveAll(out var items);
             mirroredQueue.Clear();
@@ -76,7 +79,7 @@ public class HarmonyQueue<T>
             var tempPopped = this.peekedObject;
             // A held peeked item is returned first. Only when none is held is a new item taken
             // from the buffer.
-            returnValue = tempPopped ?? await DataflowBlock.ReceiveAsync(buffer, cancellationToken);
+            returnValue = this.hasPeeked ? tempPopped! : await DataflowBlock.ReceiveAsync(buffer, cancellationToken);
         }
         catch (TaskCanceledException)
         {
@@ -87,10 +90,11 @@ public class HarmonyQueue<T>
         {
             // The mirror is dequeued once per pop. A peeked item was still counted, because the
             // peek did not dequeue it.
-            mirroredQueue.Dequeue();
+            mirroredQueue.TryDequeue(out _);
         }
 
         peekedObject = default;
+        hasPeeked = false;
         return returnValue;
     }
 
