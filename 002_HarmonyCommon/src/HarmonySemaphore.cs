@@ -12,6 +12,8 @@ public class HarmonySemaphore<T> : SemaphoreSlim
     
     private readonly bool verbose;
 
+    private readonly int releaseLimit = 1;
+
     /// <summary>
     /// Defaults to a single-holder lock. Only this constructor can turn verbose logging on.
     /// </summary>
@@ -22,10 +24,12 @@ public class HarmonySemaphore<T> : SemaphoreSlim
 
     public HarmonySemaphore(int initialCount) : base(initialCount)
     {
+        releaseLimit = Math.Max(1, initialCount);
     }
     
     public HarmonySemaphore(int initialCount, int maxCount) : base(initialCount, maxCount)
     {
+        releaseLimit = maxCount;
     }
 
     /// <summary>
@@ -55,9 +59,9 @@ public class HarmonySemaphore<T> : SemaphoreSlim
     
     public new void Release([CallerMemberName] string callerName = "")
     {
-        // Releases only while the count is zero, so extra releases are ignored and the count stays
-        // at most one above zero.
-        if (CurrentCount == 0)
+        // Releases only while the count is below the holder limit, so extra releases are ignored and
+        // the count stays at most at that limit.
+        if (CurrentCount < releaseLimit)
         {
             if (verbose)
             {
