@@ -82,7 +82,8 @@ public class SettingsAutomation : SettingsBase, IEquatable<SettingsAutomation> {
 
         // Nullable comparisons are true when both sides are null, so two unset values count as
         // equal.
-        return (ControllerAddress == other.ControllerAddress &&
+        return (AutomationControllerType == other.AutomationControllerType &&
+                ControllerAddress == other.ControllerAddress &&
                 AutoConfirmBuffer == other.AutoConfirmBuffer &&
                 ConveyorTimeOut == other.ConveyorTimeOut &&
                 ConveyorSpeed == other.ConveyorSpeed &&
@@ -115,6 +116,7 @@ public class SettingsAutomation : SettingsBase, IEquatable<SettingsAutomation> {
         // runs.
         HashCode hash = new HashCode();
 
+        hash.Add(AutomationControllerType);
         hash.Add(ControllerAddress);
         hash.Add(AutoConfirmBuffer);
         hash.Add(ConveyorTimeOut);
