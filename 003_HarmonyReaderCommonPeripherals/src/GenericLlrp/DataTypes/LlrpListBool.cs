@@ -365,10 +365,10 @@ public class LlrpListBool
                 {
                     var len = length ?? 64;
                     var boolArray = new bool[len];
-                    // Always writes 64 bits whatever length is, and a smaller length overflows the
-                    // array.
-                    var bits = Convert.ToString((long)l, 2).PadLeft(64, '0');
-                    for (var j = 0; j < 64; j++)
+                    // Written at width len, like the other types. A value wider than len keeps only
+                    // its leftmost bits.
+                    var bits = Convert.ToString((long)l, 2).PadLeft(len, '0');
+                    for (var j = 0; j < len; j++)
                     {
                         boolArray[j] = bits[j] == '1';
                     }
