@@ -49,11 +49,11 @@ public class AccessSpecParameter : TlvParameter
         // Everything after the fixed header is a run of nested TLV parameters.
         var parameters = ParseLlrpParameters(parameterValue, ref Cursor);
         
-        // Stop trigger, command and report spec are each required; First throws when any of them
-        // is missing.
+        // Stop trigger and command are each required; First throws when either of them is missing.
+        // The report spec is optional and is left null when absent.
         AccessSpecStopTrigger = (AccessSpecStopTriggerParameter)parameters.First(p => p is AccessSpecStopTriggerParameter);
         AccessCommandOperation = (AccessCommandParameter)parameters.First(p => p is AccessCommandParameter);
-        AccessReportSpec = (AccessReportSpecParameter)parameters.First(p => p is AccessReportSpecParameter);
+        AccessReportSpec = (AccessReportSpecParameter)parameters.FirstOrDefault(p => p is AccessReportSpecParameter);
         CustomExtensionPointList = parameters.Where(p => p is CustomParameter).Cast<CustomParameter>().ToList();
     }
 
