@@ -57,12 +57,11 @@ public class ImpinjCustomSelectParameter: ImpinjCustomParameter
         Target = parameterValue.ToObject<ImpinjSelectTargetEnum>(ref Cursor);
         Action = parameterValue.ToObject<ImpinjSelectActionEnum>(ref Cursor);
         var lp = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor);
-        // This is a second parse pass starting where the first one left Cursor. Only Impinj custom
-        // parameters are kept from it.
-        var clp = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor).Where(p => p is ImpinjCustomParameter).Cast<ImpinjCustomParameter>().ToList() ;
+        // The Impinj custom parameters taken from the parsed nested parameters.
+        var clp = lp?.Where(p => p is ImpinjCustomParameter).Cast<ImpinjCustomParameter>().ToList() ?? new List<ImpinjCustomParameter>();
         // Any of the three nested parameters is null when absent.
         this.C1G2TagInventoryMaskParameter = (C1G2TagInventoryMaskParameter)(lp?.FirstOrDefault(p => p is C1G2TagInventoryMaskParameter));
-        this.ImpinjSelectRfModeParameter = (ImpinjSelectRfModeParameter)(clp.FirstOrDefault(p => p?.ParameterSubtype == ImpinjCustomParameterSubtypeEnum.ImpinjCustomMicrocycle));
+        this.ImpinjSelectRfModeParameter = (ImpinjSelectRfModeParameter)(clp.FirstOrDefault(p => p is ImpinjSelectRfModeParameter));
         this.ImpinjSelectTransmitPowerParameter = (ImpinjSelectTransmitPowerParameter)(clp.FirstOrDefault(p => p?.ParameterSubtype == ImpinjCustomParameterSubtypeEnum.ImpinjSelectTransmitPower));
     }
 
