@@ -38,7 +38,7 @@ public class MotoAntennaPhysicalPortConfigParameter : ZebraCustomParameter
     /// Assumes that the Parameter subtype has already been read
     /// </summary>
     /// <param name="parameterValue"></param>
-    public MotoAntennaPhysicalPortConfigParameter(LlrpListBool parameterValue)
+    public MotoAntennaPhysicalPortConfigParameter(LlrpListBool parameterValue) : base(parameterValue)
     {
         // Transmit port is read before receive port; swapping these would mismatch the serializer
         // below.
