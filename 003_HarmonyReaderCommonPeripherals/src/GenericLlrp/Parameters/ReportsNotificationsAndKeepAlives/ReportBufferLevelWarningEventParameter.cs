@@ -17,11 +17,11 @@ public class ReportBufferLevelWarningEventParameter : EventParameter
     public uint ReportBufferPercentageFull { get; set; }
 
     /// <summary>
-    /// The event body is a single 32-bit value, read from the cursor's current position.
+    /// The event body is a single 8-bit value, read from the cursor's current position.
     /// </summary>
     public ReportBufferLevelWarningEventParameter(LlrpListBool parameterValue)
     {
         // The value is kept as sent, with no check that it lies between 0 and 100.
-        this.ReportBufferPercentageFull = parameterValue.ToObject<uint>(ref this.Cursor)!;
+        this.ReportBufferPercentageFull = parameterValue.ToObject<byte>(ref this.Cursor)!;
     }
 }
