@@ -65,11 +65,11 @@ namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Responses
                 case 0x42:
                 {
                     var errorCode = payload[0];
-                    // The word count is taken from the same first byte as the error code, and only
+                    // The word count is taken from the byte after the error code, and only
                     // when more than one byte is present.
                     if (payload.Count > 1)
                     {
-                        this.WordsWritten = payload[0];
+                        this.WordsWritten = payload[1];
                     }
                     switch (errorCode)
                     {
