@@ -314,7 +314,10 @@ public sealed class ObservationFilterService : IObservationFilterInterface, IDis
             case ReadPointTriggerType.RfidClear:
                 // ClearEpcs resets the tag state, the beep history and the counts. Currently
                 // present tags then arrive again and beep again.
-                epcStateOverallDictionary?.Clear();
+                lock (epcStateOverallDictionary)
+                {
+                    epcStateOverallDictionary.Clear();
+                }
                 observationSoundPlayedDictionary?.Clear();
                 rfidTagObservationCountDictionary?.Clear();
                 break;
@@ -881,7 +884,10 @@ public sealed class ObservationFilterService : IObservationFilterInterface, IDis
                 // Calculate the most likely antenna for the observations
                 Dictionary<RfidTag, int> mostLikelyAntennaPerRfidTag = CalculateMostLikelyAntenna(observationsPerRfidTag);
                 // Perform the filtering
-                ProcessObservations(resultObservationsPerEpc, epcStateOverallDictionary, mostLikelyAntennaPerRfidTag);
+                lock (epcStateOverallDictionary)
+                {
+                    ProcessObservations(resultObservationsPerEpc, epcStateOverallDictionary, mostLikelyAntennaPerRfidTag);
+                }
                 // Log how fast the filtering is
                 Log.Verbose("  Processed {Count} observations (above RSSI {AboveRssiCount}, unique EPCs {UniqueEpcs}) in {Time}ms",
                     observations.Count, observationsToProcess.Count, observationsPerRfidTag.Count, sw.ElapsedMilliseconds);
