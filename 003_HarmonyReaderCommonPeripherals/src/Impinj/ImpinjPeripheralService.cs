@@ -1267,6 +1267,8 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
     {
         log.Information("Disposing Impinj reader...");
 
+        StopBlinkingLed();
+
         SetLed(0, 0, 0);
 
         rShellClient?.Dispose();
