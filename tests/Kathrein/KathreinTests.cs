@@ -79,6 +79,17 @@ public sealed class KathreinTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task SettingsWithoutAntennaeEnableEveryPortAtTheClampedReaderPower()
+    {
+        var rfid = Rfid();
+        rfid.Antennae = null;
+        await Start(rfid);
+
+        await PeripheralRig.WaitFor(() => device.EnabledAntennas.Count == 4 && device.Target != null);
+        Assert.Equal([30m, 30m, 30m, 30m], device.PortPower.OrderBy(p => p.Key).Select(p => p.Value));
+    }
+
+    [Fact]
     public async Task UnsupportedSessionAndTargetFallBackToSession1AndA()
     {
         await Start(Rfid(Session.Session0, Target.TagFocus));

@@ -180,11 +180,12 @@ public class KathreinPeripheralService : GenericPeripheralService, IPeripheralRf
             else
             {
                 // With no antenna list, all four ports are enabled at the reader-wide power. This
-                // path does not go through ValidateOutputPower.
+                // path also goes through ValidateOutputPower.
                 for (var i = 0; i < RfidCapabilities.AntennaCount; i++)
                 {
                     await SendAndReceiveSpecificMessage<KathreinResponseSetPortPower>(
-                        new KathreinCommandSetPortPower(i + 1, readerSettings.OutputPower ?? 0),
+                        new KathreinCommandSetPortPower(i + 1,
+                            ValidateOutputPower(RfidCapabilities, readerSettings.OutputPower ?? 0.0m)),
                         backgroundReceivingCancellationTokenSource!.Token);
 
                     await SendAndReceiveSpecificMessage<KathreinResponseSetAntenna>(
@@ -251,6 +252,7 @@ public class KathreinPeripheralService : GenericPeripheralService, IPeripheralRf
         // handler was attached.
         var typedMessageReturned = default(T);
         var correctMessageReceivedTask = new TaskCompletionSource<bool>();
+        var semaphoreTaken = false;
 
         void OnKathreinMessageOnOnMessageReceived(KathreinMessage kathreinMessage)
         {
@@ -282,6 +284,7 @@ public class KathreinPeripheralService : GenericPeripheralService, IPeripheralRf
             // two overlapping requests waiting for the same response type could each take the
             // other's reply.
             await sendAndReceiveMessageSemaphore.WaitAsync(cancellationToken);
+            semaphoreTaken = true;
 
             var timeOutTask = Task.Delay(Timeout, cancellationToken);
 
@@ -338,7 +341,10 @@ public class KathreinPeripheralService : GenericPeripheralService, IPeripheralRf
         {
             Log.Debug("Removing handler for specific message {MessageType}", typeof(T));
             OnMessageReceived -= OnKathreinMessageOnOnMessageReceived;
-            sendAndReceiveMessageSemaphore.Release();
+            if (semaphoreTaken)
+            {
+                sendAndReceiveMessageSemaphore.Release();
+            }
         }
     }
 
