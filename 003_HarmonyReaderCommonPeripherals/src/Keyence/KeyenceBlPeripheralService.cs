@@ -126,7 +126,8 @@ public class KeyenceBlPeripheralService:GenericPeripheralService, IPeripheralBar
             {
                 Log.Warning(ex, "Exception in BackgroundReceiver");
                 // Any other receive failure drops the connection.
-                await Disconnect();
+                _ = Disconnect();
+                break;
             }
         }
     }
@@ -186,12 +187,10 @@ public class KeyenceBlPeripheralService:GenericPeripheralService, IPeripheralBar
             await messageSemaphore.WaitAsync();
             responseCancellationToken = new CancellationTokenSource();
             
+            // Set before sending, so a reply that arrives quickly still completes this request.
+            responseTask = new TaskCompletionSource<string?>();
             await SendMessage(message);
             var timeoutTask = Task.Delay(ResponseTimeout, responseCancellationToken.Token);
-
-            // Set after sending, so a reply that arrives before this line is logged as unexpected
-            // and dropped.
-            responseTask = new TaskCompletionSource<string?>();
             // Waits at most ResponseTimeout (3000 ms).
             await Task.WhenAny(responseTask.Task, timeoutTask);
 
@@ -213,10 +212,10 @@ public class KeyenceBlPeripheralService:GenericPeripheralService, IPeripheralBar
             // Cleared before the semaphore is released so a late reply cannot complete the next
             // request.
             responseTask = null;
-            messageSemaphore.Release();
             responseCancellationToken?.Cancel();
             responseCancellationToken?.Dispose();
             responseCancellationToken = null;
+            messageSemaphore.Release();
         }
     }
     
