@@ -87,6 +87,19 @@ public sealed class ReaderCoreTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task ALostConnectionIsNoticedAfterADisconnectAndReconnect()
+    {
+        await StartWithKeyence();
+        var peripheral = rig.Peripheral!;
+        await peripheral.Disconnect();
+        await rig.WaitConnected(10000);
+
+        await keyence!.DisposeAsync();
+        keyence = null;
+        await WaitFor(() => peripheral.ConnectionState != ConnectionStateEnum.Connected);
+    }
+
+    [Fact]
     public async Task RemovingThePeripheralFromSettingsDetachesIt()
     {
         await StartWithKeyence();

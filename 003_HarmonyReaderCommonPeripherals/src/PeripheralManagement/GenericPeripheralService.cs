@@ -291,11 +291,11 @@ public abstract class GenericPeripheralService : IAsyncDisposable
     public async Task Disconnect()
     {
         // Stored so a transport error can cancel an ongoing disconnect and start its own.
-        disconnectCancellationTokenSource =
+        var cancellationTokenSource = disconnectCancellationTokenSource =
             new CancellationTokenSource(TimeSpan.FromSeconds(5));
         try
         {
-            await Disconnect(disconnectCancellationTokenSource.Token);
+            await Disconnect(cancellationTokenSource.Token);
         }
         catch (Exception ex)
         {
@@ -303,7 +303,8 @@ public abstract class GenericPeripheralService : IAsyncDisposable
         }
         finally
         {
-            disconnectCancellationTokenSource?.Dispose();
+            Interlocked.CompareExchange(ref disconnectCancellationTokenSource, null, cancellationTokenSource);
+            cancellationTokenSource.Dispose();
         }
     }
 
