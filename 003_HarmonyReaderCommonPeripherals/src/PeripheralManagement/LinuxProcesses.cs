@@ -40,6 +40,11 @@ public static class LinuxProcesses<T>
                 // WhenAny calls below stop waiting early.
                 var cancellationTask = Task.Run(async () => await cancellationToken, cancellationToken);
 
+                // Both redirected streams are drained while the tool runs so it cannot block on a
+                // full pipe.
+                var readingTask = process.StandardOutput.ReadToEndAsync();
+                var errorTask = process.StandardError.ReadToEndAsync();
+
                 await Task.WhenAny(Task.Run(() =>
                 {
                     try
@@ -56,9 +61,8 @@ public static class LinuxProcesses<T>
                     return null;
                 }
 
-                // Standard error is redirected but never read, so only standard output is
+                // Standard error is drained but discarded, so only standard output is
                 // returned.
-                var readingTask = process.StandardOutput.ReadToEndAsync();
 
                 await Task.WhenAny(readingTask, cancellationTask);
 
