@@ -73,10 +73,17 @@ namespace HarmonyReaderCommon.Peripherals.PeripheralManagement.Models
                 if (PeripheralTask != null)
                 {
                     Log.Information("Waiting for the PeripheralTask to stop...");
-                    // If the task does not finish within ten seconds this throws
-                    // OperationCanceledException, and the remaining teardown steps are skipped.
-                    await PeripheralTask.WaitAsync(waitCancellationToken);
-                    PeripheralTask.Dispose();
+                    // If the task does not finish within ten seconds, or ends canceled, this throws
+                    // OperationCanceledException, which is logged and the teardown continues.
+                    try
+                    {
+                        await PeripheralTask.WaitAsync(waitCancellationToken);
+                        PeripheralTask.Dispose();
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        Log.Information("PeripheralTask was canceled or did not stop in time");
+                    }
                 }
                 else
                 {
