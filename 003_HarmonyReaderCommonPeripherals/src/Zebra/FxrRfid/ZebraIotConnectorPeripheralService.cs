@@ -483,8 +483,8 @@ public class ZebraIotConnectorPeripheralService : GenericPeripheralService, IPer
 
         if (result is not null)
         {
-            var jsonResult = JsonConvert.DeserializeObject<Dictionary<ushort, string>>(result);
-            return jsonResult.Select(pinState => new GpioState
+            var jsonResult = DeserializeNoExcept<Dictionary<ushort, string>>(result);
+            return jsonResult?.Select(pinState => new GpioState
             {
                 PortNumber = pinState.Key, Level = pinState.Value.Equals("HIGH")
             }).ToList();
