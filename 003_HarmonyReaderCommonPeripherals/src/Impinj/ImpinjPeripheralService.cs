@@ -242,12 +242,16 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
             processStartInfo.FileName = "rshell";
 
             process = Process.Start(processStartInfo);
+            // Both redirected streams are drained while rshell runs so it cannot block on a full
+            // pipe.
+            var readingTask = process?.StandardOutput.ReadToEndAsync();
+            process?.StandardError.ReadToEndAsync();
             
             if (process?.WaitForExit(1000) == true)
             {
                 // TrimEnd removes the trailing newline, so ParseRShellReply sees no empty last
                 // line.
-                reply = process?.StandardOutput.ReadToEnd().TrimEnd();
+                reply = readingTask!.Result.TrimEnd();
             }
             else
             {
