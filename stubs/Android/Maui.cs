@@ -24,8 +24,7 @@ public abstract class MauiApplication : global::Android.App.Application, IPlatfo
     {
         Current = this;
         IPlatformApplication.Current = this;
-        var mauiApp = CreateMauiApp();
-        Services = mauiApp.Services;
+        Services = CreateMauiApp().Services;
         Application = Services.GetRequiredService<IApplication>();
         base.OnCreate();
     }

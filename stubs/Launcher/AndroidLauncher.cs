@@ -75,8 +75,7 @@ public class AndroidLauncher
         string? dataDirectory = null)
     {
         var launcher = new AndroidLauncher(output);
-        var host = AndroidHost.Start(PackageName, dataDirectory);
-        launcher.InstallRfidService(host);
+        launcher.InstallRfidService(AndroidHost.Start(PackageName, dataDirectory));
         AndroidHost.ScriptEvaluated += (_, script) => launcher.Print($"page {script}");
         AndroidHost.BroadcastSent += intent => launcher.Print($"broadcast {intent}");
         AndroidHost.Invoke(() =>
@@ -232,8 +231,7 @@ public class AndroidLauncher
 
     private IEnumerable<IVisualTreeElement> Visible()
     {
-        var window = (IVisualTreeElement)Activity.Window!;
-        return Walk(window);
+        return Walk((IVisualTreeElement)Activity.Window!);
 
         static IEnumerable<IVisualTreeElement> Walk(IVisualTreeElement element)
         {

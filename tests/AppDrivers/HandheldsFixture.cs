@@ -36,7 +36,7 @@ public sealed class HandheldsFixture : IDisposable
         WaitConnected(TslGroup, 20);
         App.Launcher.Process("""js {"type":4}""");
         WaitConnected(CslGroup);
-        WaitConnected(ZebraGroup, peripheral: "ZebraScannerSsiPeripheralService");
+        WaitConnected(ZebraGroup, type: "ZebraScannerSsiPeripheralService");
     }
 
     public AndroidHost Host { get; }
@@ -56,8 +56,8 @@ public sealed class HandheldsFixture : IDisposable
     public Peripheral? Peripheral(string group, string? type = null) =>
         Group(group)?.Peripherals.FirstOrDefault(p => type == null || p.PeripheralType.Name == type);
 
-    public void WaitConnected(string group, int seconds = 10, string? peripheral = null) => Wait(() =>
-        Peripheral(group, peripheral)?.PeripheralInstance?.ConnectionState == ConnectionStateEnum.Connected, seconds);
+    public void WaitConnected(string group, int seconds = 10, string? type = null) => Wait(() =>
+        Peripheral(group, type)?.PeripheralInstance?.ConnectionState == ConnectionStateEnum.Connected, seconds);
 
     public static void Wait(Func<bool> condition, int seconds = 10)
     {

@@ -69,15 +69,15 @@ public sealed class ChainwayTests : IAsyncLifetime
     [Fact]
     public async Task StartAndStopGiveArriveFromTagAnswers()
     {
-        var reader = await Start();
+        var rig = await Start();
         await PeripheralRig.WaitFor(() => device.Q != null);
 
-        reader.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStartReading });
-        await PeripheralRig.WaitFor(() => reader.Seen(ReadPointActionType.RfidArrive) != null);
-        Assert.Equal(new Epc(device.Epc), reader.Seen(ReadPointActionType.RfidArrive)!.Rfid.Epcs!.Single());
+        rig.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStartReading });
+        await PeripheralRig.WaitFor(() => rig.Seen(ReadPointActionType.RfidArrive) != null);
+        Assert.Equal(new Epc(device.Epc), rig.Seen(ReadPointActionType.RfidArrive)!.Rfid.Epcs!.Single());
 
-        reader.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStopReading });
-        await PeripheralRig.WaitFor(() => reader.Seen(ReadPointActionType.RfidEnabledChange)?.RfidEnabled.Enabled == false);
+        rig.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStopReading });
+        await PeripheralRig.WaitFor(() => rig.Seen(ReadPointActionType.RfidEnabledChange)?.RfidEnabled.Enabled == false);
         Assert.False(device.Reading);
     }
 

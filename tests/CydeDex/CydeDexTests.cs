@@ -17,11 +17,11 @@ public sealed class BrokerFixture : IAsyncLifetime
 
     public static int FreePort()
     {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int p = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return p;
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     public Task InitializeAsync()
@@ -36,14 +36,14 @@ public sealed class BrokerFixture : IAsyncLifetime
 
 public class CydeDexTests : IClassFixture<BrokerFixture>, IAsyncLifetime
 {
-    readonly BrokerFixture _b;
+    readonly BrokerFixture _brokerFixture;
     readonly Server _server = new("demo", ["api/echo", "api/pub", "api/noreg"]);
     readonly Client _client = new("test");
     readonly TaskCompletionSource<JObject> _published = new();
 
-    public CydeDexTests(BrokerFixture b)
+    public CydeDexTests(BrokerFixture brokerFixture)
     {
-        _b = b;
+        _brokerFixture = brokerFixture;
         _server["api/echo"].CallbackReceived += (_, a) => Task.FromResult(new JObject { ["v"] = "", ["x"] = a.Payload["x"] });
         _server["api/echo", "2"].CallbackReceived += (_, a) =>
         {
@@ -55,8 +55,8 @@ public class CydeDexTests : IClassFixture<BrokerFixture>, IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        await _server.ConnectAsync("127.0.0.1", _b.Port);
-        await _client.ConnectAsync("127.0.0.1", _b.Port);
+        await _server.ConnectAsync("127.0.0.1", _brokerFixture.Port);
+        await _client.ConnectAsync("127.0.0.1", _brokerFixture.Port);
     }
 
     public async Task DisposeAsync()
@@ -69,7 +69,7 @@ public class CydeDexTests : IClassFixture<BrokerFixture>, IAsyncLifetime
     {
         var m = new MqttClientFactory().CreateMqttClient();
         m.ApplicationMessageReceivedAsync += e => { got?.TrySetResult(e.ApplicationMessage); return Task.CompletedTask; };
-        await m.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", _b.Port)
+        await m.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", _brokerFixture.Port)
             .WithProtocolVersion(MqttProtocolVersion.V500).Build());
         if (subscribe != null) await m.SubscribeAsync(subscribe);
         return m;
@@ -140,14 +140,14 @@ public class CydeDexTests : IClassFixture<BrokerFixture>, IAsyncLifetime
         var got = new TaskCompletionSource<MqttApplicationMessage>();
         using var m = await Raw("demo/died", got);
         var graceful = new Server("demo", [], "demo/died", new JObject { ["n"] = 1 });
-        await graceful.ConnectAsync("127.0.0.1", _b.Port);
+        await graceful.ConnectAsync("127.0.0.1", _brokerFixture.Port);
         await graceful.DisconnectAsync();
 
         var dropped = new Server("dropped", [], "demo/died", new JObject { ["n"] = 2 });
-        await dropped.ConnectAsync("127.0.0.1", _b.Port);
+        await dropped.ConnectAsync("127.0.0.1", _brokerFixture.Port);
         // The broker drops the connection, as on a network failure: no DISCONNECT from the client.
-        var id = (await _b.Broker.GetClientsAsync()).Single(c => c.Id.StartsWith("dropped-")).Id;
-        await _b.Broker.DisconnectClientAsync(id, new MqttServerClientDisconnectOptions());
+        var id = (await _brokerFixture.Broker.GetClientsAsync()).Single(c => c.Id.StartsWith("dropped-")).Id;
+        await _brokerFixture.Broker.DisconnectClientAsync(id, new MqttServerClientDisconnectOptions());
 
         Assert.Equal("{\"n\":2}", (await got.Task.WaitAsync(TimeSpan.FromSeconds(5))).ConvertPayloadToString());
     }

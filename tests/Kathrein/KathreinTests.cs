@@ -54,15 +54,15 @@ public sealed class KathreinTests : IAsyncLifetime
     [Fact]
     public async Task ConnectReadsIdentityPowerLimitsAndAntennaStatus()
     {
-        var reader = await Start(Rfid());
+        var rig = await Start(Rfid());
 
         Assert.Equal((int)ExtendedResultMaskEnum.MaskAll, device.ExtendedResultMask);
         Assert.Equal(("Kathrein", "RRU4500", "12345", "00:17:9E:00:00:01"),
             (HardwareInformation.Brand, HardwareInformation.Model, HardwareInformation.Serial, HardwareInformation.MacAddress));
-        var capabilities = ((IPeripheralRfidInterface)reader.Peripheral!).RfidCapabilities;
+        var capabilities = ((IPeripheralRfidInterface)rig.Peripheral!).RfidCapabilities;
         Assert.Equal((6.0m, 30.0m), (capabilities.MinimumOutputPowerInDbm, capabilities.MaximumOutputPowerInDbm));
-        await PeripheralRig.WaitFor(() => reader.Metrics.RfidMetrics?.AntennaConnectionStatuses != null);
-        Assert.Equal([true, false, true, false], reader.Metrics.RfidMetrics.AntennaConnectionStatuses.Select(a => a.Connected));
+        await PeripheralRig.WaitFor(() => rig.Metrics.RfidMetrics?.AntennaConnectionStatuses != null);
+        Assert.Equal([true, false, true, false], rig.Metrics.RfidMetrics.AntennaConnectionStatuses.Select(a => a.Connected));
     }
 
     [Fact]
@@ -101,16 +101,16 @@ public sealed class KathreinTests : IAsyncLifetime
     [Fact]
     public async Task StartAndStopGiveArriveFromAsynchronousReports()
     {
-        var reader = await Start(Rfid());
+        var rig = await Start(Rfid());
         await PeripheralRig.WaitFor(() => device.EnabledAntennas.Count == 2);
 
-        reader.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStartReading });
-        await PeripheralRig.WaitFor(() => reader.Seen(ReadPointActionType.RfidArrive) != null);
-        Assert.Equal(new Epc(device.Epc), reader.Seen(ReadPointActionType.RfidArrive)!.Rfid.Epcs!.Single());
+        rig.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStartReading });
+        await PeripheralRig.WaitFor(() => rig.Seen(ReadPointActionType.RfidArrive) != null);
+        Assert.Equal(new Epc(device.Epc), rig.Seen(ReadPointActionType.RfidArrive)!.Rfid.Epcs!.Single());
         Assert.True(device.Reading);
 
-        reader.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStopReading });
-        await PeripheralRig.WaitFor(() => reader.Seen(ReadPointActionType.RfidEnabledChange)?.RfidEnabled.Enabled == false);
+        rig.Backend.PushTrigger(new ReadPointTrigger { Type = ReadPointTriggerType.RfidStopReading });
+        await PeripheralRig.WaitFor(() => rig.Seen(ReadPointActionType.RfidEnabledChange)?.RfidEnabled.Enabled == false);
         Assert.False(device.Reading);
     }
 
@@ -121,11 +121,11 @@ public sealed class KathreinTests : IAsyncLifetime
     {
         expected ??= DeviceOptions.NtpServer;
         device.NtpServer = onDevice;
-        var reader = await Start(Rfid());
+        var rig = await Start(Rfid());
 
-        await ((IPeripheralNtpInterface)reader.Peripheral!).NtpSynchronisedCheck();
+        await ((IPeripheralNtpInterface)rig.Peripheral!).NtpSynchronisedCheck();
 
-        Assert.Equal([expected], reader.Metrics.NtpServers);
+        Assert.Equal([expected], rig.Metrics.NtpServers);
         Assert.Equal(expected, device.NtpServer);
     }
 

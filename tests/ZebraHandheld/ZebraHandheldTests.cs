@@ -108,7 +108,7 @@ public sealed class BluetoothReaderFixture() : ZebraReaderFixture("Generic", _ =
 {
     private const string Address = "00:11:22:33:44:55";
     private static readonly ZebraHandheldDevice BluetoothReader = new() { SerialNumber = "123" };
-    private static BluetoothAdapter Adapter => ((BluetoothManager)AndroidHost.Current!.GetSystemService("bluetooth")!).Adapter!;
+    private static BluetoothAdapter Adapter => ((BluetoothManager)AndroidHost.Current!.GetSystemService(Android.Content.Context.BluetoothService)!).Adapter!;
 
     private static void Pair() => Adapter.Pair(Address, "RFD40+_123",
         uuid => uuid == "2ad8a392-0e49-e52c-a6d2-60834c012263" ? BluetoothReader.OpenStream() : null);
