@@ -107,15 +107,15 @@ namespace CydeDex
                             return true;
                         }
                     }
-                    List<string> rh = new List<string>();
+                    List<string> requestHeaders = new List<string>();
                     foreach (var prop in e.ApplicationMessage.UserProperties) {
                         if (prop.Name == "requestHeader") {
-                            rh.Add(prop.Value);
+                            requestHeaders.Add(prop.Value);
                         }
                     }
                     // Reached only when the topic and version pair was registered; the reply
                     // carries whatever headers the handler set, possibly none.
-                    var (result, reply_header) = await cb.HandleCallbackEvent(payload, rh.ToArray());
+                    var (result, reply_header) = await cb.HandleCallbackEvent(payload, requestHeaders.ToArray());
                     await PublishReplyIfRpcRequest(result, e, reply_header);
                 }
                 catch (Exception ex)
@@ -222,7 +222,7 @@ namespace CydeDex
                     // No request/reply handler: the caller still gets an empty object and no
                     // response headers, so an RPC request gets "{}" rather than the no-callback
                     // error.
-                    return (await Task.FromResult(new JObject()), Array.Empty<string>());
+                    return (new JObject(), Array.Empty<string>());
                 }
             }
         }

@@ -37,7 +37,6 @@ public class HarmonyQueue<T>
     {
         try
         {
-            var tempPopped = this.peekedObject;
             if (!this.hasPeeked)
             {
                 this.peekedObject = await DataflowBlock.ReceiveAsync(buffer, cancellationToken);
@@ -76,10 +75,10 @@ public class HarmonyQueue<T>
         T returnValue;
         try
         {
-            var tempPopped = this.peekedObject;
+            var peekedItem = this.peekedObject;
             // A held peeked item is returned first. Only when none is held is a new item taken
             // from the buffer.
-            returnValue = this.hasPeeked ? tempPopped! : await DataflowBlock.ReceiveAsync(buffer, cancellationToken);
+            returnValue = this.hasPeeked ? peekedItem! : await DataflowBlock.ReceiveAsync(buffer, cancellationToken);
         }
         catch (TaskCanceledException)
         {

@@ -48,13 +48,13 @@ public class HarmonySemaphore<T> : SemaphoreSlim
     {
         // The timeout becomes a token cancelled after that delay. Expiry raises
         // OperationCanceledException and does not return false.
-        var cancelToken = new CancellationTokenSource();
-        cancelToken.CancelAfter(timeout);
+        var cancellationTokenSource = new CancellationTokenSource();
+        cancellationTokenSource.CancelAfter(timeout);
         if (verbose)
         {
             Log.Information("Locked by {CallerName} with count {CurrentCount}", callerName, CurrentCount);
         }
-        return base.WaitAsync(cancelToken.Token);
+        return base.WaitAsync(cancellationTokenSource.Token);
     }
     
     public new void Release([CallerMemberName] string callerName = "")

@@ -180,7 +180,7 @@ public class TagDataTranslator
             length = binary.Length;
         }
 
-        int resultLength = (int)length / 4;
+        int resultLength = length / 4;
         StringBuilder sb = new StringBuilder(resultLength, resultLength);
         
         for (int i = 0; i < length; i += 4)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using HarmonyCommon.Helpers;
 
 namespace HarmonyCommon.Extensions;
 
@@ -38,9 +39,9 @@ public static class StringExtensions
     public static List<ushort> ToWordList(this string hexadecimal)
     {
         var words = new List<ushort>();
-        for (var i = 0; i + 4 <= hexadecimal.Length; i += 4)
+        for (var i = 0; i + HarmonyConstants.HexDigitsPerWord <= hexadecimal.Length; i += HarmonyConstants.HexDigitsPerWord)
         {
-            words.Add(Convert.ToUInt16(hexadecimal.Substring(i, 4), 16));
+            words.Add(Convert.ToUInt16(hexadecimal.Substring(i, HarmonyConstants.HexDigitsPerWord), 16));
         }
         return words;
     }

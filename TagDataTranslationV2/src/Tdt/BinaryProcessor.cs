@@ -283,16 +283,16 @@ namespace TagDataTranslationV2.Tdt
             int payloadSize = binaryString.Length;
             // Only the remainder modulo the character width is treated as padding. For example, 26
             // bits with 6-bit compaction gives 26 % 6 = 2, so two bits are removed.
-            int result = payloadSize % (int)compaction!.Value;
-            if (result == 0)
+            int paddingBitCount = payloadSize % (int)compaction!.Value;
+            if (paddingBitCount == 0)
             {
                 return binaryString;
             }
             
             return bitPadDir switch
             {
-                PadDirection.LEFT => binaryString[result..],
-                PadDirection.RIGHT => binaryString[..(payloadSize - result)],
+                PadDirection.LEFT => binaryString[paddingBitCount..],
+                PadDirection.RIGHT => binaryString[..(payloadSize - paddingBitCount)],
                 _ => binaryString
             };
         }
@@ -320,13 +320,13 @@ namespace TagDataTranslationV2.Tdt
             // ignored.
             for (int i = 0; i <= binaryString.Length - numBitsPerCharacter; i += numBitsPerCharacter)
             {
-                string toEncode = binaryString.Substring(i, numBitsPerCharacter);
+                string characterBits = binaryString.Substring(i, numBitsPerCharacter);
 
                 string toParse = numBitsPerCharacter switch
                 {
-                    5 => "010" + toEncode,
-                    6 => toEncode[0] == '1' ? "00" + toEncode : "01" + toEncode,
-                    _ => toEncode
+                    5 => "010" + characterBits,
+                    6 => characterBits[0] == '1' ? "00" + characterBits : "01" + characterBits,
+                    _ => characterBits
                 };
 
                 bytes.Add(Convert.ToByte(toParse, 2));

@@ -126,15 +126,15 @@ namespace TagDataTranslationV2.Tdt
             {
                 // Digits are read from the right, and the rightmost digit gets weight 3. A
                 // character that is not a digit throws.
-                int temp = int.Parse(input.Substring(input.Length - 1 - i, 1), System.Globalization.NumberStyles.Integer);
-                total += (i % 2 == 0) ? (temp * 3) : temp;
+                int digit = int.Parse(input.Substring(input.Length - 1 - i, 1), System.Globalization.NumberStyles.Integer);
+                total += (i % 2 == 0) ? (digit * 3) : digit;
             }
 
             // The check digit brings the weighted total up to a multiple of ten. For
             // "629104150021", the total is 77 and the digit is 3. Empty input gives "0".
-            int r = (total % 10 == 0) ? 0 : (10 - (total % 10));
+            int checkDigit = (total % 10 == 0) ? 0 : (10 - (total % 10));
 
-            return r.ToString();
+            return checkDigit.ToString();
         }
     }
 }

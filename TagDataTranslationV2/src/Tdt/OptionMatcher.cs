@@ -142,8 +142,7 @@ internal static class OptionMatcher
         // match this way.
         if (scheme.HasOptionKey && parameters.TryGetValue(scheme.OptionKey, out parameterOptionValue!))
         {
-            var option = level.Options.Find(option => option.OptionKey == parameterOptionValue);
-            return option;
+            return level.Options.Find(option => option.OptionKey == parameterOptionValue);
         }
 
         return null;
@@ -151,7 +150,6 @@ internal static class OptionMatcher
 
     private static Option? MatchOptionsByPattern(Level level, string epcIdentifier)
     {
-        var option = level.Options.Find(option => Regex.IsMatch(epcIdentifier, option.Pattern));
-        return option;
+        return level.Options.Find(option => Regex.IsMatch(epcIdentifier, option.Pattern));
     }
 }

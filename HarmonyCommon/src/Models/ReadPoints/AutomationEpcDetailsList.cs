@@ -81,14 +81,14 @@ namespace HarmonyCommon.Models.ReadPoints
                     return maxRssi;
                 }
 
-                var maxRssis = this.SelectMany(a => GetValuesInFrontOfAntenna(a.RelativeTimestamps, a.RssiValues));
-                double[] readCounts = maxRssis as double[] ?? maxRssis.ToArray(); 
-                if (!readCounts.Any())
+                var inFrontRssis = this.SelectMany(a => GetValuesInFrontOfAntenna(a.RelativeTimestamps, a.RssiValues));
+                double[] inFrontRssiValues = inFrontRssis as double[] ?? inFrontRssis.ToArray(); 
+                if (!inFrontRssiValues.Any())
                 {
                     return null;
                 }
 
-                maxRssi = readCounts.Max();
+                maxRssi = inFrontRssiValues.Max();
                 return maxRssi.Value;
             }
         }
