@@ -1053,14 +1053,14 @@ public class ImpinjPeripheralService : GenericLlrpPeripheralService, IPeripheral
 
         if (settingsRfid?.RegulationAndFrequencies?.FrequencyRegulation is { } regulation)
         {
-            var cmd = RfidRegulatory.FrequencyRegulations.Find(item => item.FrequencyRegulation == settingsRfid.RegulationAndFrequencies?.FrequencyRegulation);
-            var harmonyAvailableFrequencies = cmd?.ChannelsInMhz ?? new List<decimal>();
+            var regulationConfiguration = RfidRegulatory.FrequencyRegulations.Find(item => item.FrequencyRegulation == settingsRfid.RegulationAndFrequencies?.FrequencyRegulation);
+            var harmonyAvailableFrequencies = regulationConfiguration?.ChannelsInMhz ?? new List<decimal>();
 
             var harmonyExpectedFrequencies = settingsRfid.RegulationAndFrequencies?.ActiveFrequencies;
 
             // When the regulation is not found, or does not allow channel selection, the
             // fixed-frequency mode stays Disabled.
-            if (cmd?.AllowChannelSelection is true)
+            if (regulationConfiguration?.AllowChannelSelection is true)
             {
                 // This regulation allows channel selection
                 if (harmonyExpectedFrequencies is { Count: > 0 })

@@ -69,18 +69,18 @@ public static class KeyenceBarcodeTypes
     private static string ParseBarcodeType(string type, string additionalInformation)
     {
         // A non-numeric type yields an empty name, which later maps to Undefined.
-        if (!int.TryParse(type, out var intValue))
+        if (!int.TryParse(type, out var typeIndex))
         {
             return string.Empty;
         }
         
         // An index outside 0-9 or a subtype missing from its table throws.
-        return BarcodeTypes[intValue] switch
+        return BarcodeTypes[typeIndex] switch
         {
             "Ean" => EanTypes[additionalInformation],
             "Code128" => Code128Types[additionalInformation],
             "Gs1DataBar" => Gs1DataBarTypes[additionalInformation],
-            _ => BarcodeTypes[intValue]
+            _ => BarcodeTypes[typeIndex]
         };
     }
     

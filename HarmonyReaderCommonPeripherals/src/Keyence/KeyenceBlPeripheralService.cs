@@ -15,8 +15,8 @@ public class KeyenceBlPeripheralService:GenericPeripheralService, IPeripheralBar
     public event Action<BarcodeActionParameters>? OnBarcodeRead;
     private readonly SemaphoreSlim messageSemaphore = new(1, 1);
 
-    private TaskCompletionSource<string?>? responseTask;
-    private CancellationTokenSource? responseCancellationToken;                                                                    
+    private TaskCompletionSource<string?>? responseCompletionSource;
+    private CancellationTokenSource? responseCancellationTokenSource;                                                                    
         
     private const int ResponseTimeout = 3000;
 
@@ -68,14 +68,14 @@ public class KeyenceBlPeripheralService:GenericPeripheralService, IPeripheralBar
     private async Task InitializeBarcodeReader()
     {
         //S-Setting - DFLT-Default - WP17-Write parameter table 17 - RP17-Read parameter table 17 - WPE01-Write parameter special 01 - RPE01-Read parameter special 01 - SAVE-save - SEND-send
-        await RequestResponseWithValidation("SSET", "OK");
-        await RequestResponseWithValidation("DFLT", "OK");
-        await RequestResponseWithValidation("WP171", "OK"); // Serial number output
+        await RequestResponseWithValidation(KeyenceBarcodeMessages.OpenSettingsMode, KeyenceBarcodeMessages.OkResponse);
+        await RequestResponseWithValidation(KeyenceBarcodeMessages.DefaultSettings, KeyenceBarcodeMessages.OkResponse);
+        await RequestResponseWithValidation("WP171", KeyenceBarcodeMessages.OkResponse); // Serial number output
         await RequestResponseWithValidation("RP17","171"); // Validate serial number output
-        await RequestResponseWithValidation("WPE01", "OK"); // EAN8/13 to EAN/JAN format
+        await RequestResponseWithValidation("WPE01", KeyenceBarcodeMessages.OkResponse); // EAN8/13 to EAN/JAN format
         await RequestResponseWithValidation("RPE0", "E01"); // Validate EAN8/13 to EAN/JAN format
-        await RequestResponseWithValidation("SAVE", "OK");
-        await RequestResponseWithValidation("SEND", "OK");
+        await RequestResponseWithValidation(KeyenceBarcodeMessages.SaveSettings, KeyenceBarcodeMessages.OkResponse);
+        await RequestResponseWithValidation(KeyenceBarcodeMessages.CloseSettingsMode, KeyenceBarcodeMessages.OkResponse);
     }
 
     public async Task BarcodeRead()
@@ -86,9 +86,9 @@ public class KeyenceBlPeripheralService:GenericPeripheralService, IPeripheralBar
         }
         
         // Cancel barcode read if one is active.
-        responseCancellationToken?.Cancel();
+        responseCancellationTokenSource?.Cancel();
 
-        var (success, readBarcode) = await TryRequestResponse("LON");
+        var (success, readBarcode) = await TryRequestResponse(KeyenceBarcodeMessages.EnableBarcodeReader);
         if (success)
         {
             var barcodeParameters = KeyenceBarcodeTypes.ParseBarcode(readBarcode);
@@ -97,7 +97,7 @@ public class KeyenceBlPeripheralService:GenericPeripheralService, IPeripheralBar
         else
         {
             // A failed read turns the reader off again so it does not keep scanning.
-            await TryRequestResponse("LOFF");
+            await TryRequestResponse(KeyenceBarcodeMessages.DisableBarcodeReader);
             OnNoBarcodeRead?.Invoke();
         }
     }
@@ -143,7 +143,7 @@ public class KeyenceBlPeripheralService:GenericPeripheralService, IPeripheralBar
             // failure is thrown.
             if(response.Equals("ERR00"))
             {
-                await RequestResponseWithValidation("SEND", "OK");
+                await RequestResponseWithValidation(KeyenceBarcodeMessages.CloseSettingsMode, KeyenceBarcodeMessages.OkResponse);
             }
             throw new Exception("Unexpected response");
         }
@@ -178,25 +178,25 @@ public class KeyenceBlPeripheralService:GenericPeripheralService, IPeripheralBar
 
     /// <summary>
     /// Only one request may be in flight, because a reply is matched to the request purely by
-    /// arriving while responseTask is set.
+    /// arriving while responseCompletionSource is set.
     /// </summary>
     private async Task<string> RequestResponse(string message)
     {
         try
         {
             await messageSemaphore.WaitAsync();
-            responseCancellationToken = new CancellationTokenSource();
+            responseCancellationTokenSource = new CancellationTokenSource();
             
             // Set before sending, so a reply that arrives quickly still completes this request.
-            responseTask = new TaskCompletionSource<string?>();
+            responseCompletionSource = new TaskCompletionSource<string?>();
             await SendMessage(message);
-            var timeoutTask = Task.Delay(ResponseTimeout, responseCancellationToken.Token);
+            var timeoutTask = Task.Delay(ResponseTimeout, responseCancellationTokenSource.Token);
             // Waits at most ResponseTimeout (3000 ms).
-            await Task.WhenAny(responseTask.Task, timeoutTask);
+            await Task.WhenAny(responseCompletionSource.Task, timeoutTask);
 
-            if (responseTask.Task.IsCompleted)
+            if (responseCompletionSource.Task.IsCompleted)
             {
-                return responseTask?.Task.Result!;
+                return responseCompletionSource?.Task.Result!;
             }
 
             // A cancelled delay means another read cancelled this one, not that it timed out.
@@ -211,10 +211,10 @@ public class KeyenceBlPeripheralService:GenericPeripheralService, IPeripheralBar
         {
             // Cleared before the semaphore is released so a late reply cannot complete the next
             // request.
-            responseTask = null;
-            responseCancellationToken?.Cancel();
-            responseCancellationToken?.Dispose();
-            responseCancellationToken = null;
+            responseCompletionSource = null;
+            responseCancellationTokenSource?.Cancel();
+            responseCancellationTokenSource?.Dispose();
+            responseCancellationTokenSource = null;
             messageSemaphore.Release();
         }
     }
@@ -224,12 +224,12 @@ public class KeyenceBlPeripheralService:GenericPeripheralService, IPeripheralBar
         // Reader replies end with carriage return.
         var message = await Transport.ReadLineFromReceiveChannel('\r', cancellationToken);
         Log.Information("Keyence RX: {Message}", message);
-        if (responseTask == null)
+        if (responseCompletionSource == null)
         {
             Log.Warning("Unexpected message {Message}", message);
         }
         // TrySet because a reply may come after the waiter has already gone.
-        responseTask?.TrySetResult(message);
+        responseCompletionSource?.TrySetResult(message);
     }
     
     private async Task SendMessage(string message)

@@ -316,8 +316,7 @@ public class PeripheralManager : IAsyncDisposable
 
         // A new list is assigned instead of removing in place, so enumerations of the old list
         // elsewhere are not disturbed.
-        var newList = PeripheralGroups.Where(p => !p.Equals(detachedPeripheralGroup)).ToList();
-        PeripheralGroups = newList;
+        PeripheralGroups = PeripheralGroups.Where(p => !p.Equals(detachedPeripheralGroup)).ToList();
 
         // Losing an active group can make another group eligible, so activation is decided again
         // and peripherals restarted.
@@ -697,7 +696,7 @@ public class PeripheralManager : IAsyncDisposable
                                 }
                             };
 
-                            var runningPeripheral = (IPeripheralInterface?)peripheral.PeripheralInstance;
+                            var runningPeripheral = peripheral.PeripheralInstance;
 
                             if (runningPeripheral is IPeripheralHandheldTriggerInterface
                                     peripheralHandheldTriggerInterface)
@@ -714,10 +713,10 @@ public class PeripheralManager : IAsyncDisposable
                                     };
                             }
 
-                            if (runningPeripheral is IPeripheralRfidInterface rfidInstance2)
+                            if (runningPeripheral is IPeripheralRfidInterface peripheralRfidInterface)
                             {
-                                rfidInstance2.OnRfidEnabledChanged += OnRfidEnabledChanged;
-                                rfidInstance2.OnCannotStartReadingBecauseCharging += (timestamp,
+                                peripheralRfidInterface.OnRfidEnabledChanged += OnRfidEnabledChanged;
+                                peripheralRfidInterface.OnCannotStartReadingBecauseCharging += (timestamp,
                                     rfidStartReadingResultParameters) =>
                                 {
                                     actionProcessor.WriteAction(new ReadPointAction
@@ -727,7 +726,7 @@ public class PeripheralManager : IAsyncDisposable
                                         RfidStartReadingResult = rfidStartReadingResultParameters,
                                     });
                                 };
-                                rfidInstance2.OnAntennaConnectionStatusChange += newAntennaConnectionStatus =>
+                                peripheralRfidInterface.OnAntennaConnectionStatusChange += newAntennaConnectionStatus =>
                                 {
                                     metrics.RfidMetrics ??= new RfidMetrics();
                                     metrics.RfidMetrics.AntennaConnectionStatuses ??= new List<AntennaConnectionStatus>();
@@ -752,7 +751,7 @@ public class PeripheralManager : IAsyncDisposable
                                             newAntennaConnectionStatus);
                                     }
                                 };
-                                rfidInstance2.OnRfidAccessResult +=
+                                peripheralRfidInterface.OnRfidAccessResult +=
                                     (timestamp, triggerId, rfidAccessResultParameters) =>
                                     {
                                         actionProcessor.WriteAction(new ReadPointAction
@@ -766,11 +765,11 @@ public class PeripheralManager : IAsyncDisposable
                                 // In auto-triggered mode, reads from readers searching in software
                                 // are only forwarded while active reading is on; search-phase
                                 // reads reach only OnAutoTriggeredObservations.
-                                rfidInstance2.OnObservations += observations =>
+                                peripheralRfidInterface.OnObservations += observations =>
                                 {
                                     if (settings.Settings?.Rfid?.Mode == Mode.AutoTriggered)
                                     {
-                                        if (rfidAutoTriggeredIsActive || rfidInstance2.SupportsAutoTriggeredReading)
+                                        if (rfidAutoTriggeredIsActive || peripheralRfidInterface.SupportsAutoTriggeredReading)
                                         {
                                             observationFilter.AddObservations(observations);
                                         }
@@ -1058,10 +1057,10 @@ public class PeripheralManager : IAsyncDisposable
 
                 var operationStopWatch = Stopwatch.StartNew();
 
-                using var cts = new CancellationTokenSource(
+                using var timeoutCancellationTokenSource = new CancellationTokenSource(
                     TimeSpan.FromMilliseconds(operation.AssumedTimeout));
-                using var timeoutCancellationToken =
-                    CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, cts.Token);
+                using var linkedCancellationTokenSource =
+                    CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, timeoutCancellationTokenSource.Token);
 
                 var performOperation = operation.PeripheralOperationType switch
                 {
@@ -1104,14 +1103,14 @@ public class PeripheralManager : IAsyncDisposable
                     // which is why each Perform method handles its own.
                     await Task.WhenAny(
                         performOperation,
-                        Task.Delay(Timeout.InfiniteTimeSpan, timeoutCancellationToken.Token));
+                        Task.Delay(Timeout.InfiniteTimeSpan, linkedCancellationTokenSource.Token));
 
                     operationStopWatch.Stop();
 
                     // Checked before the shutdown token because the linked source is also
                     // cancelled on shutdown; a shutdown during an operation therefore disconnects
                     // peripherals too.
-                    if (timeoutCancellationToken.IsCancellationRequested)
+                    if (linkedCancellationTokenSource.IsCancellationRequested)
                     {
                         Log.Error(
                             "Operation {Operation} timed-out in {Time} milliseconds, new queue {Queue}:",
@@ -1213,13 +1212,13 @@ public class PeripheralManager : IAsyncDisposable
     private async Task PerformRfidStartReadingOperation(
         RfidTriggerParameters? rfidTriggerParameters = null)
     {
-        var rfidInstance = GetPeripheralInterfacesOfType<IPeripheralRfidInterface>();
+        var rfidInstances = GetPeripheralInterfacesOfType<IPeripheralRfidInterface>();
 
-        if (rfidInstance.Count > 0)
+        if (rfidInstances.Count > 0)
         {
             // Readers are started in parallel so several antennas begin reading at nearly the same
             // time.
-            await Task.WhenAll(rfidInstance.Select(peripheral => Task.Run(async () =>
+            await Task.WhenAll(rfidInstances.Select(peripheral => Task.Run(async () =>
             {
                 try
                 {
@@ -1622,14 +1621,14 @@ public class PeripheralManager : IAsyncDisposable
 
     private async Task PerformBatteryCheck()
     {
-        var peripheralInstance =
+        var peripheral =
             ActivePeripherals.Find(a => a.PeripheralInstance is IPeripheralBatteryInterface);
 
-        if (peripheralInstance != null)
+        if (peripheral != null)
         {
             try
             {
-                if (peripheralInstance.PeripheralInstance is IPeripheralBatteryInterface batteryInterface)
+                if (peripheral.PeripheralInstance is IPeripheralBatteryInterface batteryInterface)
                     await batteryInterface.BatteryCheck();
             }
             catch (Exception e)
@@ -1641,14 +1640,14 @@ public class PeripheralManager : IAsyncDisposable
 
     private async Task PerformNtpCheckOperation()
     {
-        var peripheralInstance =
+        var peripheral =
             ActivePeripherals.Find(a => a.PeripheralInstance is IPeripheralNtpInterface);
 
-        if (peripheralInstance != null)
+        if (peripheral != null)
         {
             try
             {
-                if (peripheralInstance.PeripheralInstance is IPeripheralNtpInterface ntpInterface)
+                if (peripheral.PeripheralInstance is IPeripheralNtpInterface ntpInterface)
                     await ntpInterface.NtpSynchronisedCheck();
             }
             catch (Exception e)
@@ -1702,14 +1701,14 @@ public class PeripheralManager : IAsyncDisposable
 
     private async Task PerformRotateAntennaOperation(RotateAntennaParameters rotateAntennaParameters)
     {
-        var peripheralInstance =
+        var peripheral =
             ActivePeripherals.Find(a => a.PeripheralInstance is IPeripheralAntennaRotationInterface);
 
-        if (peripheralInstance != null)
+        if (peripheral != null)
         {
             try
             {
-                if (peripheralInstance.PeripheralInstance is IPeripheralAntennaRotationInterface antennaInterface)
+                if (peripheral.PeripheralInstance is IPeripheralAntennaRotationInterface antennaInterface)
                     await antennaInterface.RotateAntennas(rotateAntennaParameters.AntennaRotationDegrees,
                         rotateAntennaParameters.AntennaRotationDirection);
             }

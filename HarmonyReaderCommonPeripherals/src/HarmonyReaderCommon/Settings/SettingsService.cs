@@ -162,7 +162,7 @@ namespace HarmonyReaderCommon.Settings
                 // Only non-null trigger values override; null keeps the stored value.
                 if (rfidTriggerParameters.OutputPower != null)
                 {
-                    ((SettingsRfidBase)localSettingsRoot.Rfid).OutputPower = rfidTriggerParameters.OutputPower;
+                    localSettingsRoot.Rfid.OutputPower = rfidTriggerParameters.OutputPower;
                 }
 
                 if (rfidTriggerParameters.AutomaticallyStop != null)

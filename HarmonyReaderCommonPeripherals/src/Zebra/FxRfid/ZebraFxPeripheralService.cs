@@ -67,7 +67,7 @@ public class ZebraFxPeripheralService : GenericLlrpPeripheralService, IPeriphera
     private int readerConnectionFailures;
     private string? readerFirmwareVersion;
     private bool backendConnected;
-    private List<Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>> regionNameToRegulationDictionary = new();
+    private List<Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>> regulationRegionStandards = new();
 
     public event Action<List<string>, bool?>? OnNtpInformationChanged;
     public event Action<string?>? OnFirmwareVersionChanged;
@@ -490,7 +490,7 @@ public class ZebraFxPeripheralService : GenericLlrpPeripheralService, IPeriphera
                             if (activeRegion != null)
                             {
                                 var requestedFrequencyRegulationRegions =
-                                    regionNameToRegulationDictionary.FindAll(r => r.Item1.Equals(frequencyRegulation.Value));
+                                    regulationRegionStandards.FindAll(r => r.Item1.Equals(frequencyRegulation.Value));
                                 var requestedFrequencyRegulationRegion = requestedFrequencyRegulationRegions.First().Item2;
 
                                 if (requestedFrequencyRegulationRegion != null)
@@ -618,7 +618,7 @@ public class ZebraFxPeripheralService : GenericLlrpPeripheralService, IPeriphera
     internal override AntennaConfigurationParameter GetAntennaConfiguration(SettingsRoot? settings, SettingsRfidAntenna? settingsAntenna = null)
     {
         var activeRegion = GetActiveRegion(CancellationToken.None).WaitAndUnwrapException();
-        var frequencyRegulation = regionNameToRegulationDictionary.Find(r => r.Item2.StandardName.Equals(activeRegion.StandardName))?.Item1;
+        var frequencyRegulation = regulationRegionStandards.Find(r => r.Item2.StandardName.Equals(activeRegion.StandardName))?.Item1;
 
         var antennaConfig = base.GetAntennaConfiguration(settings, settingsAntenna);
 
@@ -1265,7 +1265,7 @@ public class ZebraFxPeripheralService : GenericLlrpPeripheralService, IPeriphera
 
             // Set supported capabilities
             RfidCapabilities.SupportedFrequencyRegulations = [];
-            regionNameToRegulationDictionary = [];
+            regulationRegionStandards = [];
             foreach (var supportedStandard in supportedStandards)
             {
                 switch (supportedStandard.StandardName)
@@ -1284,7 +1284,7 @@ public class ZebraFxPeripheralService : GenericLlrpPeripheralService, IPeriphera
                     case "South Africa":
                     case "UAE":
                     case "SANS/EN 302.208":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Etsi302208_865, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Etsi302208_865, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Etsi302208_865);
                         break;
                     case "Costa Rica":
@@ -1292,111 +1292,111 @@ public class ZebraFxPeripheralService : GenericLlrpPeripheralService, IPeriphera
                     case "Mexico":
                     case "Argentina":
                     case "US FCC 15":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.FccSection15_247_B, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.FccSection15_247_B, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.FccSection15_247_B);
                         break;
                     case "Australia":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Australia_920_HighPower, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Australia_920_HighPower, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Australia_920_HighPower);
                         break;
                     case "Bangladesh":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Bangladesh_925, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Bangladesh_925, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Bangladesh_925);
                         break;
                     case "Brazil":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Brazil_902, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Brazil_902, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Brazil_902);
                         break;
                     case "Chile":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Chile_913_HighPower, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Chile_913_HighPower, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Chile_913_HighPower);
                         break;
                     case "China":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.China_920, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.China_920, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.China_920);
                         break;
                     case "Colombia":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Colombia_915, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Colombia_915, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Colombia_915);
                         break;
                     case "EU Plus 900M 2 Channels":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Etsi302208_916_2Channel, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Etsi302208_916_2Channel, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Etsi302208_916_2Channel);
                         break;
                     case "EU Plus 900M 3 Channels":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Etsi302208_916_3Channel, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Etsi302208_916_3Channel, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Etsi302208_916_3Channel);
                         break;
                     case "Ghana-A":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Ghana_866, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Ghana_866, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Ghana_866);
                         break;
                     case "Ghana-B":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Ghana_920, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Ghana_920, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Ghana_920);
                         break;
                     case "Hong Kong-B":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.HongKong_920, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.HongKong_920, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.HongKong_920);
                         break;
                     case "India":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.India_865_3Channels_Zebra, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.India_865_3Channels_Zebra, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.India_865_3Channels_Zebra);
                         break;
                     case "Indonesia":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Indonesia_923, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Indonesia_923, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Indonesia_923);
                         break;
                     case "Korea":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Korea_923_HighPower, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Korea_923_HighPower, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Korea_923_HighPower);
                         break;
                     case "Laos-B":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Laos_923, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Laos_923, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Laos_923);
                         break;
                     case "Malaysia":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Malaysia_919, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Malaysia_919, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Malaysia_919);
                         break;
                     case "Morocco":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Morocco_865_HighPower, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Morocco_865_HighPower, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Morocco_865_HighPower);
                         break;
                     case "New Zealand-B":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.NewZealand_920, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.NewZealand_920, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.NewZealand_920);
                         break;
                     case "Peru":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Peru_915, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Peru_915, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Peru_915);
                         break;
                     case "Philippines":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Philippines_918, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Philippines_918, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Philippines_918);
                         break;
                     case "Singapore":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Singapore_920_HighPower, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Singapore_920_HighPower, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Singapore_920_HighPower);
                         break;
                     case "FCC15 FHSS":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.SouthAfrica_916, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.SouthAfrica_916, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.SouthAfrica_916);
                         break;
                     case "Taiwan":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Taiwan_922, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Taiwan_922, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Taiwan_922);
                         break;
                     case "Venezuela":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Venezuela_922, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Venezuela_922, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Venezuela_922);
                         break;
                     case "Vietnam":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Vietnam_918, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Vietnam_918, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Vietnam_918);
                         break;
                     case "Vietnam-B":
-                        regionNameToRegulationDictionary.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Vietnam_920, supportedStandard));
+                        regulationRegionStandards.Add(new Tuple<FrequencyRegulationEnum, ActiveRegionReturnValue>(FrequencyRegulationEnum.Vietnam_920, supportedStandard));
                         RfidCapabilities.SupportedFrequencyRegulations.AddIfNotExists(FrequencyRegulationEnum.Vietnam_920);
                         break;
                     case "US FCC A":

@@ -401,8 +401,7 @@ public class ZebraIotConnectorPeripheralService : GenericPeripheralService, IPer
                 if (activeFrequencies.Count > 0)
                 {
                     // Convert frequencies to khz
-                    var converted = activeFrequencies.Select(f => (int)(f * 1000)).ToList();
-                    requestedStandard.SupportedFrequenciesKhz = converted;
+                    requestedStandard.SupportedFrequenciesKhz = activeFrequencies.Select(f => (int)(f * 1000)).ToList();
                 }
 
                 var regulationResult = await TrySendModelToUrl("/cloud/region", requestedStandard.AsCommandModel());
@@ -499,7 +498,7 @@ public class ZebraIotConnectorPeripheralService : GenericPeripheralService, IPer
         {
             ClientCertificateOptions = ClientCertificateOption.Manual,
             ServerCertificateCustomValidationCallback =
-                (httpRequestMessage, cert, cetChain, policyErrors) => { return true; }
+                (httpRequestMessage, cert, chain, policyErrors) => { return true; }
         };
 
         httpClient = new HttpClient(handler);
@@ -644,9 +643,9 @@ public class ZebraIotConnectorPeripheralService : GenericPeripheralService, IPer
         var epcMessages = new List<ZebraCloudEpcMessage>();
         foreach (var jsonObject in jsonArray.Select(jToken => (JObject)jToken))
         {
-            var funcType = jsonObject.GetValue("type")?.Value<string>();
+            var messageType = jsonObject.GetValue("type")?.Value<string>();
 
-            if (funcType == "CUSTOM")
+            if (messageType == "CUSTOM")
             {
                 var result = DeserializeNoExcept<ZebraCloudEpcMessage>(jsonObject.ToString());
                 
@@ -655,7 +654,7 @@ public class ZebraIotConnectorPeripheralService : GenericPeripheralService, IPer
                     epcMessages.Add(result);
                 }
             }
-            else if (funcType == "heartbeat")
+            else if (messageType == "heartbeat")
             {
                 var heartbeatMessage = DeserializeNoExcept<ZebraCloudSystemMessage>(jsonObject.GetValue("data")?.ToString());
 

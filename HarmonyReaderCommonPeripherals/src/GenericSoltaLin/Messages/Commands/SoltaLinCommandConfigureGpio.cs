@@ -28,8 +28,8 @@ public class SoltaLinCommandConfigureGpio : SoltaLinMessage
             byte flags = 0;
             GpioConfigurations?.ForEach(c =>
             {
-                var intValue = (byte)(c.Pin - 1);
-                flags |= (byte)(1 << intValue);
+                var bitIndex = (byte)(c.Pin - 1);
+                flags |= (byte)(1 << bitIndex);
             });
             parameters.Add(flags);
 

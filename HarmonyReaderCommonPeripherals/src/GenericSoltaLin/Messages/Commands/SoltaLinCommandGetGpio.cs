@@ -27,8 +27,8 @@ public class SoltaLinCommandGetGpio : SoltaLinMessage
             byte flags = 0;
             Pins?.ForEach(pin =>
             {
-                var intValue = (byte)(pin - 1);
-                flags |= (byte)(1 << intValue);
+                var bitIndex = (byte)(pin - 1);
+                flags |= (byte)(1 << bitIndex);
             });
             parameters.Add(flags);
 

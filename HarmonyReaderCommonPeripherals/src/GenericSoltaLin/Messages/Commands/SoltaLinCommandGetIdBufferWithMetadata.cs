@@ -15,9 +15,7 @@ public class SoltaLinCommandGetIdBufferWithMetadata : SoltaLinMessage
     {
         get
         {
-            var parameters = new List<byte>{(byte)(this.Clear ? 1 : 0)};
-
-            return parameters;
+            return new List<byte>{(byte)(this.Clear ? 1 : 0)};
         }
     }
 }

@@ -65,20 +65,20 @@ public class SoltaLinCommandLoadReadSetup : SoltaLinMessage
                 // A write rebuilds SetupFlags from the values that are set, overwriting whatever
                 // the caller put there; the property stays changed after the getter runs.
                 this.SetupFlags = (SetupFlagsEnum)0;
-                var data2 = new List<byte>();
+                var setupValues = new List<byte>();
 
                 if (this.OutputPowerAdjusted != null)
                 {
                     this.SetupFlags |= SetupFlagsEnum.TxLevel;
                     // Power is sent as a signed byte, so -2 becomes 0xFE.
-                    data2.Add((byte)(sbyte)this.OutputPowerAdjusted.Value);
+                    setupValues.Add((byte)(sbyte)this.OutputPowerAdjusted.Value);
                 }
 
                 if (this.Region != null)
                 {
                     this.SetupFlags |= SetupFlagsEnum.Region;
                     // A zero byte is sent whatever Region holds.
-                    data2.Add(0);
+                    setupValues.Add(0);
                 }
 
                 // Values go in flag bit order (Q 0x20 before Session 0x40), as the module and the
@@ -87,7 +87,7 @@ public class SoltaLinCommandLoadReadSetup : SoltaLinMessage
                 if (this.InventoryQ != null)
                 {
                     this.SetupFlags |= SetupFlagsEnum.InventoryQ;
-                    data2.Add(this.InventoryQ.Value);
+                    setupValues.Add(this.InventoryQ.Value);
                 }
 
                 if (this.Session != null)
@@ -98,7 +98,7 @@ public class SoltaLinCommandLoadReadSetup : SoltaLinMessage
                     }
 
                     this.SetupFlags |= SetupFlagsEnum.InventorySession;
-                    data2.Add(this.Session.Value);
+                    setupValues.Add(this.Session.Value);
                 }
 
                 if (this.InventoryRounds != null)
@@ -109,7 +109,7 @@ public class SoltaLinCommandLoadReadSetup : SoltaLinMessage
                     }
 
                     this.SetupFlags |= SetupFlagsEnum.InventoryRounds;
-                    data2.Add(this.InventoryRounds.Value);
+                    setupValues.Add(this.InventoryRounds.Value);
                 }
 
                 // The AntennaMask flag is always set, but the mask byte is appended only when
@@ -122,31 +122,31 @@ public class SoltaLinCommandLoadReadSetup : SoltaLinMessage
                     {
                         // Antennas are 1-based; antennas 1 and 2 give 0x03. Antennas numbered 1 to
                         // 8 pass the check.
-                        var intValue = antenna - 1;
-                        if (intValue > 7)
+                        var bitIndex = antenna - 1;
+                        if (bitIndex > 7)
                         {
                             throw new SoltaLinException("Antenna should not be larger than 7");
                         }
-                        antennaMask |= (byte)(1 << intValue);
+                        antennaMask |= (byte)(1 << bitIndex);
                     }
-                    data2.Add((byte)(antennaMask & 0xFF));
+                    setupValues.Add((byte)(antennaMask & 0xFF));
                 }
 
                 this.SetupFlags |= SetupFlagsEnum.SelectedAntenna;
                 // SelectedAntenna is always sent as 0xFF.
-                data2.Add(0xFF);
+                setupValues.Add(0xFF);
 
                 if (this.Target != null)
                 {
                     this.SetupFlags |= SetupFlagsEnum.InventoryTarget;
-                    data2.Add((byte)this.Target);
+                    setupValues.Add((byte)this.Target);
                 }
 
                 // The flags word is built last but goes first, ahead of the values collected in
-                // data2.
+                // setupValues.
                 var flags = BitConverter.GetBytes((uint)this.SetupFlags);
                 data.AddRange(flags);
-                data.AddRange(data2);
+                data.AddRange(setupValues);
             }
 
             return data;

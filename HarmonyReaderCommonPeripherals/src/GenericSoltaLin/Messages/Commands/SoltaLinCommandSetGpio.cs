@@ -27,8 +27,8 @@ public class SoltaLinCommandSetGpio : SoltaLinMessage
             byte flags = 0;
             GpioStates?.ForEach(state =>
             {
-                var intValue = (byte)(state.Pin - 1);
-                flags |= (byte)(1 << intValue);
+                var bitIndex = (byte)(state.Pin - 1);
+                flags |= (byte)(1 << bitIndex);
             });
             parameters.Add(flags);
 

@@ -81,9 +81,9 @@ namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Notifications
             this.InvTags = BitConverter.ToInt32(invTags, 0);
             index += 4;
             
-            // Inv Collissions
-            var invCollissions = payload.GetRange(index, 4).ToArray();
-            this.InvColl = BitConverter.ToInt32(invCollissions, 0);
+            // Inv Collisions
+            var invCollisions = payload.GetRange(index, 4).ToArray();
+            this.InvColl = BitConverter.ToInt32(invCollisions, 0);
             index += 4;
             
             // Read Tags

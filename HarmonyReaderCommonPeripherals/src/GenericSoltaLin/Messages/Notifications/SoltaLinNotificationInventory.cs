@@ -19,7 +19,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Notifications
             this.RoundsDone = payload[1];
             // Collisions are a two-byte value at offset 2, between the rounds byte and the Q byte.
             var collisionsArray = payload.GetRange(2, 2).ToArray();
-            this.NumberOfCollissions = BitConverter.ToInt16(collisionsArray, 0);
+            this.NumberOfCollisions = BitConverter.ToInt16(collisionsArray, 0);
             this.LastQValue = payload[4];
             this.Observations = new List<ReadPointObservation>();
             if (this.Status == 0)
@@ -36,7 +36,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Notifications
         
         public byte RoundsDone { get; }
         
-        public int NumberOfCollissions { get; }
+        public int NumberOfCollisions { get; }
         
         public byte LastQValue { get; }
         

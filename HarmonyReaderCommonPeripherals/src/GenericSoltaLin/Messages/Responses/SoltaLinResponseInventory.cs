@@ -18,7 +18,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Responses
             TagsFound = BitConverter.ToInt16(payload.GetRange(0, 2).ToArray(), 0);
             TagsInMemory = BitConverter.ToInt16(payload.GetRange(2, 2).ToArray(), 0);
             Rounds = payload[4];
-            Collissions = BitConverter.ToInt16(payload.GetRange(5, 2).ToArray(), 0);
+            Collisions = BitConverter.ToInt16(payload.GetRange(5, 2).ToArray(), 0);
             CurrentQ = payload[7];
         }
 
@@ -31,7 +31,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Responses
 
         public int Rounds { get; }
 
-        public int Collissions { get; }
+        public int Collisions { get; }
 
         public int CurrentQ { get; }
     }

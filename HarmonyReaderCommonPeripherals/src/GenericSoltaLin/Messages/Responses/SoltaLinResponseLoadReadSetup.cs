@@ -163,7 +163,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Responses
         /// </summary>
         private int GetOffset(SetupFlagsEnum setupFlags, SetupFlagsEnum flag)
         {
-            var flags = ((SetupFlagsEnum[]) Enum.GetValues(typeof(SetupFlagsEnum))).Cast<SetupFlagsEnum>();
+            var flags = (SetupFlagsEnum[]) Enum.GetValues(typeof(SetupFlagsEnum));
             
             var offset = 4;
             foreach (var f in flags)

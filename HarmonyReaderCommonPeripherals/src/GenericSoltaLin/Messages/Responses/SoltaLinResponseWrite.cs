@@ -31,9 +31,9 @@ namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Responses
                 {
                     // Only codes 1 to 10 are known; any other byte makes the switch throw
                     // ArgumentOutOfRangeException from the constructor.
-                    byte warning = payload[0];
+                    byte errorCode = payload[0];
                                         
-                    string issue = warning switch
+                    string errorDescription = errorCode switch
                     {
                         0x01 => "Singulation block not present or invalid (SBP='1')",
                         0x02 => "Singulation mask data not present or invalid",
@@ -47,7 +47,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Responses
                         0x0a => "Not supported; command was recognized but not currently supported",
                         _ => throw new System.ArgumentOutOfRangeException()
                     };
-                    Log.Warning("Write error {CodeDescription}", issue);
+                    Log.Warning("Write error {CodeDescription}", errorDescription);
                     this.Result = RfidAccessResultType.ReaderNonSpecificError;
                     break;
                 } 

@@ -20,7 +20,7 @@ public class EndpointConfig
 public class ConfigBatching
 {
     [JsonProperty("maxPayloadSizePerReport")]
-    public int MayPayloadSizePerReport { get; set; }
+    public int MaxPayloadSizePerReport { get; set; }
     [JsonProperty("reportingInterval")]
     public int ReportInterval { get; set; }
 }
