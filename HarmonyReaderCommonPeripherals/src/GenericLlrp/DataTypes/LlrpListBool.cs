@@ -39,11 +39,11 @@ public class LlrpListBool
         return new LlrpListBool(boolArray[index..(index + count)]);
     }
 
-    public void Add(bool llrpListBool)
+    public void Add(bool bit)
     {
         var tempArray = new bool[Length + 1];
         boolArray.CopyTo(tempArray, 0);
-        tempArray[Length] = llrpListBool;
+        tempArray[Length] = bit;
         boolArray = tempArray;
     }
 
@@ -55,11 +55,11 @@ public class LlrpListBool
         boolArray = tempArray;
     }
 
-    public void AddRange(bool[] llrpListBool)
+    public void AddRange(bool[] bits)
     {
-        var tempArray = new bool[Length + llrpListBool.Length];
+        var tempArray = new bool[Length + bits.Length];
         boolArray.CopyTo(tempArray, 0);
-        llrpListBool.CopyTo(tempArray, Length);
+        bits.CopyTo(tempArray, Length);
         boolArray = tempArray;
     }
 
@@ -288,8 +288,8 @@ public class LlrpListBool
         {
             case bool b:
                 return new LlrpListBool(new[] { b });
-            case LlrpTwoBits msgType:
-                return new LlrpListBool(new[] { msgType[0], msgType[1] });
+            case LlrpTwoBits twoBits:
+                return new LlrpListBool(new[] { twoBits[0], twoBits[1] });
             case byte b:
                 {
                     // The width is the given length or the type's natural size. A value wider than

@@ -30,7 +30,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Messages
         /// Header size in bits, ten bytes: 3 reserved, 3 version, 10 type, 32 length and 32 id
         /// bits.
         /// </summary>
-        private static int BaseLength => 8 * 10;
+        private static int BaseLength => BitsInByte * 10;
 
         private static readonly Random RandomNumberGenerator = new Random();
 
@@ -118,7 +118,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Messages
             try
             {
                 var cursor  = 0;
-                var message = await ReadFromChannel(channelReader, BaseLength / 8, cancellationToken);
+                var message = await ReadFromChannel(channelReader, BaseLength / BitsInByte, cancellationToken);
                 var llrpListBool = LlrpListBool.FromByteArray(message);
 
                 // The first three bits are reserved and must be zero; a set bit means the stream
@@ -136,7 +136,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Messages
                 // The length field counts bytes and covers the header too; it is turned into bits
                 // here so it can be compared with BaseLength. Widening to long before multiplying
                 // keeps a large field from overflowing.
-                var messageLength = (long)llrpListBool.ToUint(ref cursor) * 8;
+                var messageLength = (long)llrpListBool.ToUint(ref cursor) * BitsInByte;
                 var messageId = llrpListBool.ToUint(ref cursor);
 
                 if (messageLength == 0)
@@ -155,7 +155,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Messages
 
                 // Body bytes left after the header; for example a length field of 18 gives (144 -
                 // 80) / 8 = 8 bytes.
-                var dataLength = (messageLength - BaseLength) / 8;
+                var dataLength = (messageLength - BaseLength) / BitsInByte;
 
                 // Keeps the cast to int below within what an array can hold.
                 if (dataLength > Array.MaxLength)
@@ -260,7 +260,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Messages
         {
             var messageBoolList = new LlrpListBool();
             var messageValue    = GetMessageValue();
-            var messageLength   = (BaseLength + messageValue.Length) / 8;
+            var messageLength   = (BaseLength + messageValue.Length) / BitsInByte;
 
             messageBoolList.AppendReservedBits(3);
             messageBoolList.AppendObject(Version, 3);
@@ -284,13 +284,13 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Messages
         private static byte[] ConvertLlrpListBoolToByteArray(LlrpListBool llrpListBool)
         {
             var arrayLength    = llrpListBool.Length;
-            var reminder       = arrayLength % 8;
-            var adjustedLength = reminder > 0 ? arrayLength + 8 - reminder : arrayLength;
+            var remainder      = arrayLength % BitsInByte;
+            var adjustedLength = remainder > 0 ? arrayLength + BitsInByte - remainder : arrayLength;
 
             // When the length is already a multiple of 8, this adds a full 8 bits that are never
             // read, because arraySize comes from adjustedLength.
-            llrpListBool.AddRange(new bool[8 - reminder]);
-            var arraySize = adjustedLength / 8;
+            llrpListBool.AddRange(new bool[BitsInByte - remainder]);
+            var arraySize = adjustedLength / BitsInByte;
             var byteArray = new byte[arraySize];
 
             try
@@ -298,10 +298,10 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Messages
                 for (var i = 0; i < arraySize; i++)
                 {
                     byte value = 0;
-                    for (var j = 0; j < 8; j++)
+                    for (var j = 0; j < BitsInByte; j++)
                     {
                         value <<= 1;
-                        value += (byte)(llrpListBool.Array[(i * 8) + j] ? 1 : 0);
+                        value += (byte)(llrpListBool.Array[(i * BitsInByte) + j] ? 1 : 0);
                     }
 
                     byteArray[i] = value;

@@ -105,13 +105,13 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters
             // bits past its starting point.
             ushort parameterLength = parameterValue.ToUshort(ref cursor);
 
-            int valueCharLengthAvailable = parameterValue.Length;
+            int availableBitCount = parameterValue.Length;
             // This compares the byte length plus the starting bit position against the available
             // bit count, so the units are mixed. The stricter bit-level bounds check below is what
             // actually keeps the GetRange call in range.
-            if (parameterLength + initialCursor > valueCharLengthAvailable)
+            if (parameterLength + initialCursor > availableBitCount)
             {
-                Log.Warning("Parameter length is shorter than expected; available: {Length}, needs {Needs}", valueCharLengthAvailable, parameterLength + initialCursor);
+                Log.Warning("Parameter length is shorter than expected; available: {Length}, needs {Needs}", availableBitCount, parameterLength + initialCursor);
                 throw new Exception();
             }
 
@@ -125,7 +125,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters
             // rejected parameter.
             if (cursor < 0 || bitLength < 0 || cursor + bitLength > parameterValue.Length)
             {
-                Log.Error("Error in getting TLV Parameter with cursor {Cursor} and length {Length} from parameter value with length {ParameterValueLength}", cursor, valueCharLengthAvailable, parameterValue.Length);
+                Log.Error("Error in getting TLV Parameter with cursor {Cursor} and length {Length} from parameter value with length {ParameterValueLength}", cursor, availableBitCount, parameterValue.Length);
                 return null;
             }
 

@@ -186,7 +186,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters
 
 			public AccessReportSpecParameter(LlrpListBool parameterValue)
 			{
-				AccessReportTrigger = (AccessReportTriggerEnum)parameterValue.ToObject<AccessReportTriggerEnum>(ref Cursor);
+				AccessReportTrigger = parameterValue.ToObject<AccessReportTriggerEnum>(ref Cursor);
 			}
 
 			internal override LlrpListBool GetParameterValue()
@@ -243,11 +243,11 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters
 
 			public AiSpecEventParameter(LlrpListBool parameterValue)
 			{
-				EventType = (AiSpecEventEventTypeEnum)parameterValue.ToObject<AiSpecEventEventTypeEnum>(ref Cursor);
+				EventType = parameterValue.ToObject<AiSpecEventEventTypeEnum>(ref Cursor);
 
-				RoSpecId = (uint)parameterValue.ToObject<uint>(ref Cursor);
+				RoSpecId = parameterValue.ToObject<uint>(ref Cursor);
 
-				SpecIndex = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+				SpecIndex = parameterValue.ToObject<ushort>(ref Cursor);
 
 				// Only the first AirProtocolSingulationDetails sub-parameter is kept; the property
 				// stays null when none is present.
@@ -276,9 +276,9 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters
 
 			public AntennaEventParameter(LlrpListBool parameterValue)
 			{
-				EventType = (AntennaEventEventTypeEnum)parameterValue.ToObject<AntennaEventEventTypeEnum>(ref Cursor);
+				EventType = parameterValue.ToObject<AntennaEventEventTypeEnum>(ref Cursor);
 
-				AntennaId = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+				AntennaId = parameterValue.ToObject<ushort>(ref Cursor);
 			}
 		}
 
@@ -341,7 +341,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters
 
 			public ConnectionAttemptEventParameter(LlrpListBool parameterValue)
 			{
-				Status = (StatusEnum)parameterValue.ToObject<StatusEnum>(ref Cursor);
+				Status = parameterValue.ToObject<StatusEnum>(ref Cursor);
 			}
 		}
 
@@ -400,7 +400,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters
 			{
 				// The length field counts bits; dividing by 8 gives bytes, so a 96-bit EPC reads
 				// 12 bytes. Any remainder bits past a whole byte are not read.
-				var epcLength = (int)parameterValue.ToUshort(ref Cursor) / 8;
+				var epcLength = parameterValue.ToUshort(ref Cursor) / BitsInByte;
 				Epc = parameterValue.ToByteArray(ref Cursor, epcLength);
 			}
 		}
@@ -429,9 +429,9 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters
 
 			public EventNotificationStateParameter(LlrpListBool parameterValue)
 			{
-				EventType = (EventTypeEnum)parameterValue.ToObject<EventTypeEnum>(ref Cursor);
+				EventType = parameterValue.ToObject<EventTypeEnum>(ref Cursor);
 
-				NotificationState = (bool)parameterValue.ToObject<bool>(ref Cursor);
+				NotificationState = parameterValue.ToObject<bool>(ref Cursor);
 
 				// skip reserved bits
 				Cursor += 7;
@@ -480,7 +480,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters
 
 			public EventsAndReportsParameter(LlrpListBool parameterValue)
 			{
-				HoldEventsAndReportsUponReconnect = (bool)parameterValue.ToObject<bool>(ref Cursor);
+				HoldEventsAndReportsUponReconnect = parameterValue.ToObject<bool>(ref Cursor);
 
 				// skip reserved bits
 				Cursor += 7;
@@ -537,7 +537,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters
 				// 100-nanosecond ticks. Example: 1,000,000 µs becomes 10,000,000 ticks, one second
 				// after the epoch. The value is read as signed, so it must be at most
 				// long.MaxValue / 10 minus the epoch ticks or the DateTime constructor throws.
-				UtcTimestamp = new DateTime(result*10 + DateTime.UnixEpoch.Ticks, DateTimeKind.Utc);
+				UtcTimestamp = new DateTime(result*TimeSpan.TicksPerMicrosecond + DateTime.UnixEpoch.Ticks, DateTimeKind.Utc);
 			}
 		}
 
@@ -563,9 +563,9 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters
 
 			public GpiEventParameter(LlrpListBool parameterValue)
 			{
-				GpiPortNumber = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+				GpiPortNumber = parameterValue.ToObject<ushort>(ref Cursor);
 
-				GpiEvent = (bool)parameterValue.ToObject<bool>(ref Cursor);
+				GpiEvent = parameterValue.ToObject<bool>(ref Cursor);
 
 				// skip reserved bits
 				Cursor += 7;
@@ -657,7 +657,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters
 
 				// Same conversion as the first-seen timestamp: microseconds times 10 gives ticks,
 				// added to the Unix epoch ticks.
-				UtcTimestamp = new DateTime(result * 10 + DateTime.UnixEpoch.Ticks, DateTimeKind.Utc);
+				UtcTimestamp = new DateTime(result * TimeSpan.TicksPerMicrosecond + DateTime.UnixEpoch.Ticks, DateTimeKind.Utc);
 			}
 		}
 

@@ -21,6 +21,6 @@ public class CustomMessage : LlrpMessage
     {
         // Reading advances the shared Cursor, so the vendor identifier must be read before any
         // subclass reads its own fields.
-        VendorId = (VendorIdentifierEnum)messageValue.ToObject<VendorIdentifierEnum>(ref Cursor);
+        VendorId = messageValue.ToObject<VendorIdentifierEnum>(ref Cursor);
     }
 }

@@ -29,7 +29,7 @@ public class AntennaConfigurationParameter : TlvParameter
     {
         // The id must be read before the nested list, because parsing the list consumes the rest
         // of the value.
-        AntennaId = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        AntennaId = parameterValue.ToObject<ushort>(ref Cursor);
         var sublist = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor);
         // Receiver and transmitter settings are optional; when absent they stay null, and only the
         // first of each is kept.

@@ -19,7 +19,7 @@ public class RfReceiverParameter : TlvParameter
     public RfReceiverParameter(LlrpListBool parameterValue) : base()
     {
         // The cursor advances past the value so reading stays aligned with GetParameterValue.
-        ReceiverSensitivity = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        ReceiverSensitivity = parameterValue.ToObject<ushort>(ref Cursor);
     }
 
     internal override LlrpListBool GetParameterValue()

@@ -22,9 +22,9 @@ public class RfTransmitterParameter : TlvParameter
     {
         // The order hop table, channel, power must match GetParameterValue, because the fields are
         // positional with no tags.
-        HopTableId = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-        ChannelIndex = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-        TransmitPower = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        HopTableId = parameterValue.ToObject<ushort>(ref Cursor);
+        ChannelIndex = parameterValue.ToObject<ushort>(ref Cursor);
+        TransmitPower = parameterValue.ToObject<ushort>(ref Cursor);
     }
 
     internal override LlrpListBool GetParameterValue()

@@ -31,7 +31,7 @@ public class FieldErrorParameter : TlvParameter
     /// </summary>
     public FieldErrorParameter(LlrpListBool parameterValue)
     {
-        FieldNum = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-        ErrorCode = (StatusCodeEnum)parameterValue.ToObject<StatusCodeEnum>(ref Cursor);
+        FieldNum = parameterValue.ToObject<ushort>(ref Cursor);
+        ErrorCode = parameterValue.ToObject<StatusCodeEnum>(ref Cursor);
     }
 }

@@ -41,18 +41,18 @@ public class LlrpStatusParameter : TlvParameter
     /// </summary>
     public LlrpStatusParameter(LlrpListBool parameterValue)
     {
-        StatusCode = (StatusCodeEnum)parameterValue.ToObject<StatusCodeEnum>(ref Cursor);
-        var lengthOfErrorMessage = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        StatusCode = parameterValue.ToObject<StatusCodeEnum>(ref Cursor);
+        var lengthOfErrorMessage = parameterValue.ToObject<ushort>(ref Cursor);
         // A zero length leaves ErrorDescription null and reads no string bytes.
         if (lengthOfErrorMessage > 0)
         {
-            ErrorDescription = (string)parameterValue.ToObject<string>(ref Cursor, lengthOfErrorMessage);
+            ErrorDescription = parameterValue.ToObject<string>(ref Cursor, lengthOfErrorMessage);
         }
 
-        var cpList = ParseLlrpParameters(parameterValue, ref Cursor);
+        var parameters = ParseLlrpParameters(parameterValue, ref Cursor);
         // Only the first field error and the first parameter error are kept; either is null when
         // absent.
-        FieldError = (FieldErrorParameter)cpList!.FirstOrDefault(p => p is FieldErrorParameter);
-        ParameterError = (ParameterErrorParameter)cpList!.FirstOrDefault(p => p is ParameterErrorParameter);
+        FieldError = (FieldErrorParameter)parameters!.FirstOrDefault(p => p is FieldErrorParameter);
+        ParameterError = (ParameterErrorParameter)parameters!.FirstOrDefault(p => p is ParameterErrorParameter);
     }
 }

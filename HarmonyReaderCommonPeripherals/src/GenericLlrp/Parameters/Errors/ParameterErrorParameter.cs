@@ -45,8 +45,8 @@ public class ParameterErrorParameter : TlvParameter
     /// </summary>
     public ParameterErrorParameter(LlrpListBool parameterValue)
     {
-        ParameterTypeInError = (ParameterTypeEnum)parameterValue.ToObject<ParameterTypeEnum>(ref Cursor);
-        ErrorCode = (StatusCodeEnum)parameterValue.ToObject<StatusCodeEnum>(ref Cursor);
+        ParameterTypeInError = parameterValue.ToObject<ParameterTypeEnum>(ref Cursor);
+        ErrorCode = parameterValue.ToObject<StatusCodeEnum>(ref Cursor);
 
         // Parsing recurses through nested parameter errors, so the nesting depth follows the
         // input.

@@ -17,11 +17,11 @@ public class UtcTimestampParameter : TimestampParameter
 
     public UtcTimestampParameter(LlrpListBool parameterValue)
     {
-        // The wire value is microseconds since the Unix epoch, despite the variable name.
-        var ticks_100Ns = parameterValue.ToLong(ref Cursor);
+        // The wire value is microseconds since the Unix epoch.
+        var microseconds = parameterValue.ToLong(ref Cursor);
         // Multiplies by 10 to get 100 ns ticks, then adds the epoch offset; for example, 1,000,000
         // gives the epoch plus one second.
-        UtcTimeStamp = new DateTime(ticks_100Ns * TimeSpan.TicksPerMicrosecond + DateTime.UnixEpoch.Ticks, DateTimeKind.Utc);
+        UtcTimeStamp = new DateTime(microseconds * TimeSpan.TicksPerMicrosecond + DateTime.UnixEpoch.Ticks, DateTimeKind.Utc);
     }
 
     internal override LlrpListBool GetParameterValue()

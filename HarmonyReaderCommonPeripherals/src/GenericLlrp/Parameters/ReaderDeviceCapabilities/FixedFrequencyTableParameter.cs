@@ -19,7 +19,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderDeviceCap
         /// </summary>
         public FixedFrequencyTableParameter(LlrpListBool parameterValue)
         {
-            ushort numFreq = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+            ushort numFreq = parameterValue.ToObject<ushort>(ref Cursor);
 
             // With a count of zero, FrequencyList stays null instead of becoming an empty list.
             if (numFreq > 0)
@@ -27,7 +27,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderDeviceCap
                 FrequencyList = new List<uint>();
                 for (int i = 0; i < numFreq; ++i)
                 {
-                    uint frequency = (uint)parameterValue.ToObject<uint>(ref Cursor);
+                    uint frequency = parameterValue.ToObject<uint>(ref Cursor);
                     FrequencyList.Add(frequency);
                 }
             }

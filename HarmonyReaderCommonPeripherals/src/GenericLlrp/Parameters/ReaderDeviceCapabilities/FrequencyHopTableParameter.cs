@@ -20,11 +20,11 @@ public class FrequencyHopTableParameter : TlvParameter
     /// </summary>
     public FrequencyHopTableParameter(LlrpListBool parameterValue)
     {
-        HopTableId = (byte)parameterValue.ToObject<byte>(ref Cursor);
+        HopTableId = parameterValue.ToObject<byte>(ref Cursor);
         // Skips the 8 reserved bits that follow the one-byte HopTableId, so the entry count is
         // read from the right offset.
         Cursor += 8; // byte cursor reserved
-        var lengthOfFrequencyHopList = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        var lengthOfFrequencyHopList = parameterValue.ToObject<ushort>(ref Cursor);
 
         // A count of zero leaves FrequencyHopList null, not empty, so callers must check for null.
         if (lengthOfFrequencyHopList > 0)
@@ -34,7 +34,7 @@ public class FrequencyHopTableParameter : TlvParameter
             // count field.
             for (var hopCount = 0; hopCount < lengthOfFrequencyHopList; hopCount++)
             {
-                var frequencyHop = (uint)parameterValue.ToObject<uint>(ref Cursor);
+                var frequencyHop = parameterValue.ToObject<uint>(ref Cursor);
                 FrequencyHopList.Add(frequencyHop);
             }
         }

@@ -23,7 +23,7 @@ public class FrequencyInformationParameter : TlvParameter
     /// </summary>
     public FrequencyInformationParameter(LlrpListBool parameterValue)
     {
-        Hopping = (bool)parameterValue.ToObject<bool>(ref Cursor);
+        Hopping = parameterValue.ToObject<bool>(ref Cursor);
         // 1 Hopping bit plus these 7 reserved bits fill one byte, so the sub-parameters begin on a
         // byte boundary.
         Cursor += 7; // 16.2.1.7 Reserved Fields

@@ -51,20 +51,20 @@ public class GeneralDeviceCapabilitiesParameter : TlvParameter
     /// </summary>
     public GeneralDeviceCapabilitiesParameter(LlrpListBool parameterValue)
     {
-        MaximumNumberOfAntennasSupported = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-        CanSetAntennaProperties = (bool)parameterValue.ToObject<bool>(ref Cursor);
-        HasUtcClockCapability = (bool)parameterValue.ToObject<bool>(ref Cursor);
+        MaximumNumberOfAntennasSupported = parameterValue.ToObject<ushort>(ref Cursor);
+        CanSetAntennaProperties = parameterValue.ToObject<bool>(ref Cursor);
+        HasUtcClockCapability = parameterValue.ToObject<bool>(ref Cursor);
         // 1 + 1 + 14 bits fill the 16 bits after the antenna count, so the manufacturer field
         // starts on a word boundary.
         Cursor += 14; // 16.2.1.7 Reserved Fields
-        DeviceManufacturerName = (uint)parameterValue.ToObject<uint>(ref Cursor);
-        ModelName = (uint)parameterValue.ToObject<uint>(ref Cursor);
-        var lengthOfFirmwareVersion = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        DeviceManufacturerName = parameterValue.ToObject<uint>(ref Cursor);
+        ModelName = parameterValue.ToObject<uint>(ref Cursor);
+        var lengthOfFirmwareVersion = parameterValue.ToObject<ushort>(ref Cursor);
         // A zero length leaves FirmwareVersion null and reads nothing, so the sub-parameters start
         // right after the length field.
         if (lengthOfFirmwareVersion > 0)
         {
-            FirmwareVersion = (string)parameterValue.ToObject<string>(ref Cursor, lengthOfFirmwareVersion);
+            FirmwareVersion = parameterValue.ToObject<string>(ref Cursor, lengthOfFirmwareVersion);
         }
 
         // The sub-parameters are sorted by type, not by position, so their order on the wire does

@@ -17,8 +17,8 @@ public class GpioCapabilitiesParameter : TlvParameter
     /// </summary>
     public GpioCapabilitiesParameter(LlrpListBool parameterValue)
     {
-        NumGpis = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-        NumGpos = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        NumGpis = parameterValue.ToObject<ushort>(ref Cursor);
+        NumGpos = parameterValue.ToObject<ushort>(ref Cursor);
     }
 
     internal override LlrpListBool GetParameterValue() => throw new NotSupportedException();

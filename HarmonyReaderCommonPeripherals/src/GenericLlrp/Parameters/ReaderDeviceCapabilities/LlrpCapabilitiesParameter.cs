@@ -41,24 +41,24 @@ public class LlrpCapabilitiesParameter : TlvParameter
     /// </summary>
     public LlrpCapabilitiesParameter(LlrpListBool parameterValue)
     {
-        CanDoRfSurvey = (bool)parameterValue.ToObject<bool>(ref Cursor);
-        CanReportBufferFillWarning = (bool)parameterValue.ToObject<bool>(ref Cursor);
-        SupportsClientRequestOpSpec = (bool)parameterValue.ToObject<bool>(ref Cursor);
-        CanDoTagInventoryStateAwareSingulation = (bool)parameterValue.ToObject<bool>(ref Cursor);
-        SupportsEventAndReportHolding = (bool)parameterValue.ToObject<bool>(ref Cursor);
+        CanDoRfSurvey = parameterValue.ToObject<bool>(ref Cursor);
+        CanReportBufferFillWarning = parameterValue.ToObject<bool>(ref Cursor);
+        SupportsClientRequestOpSpec = parameterValue.ToObject<bool>(ref Cursor);
+        CanDoTagInventoryStateAwareSingulation = parameterValue.ToObject<bool>(ref Cursor);
+        SupportsEventAndReportHolding = parameterValue.ToObject<bool>(ref Cursor);
         // 5 flag bits plus these 3 reserved bits make one byte, so MaxPriorityLevelSupported
         // starts on a byte boundary.
         Cursor += 3; // Reserved (3)
         
-        MaxPriorityLevelSupported = (byte)parameterValue.ToObject<byte>(ref Cursor);
-        ClientRequestOpSpecTimeout = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        MaxPriorityLevelSupported = parameterValue.ToObject<byte>(ref Cursor);
+        ClientRequestOpSpecTimeout = parameterValue.ToObject<ushort>(ref Cursor);
         
         // The three RO spec limits and the two access spec limits are 32-bit each, in this order.
-        MaxNumRoSpecs = (uint)parameterValue.ToObject<uint>(ref Cursor);
-        MaxNumSpecsPerRoSpec = (uint)parameterValue.ToObject<uint>(ref Cursor);
-        MaxNumInventoryParameterSpecsPerAiSpec = (uint)parameterValue.ToObject<uint>(ref Cursor);
+        MaxNumRoSpecs = parameterValue.ToObject<uint>(ref Cursor);
+        MaxNumSpecsPerRoSpec = parameterValue.ToObject<uint>(ref Cursor);
+        MaxNumInventoryParameterSpecsPerAiSpec = parameterValue.ToObject<uint>(ref Cursor);
         
-        MaxNumAccessSpecs = (uint)parameterValue.ToObject<uint>(ref Cursor);
-        MaxNumOpSpecsPerAccessSpec = (uint)parameterValue.ToObject<uint>(ref Cursor);
+        MaxNumAccessSpecs = parameterValue.ToObject<uint>(ref Cursor);
+        MaxNumOpSpecsPerAccessSpec = parameterValue.ToObject<uint>(ref Cursor);
     }
 }

@@ -23,7 +23,7 @@ public class MaximumReceiveSensitivityParameter : TlvParameter
     /// </summary>
     public MaximumReceiveSensitivityParameter(LlrpListBool parameterValue)
     {
-        MaximumSensitivityValue = (short)parameterValue.ToObject<short>(ref Cursor);
+        MaximumSensitivityValue = parameterValue.ToObject<short>(ref Cursor);
     }
     
     internal override LlrpListBool GetParameterValue() => throw new NotSupportedException();

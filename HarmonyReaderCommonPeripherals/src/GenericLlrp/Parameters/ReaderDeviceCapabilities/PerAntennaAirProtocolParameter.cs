@@ -18,8 +18,8 @@ public class PerAntennaAirProtocolParameter : TlvParameter
     /// </summary>
     public PerAntennaAirProtocolParameter(LlrpListBool parameterValue)
     {
-        AntennaId = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-        var lengthOfSupportedProtocols = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        AntennaId = parameterValue.ToObject<ushort>(ref Cursor);
+        var lengthOfSupportedProtocols = parameterValue.ToObject<ushort>(ref Cursor);
         // A count of zero leaves AirProtocols null, not empty.
         if (lengthOfSupportedProtocols > 0)
         {

@@ -19,9 +19,9 @@ public class PerAntennaReceiveSensitivityRangeParameter : TlvParameter
     /// </summary>
     public PerAntennaReceiveSensitivityRangeParameter(LlrpListBool parameterValue)
     {
-        AntennaId = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-        ReceiveSensitivityIndexMin = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-        ReceiveSensitivityIndexMax = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        AntennaId = parameterValue.ToObject<ushort>(ref Cursor);
+        ReceiveSensitivityIndexMin = parameterValue.ToObject<ushort>(ref Cursor);
+        ReceiveSensitivityIndexMax = parameterValue.ToObject<ushort>(ref Cursor);
     }
     
     internal override LlrpListBool GetParameterValue() => throw new NotSupportedException();

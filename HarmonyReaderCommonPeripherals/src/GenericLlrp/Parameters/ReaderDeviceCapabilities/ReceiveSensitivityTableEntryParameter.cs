@@ -26,8 +26,8 @@ public class ReceiveSensitivityTableEntryParameter : TlvParameter
     /// </summary>
     public ReceiveSensitivityTableEntryParameter(LlrpListBool parameterValue)
     {
-        Index = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-        ReceiveSensitivityValue = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        Index = parameterValue.ToObject<ushort>(ref Cursor);
+        ReceiveSensitivityValue = parameterValue.ToObject<ushort>(ref Cursor);
     }
     
     internal override LlrpListBool GetParameterValue() => throw new NotSupportedException();

@@ -25,10 +25,10 @@ public class RegulatoryCapabilitiesParameter : TlvParameter
     /// </summary>
     public RegulatoryCapabilitiesParameter(LlrpListBool parameterValue)
     {
-        CountryCode = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        CountryCode = parameterValue.ToObject<ushort>(ref Cursor);
         // The width read for CommunicationsStandard depends on how ToObject sizes
         // CommunicationsStandardEnum.
-        CommunicationsStandard = (CommunicationsStandardEnum)parameterValue.ToObject<CommunicationsStandardEnum>(ref Cursor);
+        CommunicationsStandard = parameterValue.ToObject<CommunicationsStandardEnum>(ref Cursor);
         var parameters = ParseLlrpParameters(parameterValue, ref Cursor);
         UhfBandCapabilities = (UhfBandCapabilitiesParameter)parameters!.FirstOrDefault(p => p is UhfBandCapabilitiesParameter);
     }

@@ -19,7 +19,7 @@ public class TransmitPowerLevelTableEntryParameter : TlvParameter
     /// </summary>
     public TransmitPowerLevelTableEntryParameter(LlrpListBool parameterValue)
     {
-        Index = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-        TransmitPowerValue = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        Index = parameterValue.ToObject<ushort>(ref Cursor);
+        TransmitPowerValue = parameterValue.ToObject<ushort>(ref Cursor);
     }
 }

@@ -20,10 +20,10 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderDeviceCon
         /// </summary>
         public AntennaPropertiesParameter(LlrpListBool parameterValue)
         {
-            AntennaConnected = (bool)parameterValue.ToObject<bool>(ref Cursor);
+            AntennaConnected = parameterValue.ToObject<bool>(ref Cursor);
             Cursor += 7;
-            AntennaId = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-            AntennaGain = (short)parameterValue.ToObject<short>(ref Cursor);
+            AntennaId = parameterValue.ToObject<ushort>(ref Cursor);
+            AntennaGain = parameterValue.ToObject<short>(ref Cursor);
         }
     }
 }

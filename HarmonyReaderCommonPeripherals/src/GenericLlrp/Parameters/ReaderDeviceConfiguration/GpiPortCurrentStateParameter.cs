@@ -20,10 +20,10 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderDeviceCon
         /// </summary>
         public GpiPortCurrentStateParameter(LlrpListBool parameterValue)
         {
-            GpiPortNum = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-            GpiConfig = (bool)parameterValue.ToObject<bool>(ref Cursor);
+            GpiPortNum = parameterValue.ToObject<ushort>(ref Cursor);
+            GpiConfig = parameterValue.ToObject<bool>(ref Cursor);
             Cursor += 7;
-            GpiState = (GpiStateEnum)parameterValue.ToObject<GpiStateEnum>(ref Cursor);
+            GpiState = parameterValue.ToObject<GpiStateEnum>(ref Cursor);
         }
 
         internal override LlrpListBool GetParameterValue()

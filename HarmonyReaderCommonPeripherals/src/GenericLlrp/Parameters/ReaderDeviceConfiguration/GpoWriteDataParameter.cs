@@ -19,8 +19,8 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderDeviceCon
         /// </summary>
         public GpoWriteDataParameter(LlrpListBool parameterValue)
         {
-            GpoPortNum = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-            GpoData = (bool)parameterValue.ToObject<bool>(ref Cursor);
+            GpoPortNum = parameterValue.ToObject<ushort>(ref Cursor);
+            GpoData = parameterValue.ToObject<bool>(ref Cursor);
             Cursor += 7;
         }
 

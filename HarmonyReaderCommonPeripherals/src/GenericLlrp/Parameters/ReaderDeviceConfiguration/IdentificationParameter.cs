@@ -19,10 +19,10 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderDeviceCon
 
 		public IdentificationParameter(LlrpListBool parameterValue)
 		{
-			IdType = (IdTypeEnum)parameterValue.ToObject<IdTypeEnum>(ref Cursor);
+			IdType = parameterValue.ToObject<IdTypeEnum>(ref Cursor);
 			// The id is length-prefixed: a 16-bit byte count, then that many bytes.
-			ushort readerIdByteCount = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-            ReaderId = (byte[])parameterValue.ToObject<byte[]>(ref Cursor, readerIdByteCount);
+			ushort readerIdByteCount = parameterValue.ToObject<ushort>(ref Cursor);
+            ReaderId = parameterValue.ToObject<byte[]>(ref Cursor, readerIdByteCount);
 
             // MacAddress stays null for other id types. This branch needs at least eight id bytes,
             // or indexing throws.

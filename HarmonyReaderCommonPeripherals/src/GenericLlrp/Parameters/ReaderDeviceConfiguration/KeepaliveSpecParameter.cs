@@ -19,8 +19,8 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderDeviceCon
         /// </summary>
         public KeepaliveSpecParameter(LlrpListBool parameterValue)
         {
-            KeepaliveTriggerType = (KeepaliveTriggerTypeEnum)parameterValue.ToObject<KeepaliveTriggerTypeEnum>(ref Cursor);
-            PeriodicTriggerValue = (int)parameterValue.ToObject<int>(ref Cursor);
+            KeepaliveTriggerType = parameterValue.ToObject<KeepaliveTriggerTypeEnum>(ref Cursor);
+            PeriodicTriggerValue = parameterValue.ToObject<int>(ref Cursor);
         }
 
         internal override LlrpListBool GetParameterValue()

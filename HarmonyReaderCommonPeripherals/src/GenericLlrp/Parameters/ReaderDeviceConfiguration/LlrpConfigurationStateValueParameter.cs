@@ -18,7 +18,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderDeviceCon
         /// </summary>
         public LlrpConfigurationStateValueParameter(LlrpListBool parameterValue)
         {
-            LlrpConfigurationStateValue = (uint)parameterValue.ToObject<uint>(ref Cursor);
+            LlrpConfigurationStateValue = parameterValue.ToObject<uint>(ref Cursor);
         }
 
         internal override LlrpListBool GetParameterValue()

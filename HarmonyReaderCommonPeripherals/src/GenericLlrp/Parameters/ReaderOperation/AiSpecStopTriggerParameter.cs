@@ -33,7 +33,7 @@ public class AiSpecStopTriggerParameter : TlvParameter
     /// </summary>
     public AiSpecStopTriggerParameter(LlrpListBool parameterValue)
     {
-        this.AiSpecStopTriggerType = (AiSpecStopTriggerTypeEnum)parameterValue.ToObject<AiSpecStopTriggerTypeEnum>(ref this.Cursor)!;
+        this.AiSpecStopTriggerType = parameterValue.ToObject<AiSpecStopTriggerTypeEnum>(ref this.Cursor)!;
         this.DurationTrigger = parameterValue.ToObject<uint>(ref this.Cursor)!;
 
         var parameters = ParseLlrpParameters(parameterValue, ref this.Cursor);

@@ -23,10 +23,10 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderOperation
         /// </summary>
         public GpiTriggerValueParameter(LlrpListBool parameterValue)
         {
-            GpiPortNum = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-            GpiEvent = (bool)parameterValue.ToObject<bool>(ref Cursor, 1);
+            GpiPortNum = parameterValue.ToObject<ushort>(ref Cursor);
+            GpiEvent = parameterValue.ToObject<bool>(ref Cursor, 1);
             Cursor += 7;
-            Timeout = (uint)parameterValue.ToObject<uint>(ref Cursor);
+            Timeout = parameterValue.ToObject<uint>(ref Cursor);
         }
 
         internal override LlrpListBool GetParameterValue()

@@ -28,8 +28,8 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderOperation
         /// </summary>
         public InventoryParameterSpecParameter(LlrpListBool parameterValue)
         {
-            InventoryParameterSpecId = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-            ProtocolId = (ProtocolIdEnum)parameterValue.ToObject<ProtocolIdEnum>(ref Cursor);
+            InventoryParameterSpecId = parameterValue.ToObject<ushort>(ref Cursor);
+            ProtocolId = parameterValue.ToObject<ProtocolIdEnum>(ref Cursor);
 
             List<LlrpParameter> parameters = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor);
             // Sub-parameters of other types are dropped here. Each list is empty rather than null

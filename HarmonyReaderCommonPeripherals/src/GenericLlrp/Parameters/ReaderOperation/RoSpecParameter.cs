@@ -27,9 +27,9 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderOperation
         /// </summary>
         public RoSpecParameter(LlrpListBool parameterValue)
         {
-            RoSpecId = (uint)parameterValue.ToObject<uint>(ref Cursor);
-            Priority = (byte)parameterValue.ToObject<byte>(ref Cursor);
-            CurrentState = (CurrentStateEnum)parameterValue.ToObject<CurrentStateEnum>(ref Cursor);
+            RoSpecId = parameterValue.ToObject<uint>(ref Cursor);
+            Priority = parameterValue.ToObject<byte>(ref Cursor);
+            CurrentState = parameterValue.ToObject<CurrentStateEnum>(ref Cursor);
 
             List<LlrpParameter> parameters = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor);
             // A boundary spec is required, and First throws if it is absent. The report spec is

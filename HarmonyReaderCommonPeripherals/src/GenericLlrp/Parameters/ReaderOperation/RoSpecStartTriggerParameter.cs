@@ -23,7 +23,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderOperation
         /// </summary>
         public RoSpecStartTriggerParameter(LlrpListBool parameterValue)
         {
-            RoSpecStartTriggerType = (RoSpecStartTriggerTypeEnum)parameterValue.ToObject<RoSpecStartTriggerTypeEnum>(ref Cursor);
+            RoSpecStartTriggerType = parameterValue.ToObject<RoSpecStartTriggerTypeEnum>(ref Cursor);
 
             List<LlrpParameter> parameters = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor);
             PeriodicTriggerValue = (PeriodicTriggerValueParameter)parameters.FirstOrDefault(p => p is PeriodicTriggerValueParameter);

@@ -23,8 +23,8 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderOperation
         /// </summary>
         public RoSpecStopTriggerParameter(LlrpListBool parameterValue)
         {
-            RoSpecStopTriggerType = (RoSpecStopTriggerTypeEnum)parameterValue.ToObject<RoSpecStopTriggerTypeEnum>(ref Cursor);
-            DurationTriggerValue = (uint)parameterValue.ToObject<uint>(ref Cursor);
+            RoSpecStopTriggerType = parameterValue.ToObject<RoSpecStopTriggerTypeEnum>(ref Cursor);
+            DurationTriggerValue = parameterValue.ToObject<uint>(ref Cursor);
 
             List<LlrpParameter> parameters = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor);
             GpiTriggerValue = (GpiTriggerValueParameter)parameters.FirstOrDefault(p => p is GpiTriggerValueParameter);

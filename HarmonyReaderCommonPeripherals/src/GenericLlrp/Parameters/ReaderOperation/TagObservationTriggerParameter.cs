@@ -23,12 +23,12 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderOperation
         /// </summary>
         public TagObservationTriggerParameter(LlrpListBool parameterValue)
         {
-            TriggerType = (TriggerTypeEnum)parameterValue.ToObject<TriggerTypeEnum>(ref Cursor);
+            TriggerType = parameterValue.ToObject<TriggerTypeEnum>(ref Cursor);
             Cursor += 8;
-            NumberOfTags = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-            NumberOfAttempts = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-            T = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
-            Timeout = (uint)parameterValue.ToObject<uint>(ref Cursor);
+            NumberOfTags = parameterValue.ToObject<ushort>(ref Cursor);
+            NumberOfAttempts = parameterValue.ToObject<ushort>(ref Cursor);
+            T = parameterValue.ToObject<ushort>(ref Cursor);
+            Timeout = parameterValue.ToObject<uint>(ref Cursor);
         }
 
         internal override LlrpListBool GetParameterValue()

@@ -40,7 +40,7 @@ public class RoReportSpecParameter : TlvParameter
     /// </summary>
     public RoReportSpecParameter(LlrpListBool parameterValue)
     {
-        this.RoReportTrigger = (RoReportTriggerEnum)parameterValue.ToObject<RoReportTriggerEnum>(ref this.Cursor)!;
+        this.RoReportTrigger = parameterValue.ToObject<RoReportTriggerEnum>(ref this.Cursor)!;
         this.N = parameterValue.ToObject<ushort>(ref this.Cursor)!;
 
         var parameters = ParseLlrpParameters(parameterValue, ref this.Cursor);

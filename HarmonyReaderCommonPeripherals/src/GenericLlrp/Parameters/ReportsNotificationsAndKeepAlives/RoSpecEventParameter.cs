@@ -23,7 +23,7 @@ public class RoSpecEventParameter : EventParameter
     /// </summary>
     public RoSpecEventParameter(LlrpListBool parameterValue)
     {
-        this.EventType = (RoSpecEventEventTypeEnum)parameterValue.ToObject<RoSpecEventEventTypeEnum>(ref this.Cursor)!;
+        this.EventType = parameterValue.ToObject<RoSpecEventEventTypeEnum>(ref this.Cursor)!;
         this.RoSpecId = parameterValue.ToObject<uint>(ref this.Cursor)!;
         this.PreemptingRoSpecId = parameterValue.ToObject<uint>(ref this.Cursor)!;
     }

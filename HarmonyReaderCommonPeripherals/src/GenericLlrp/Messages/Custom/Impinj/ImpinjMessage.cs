@@ -24,7 +24,7 @@ public class ImpinjMessage : CustomMessage
     {
         // Runs after the base constructor has read the vendor identifier, so Cursor already points
         // at the subtype.
-        SubType = (ImpinjMessageSubTypeEnum)messageValue.ToObject<ImpinjMessageSubTypeEnum>(ref Cursor);
+        SubType = messageValue.ToObject<ImpinjMessageSubTypeEnum>(ref Cursor);
     }
 
     internal override LlrpListBool GetMessageValue()

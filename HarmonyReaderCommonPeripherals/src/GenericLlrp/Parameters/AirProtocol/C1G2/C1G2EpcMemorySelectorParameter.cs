@@ -25,9 +25,9 @@ public class C1G2EpcMemorySelectorParameter : AirProtocolSpecificEpcMemorySelect
     /// </summary>
     public C1G2EpcMemorySelectorParameter(LlrpListBool parameterValue)
     {
-        EnableCrc = (bool)parameterValue.ToObject<bool>(ref Cursor);
-        EnablePcBits = (bool)parameterValue.ToObject<bool>(ref Cursor);
-        EnableXpcBits = (bool)parameterValue.ToObject<bool>(ref Cursor);
+        EnableCrc = parameterValue.ToObject<bool>(ref Cursor);
+        EnablePcBits = parameterValue.ToObject<bool>(ref Cursor);
+        EnableXpcBits = parameterValue.ToObject<bool>(ref Cursor);
         // Skips the five reserved bits so three plus five equals eight, which keeps any later
         // field aligned to a byte.
         Cursor += 5;

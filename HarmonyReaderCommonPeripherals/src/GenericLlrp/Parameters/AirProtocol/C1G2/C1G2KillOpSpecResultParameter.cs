@@ -26,7 +26,7 @@ public class C1G2KillOpSpecResultParameter : OpSpecResultParameter
     public C1G2KillOpSpecResultParameter(LlrpListBool parameterValue)
     {
         // Result is read before OpSpecId; swapping these two reads would misread both fields.
-        Result = (C1G2KillOpSpecResultEnum) parameterValue.ToObject<C1G2KillOpSpecResultEnum>(ref Cursor);
+        Result = parameterValue.ToObject<C1G2KillOpSpecResultEnum>(ref Cursor);
         OpSpecId = parameterValue.ToObject<ushort>(ref Cursor);
     }
 }

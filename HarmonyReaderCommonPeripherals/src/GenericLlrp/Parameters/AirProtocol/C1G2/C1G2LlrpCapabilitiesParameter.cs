@@ -27,15 +27,15 @@ public class C1G2LlrpCapabilitiesParameter : AirProtocolLlrpCapabilitiesParamete
 
   public C1G2LlrpCapabilitiesParameter(LlrpListBool parameterValue)
   {
-    CanSupportBlockErase = (bool) parameterValue.ToObject<bool>(ref Cursor);
-    CanSupportBlockWrite = (bool) parameterValue.ToObject<bool>(ref Cursor);
-    CanSupportBlockPermalock = (bool) parameterValue.ToObject<bool>(ref Cursor);
-    CanSupportTagRecommissioning = (bool) parameterValue.ToObject<bool>(ref Cursor);
-    CanSupportUmiMethod2 = (bool) parameterValue.ToObject<bool>(ref Cursor);
-    CanSupportXpc = (bool) parameterValue.ToObject<bool>(ref Cursor);
+    CanSupportBlockErase = parameterValue.ToObject<bool>(ref Cursor);
+    CanSupportBlockWrite = parameterValue.ToObject<bool>(ref Cursor);
+    CanSupportBlockPermalock = parameterValue.ToObject<bool>(ref Cursor);
+    CanSupportTagRecommissioning = parameterValue.ToObject<bool>(ref Cursor);
+    CanSupportUmiMethod2 = parameterValue.ToObject<bool>(ref Cursor);
+    CanSupportXpc = parameterValue.ToObject<bool>(ref Cursor);
     // Skips the two bits after the six flags so MaxNumSelectFiltersPerQuery is read from its true
     // offset.
     Cursor += 2;
-    MaxNumSelectFiltersPerQuery = (ushort) parameterValue.ToObject<ushort>(ref Cursor);
+    MaxNumSelectFiltersPerQuery = parameterValue.ToObject<ushort>(ref Cursor);
   }
 }

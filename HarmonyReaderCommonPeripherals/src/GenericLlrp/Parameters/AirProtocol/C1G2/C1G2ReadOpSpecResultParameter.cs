@@ -19,14 +19,14 @@ public class C1G2ReadOpSpecResultParameter : OpSpecResultParameter
   /// </summary>
   public C1G2ReadOpSpecResultParameter(LlrpListBool parameterValue)
   {
-    Result = (C1G2ReadOpSpecResultEnum) parameterValue.ToObject<C1G2ReadOpSpecResultEnum>(ref Cursor);
-    OpSpecId = (ushort) parameterValue.ToObject<ushort>(ref Cursor);
-    var count = (ushort) parameterValue.ToObject<ushort>(ref Cursor);
+    Result = parameterValue.ToObject<C1G2ReadOpSpecResultEnum>(ref Cursor);
+    OpSpecId = parameterValue.ToObject<ushort>(ref Cursor);
+    var count = parameterValue.ToObject<ushort>(ref Cursor);
     for (var i = 0; i < count; i++)
     {
       // ReadData stays null, not empty, when the count is zero.
       ReadData ??= new List<ushort>();
-      ReadData.Add((ushort) parameterValue.ToObject<ushort>(ref Cursor));
+      ReadData.Add(parameterValue.ToObject<ushort>(ref Cursor));
     }
   }
 }

@@ -27,13 +27,13 @@ public class C1G2ReadParameter : C1G2OpSpecParameter
   /// </summary>
   public C1G2ReadParameter(LlrpListBool parameterValue) : this()
   {
-    OpSpecId = (ushort) parameterValue.ToObject<ushort>(ref Cursor);
-    AccessPassword = (uint) parameterValue.ToObject<uint>(ref Cursor);
+    OpSpecId = parameterValue.ToObject<ushort>(ref Cursor);
+    AccessPassword = parameterValue.ToObject<uint>(ref Cursor);
     // The 2-bit memory bank plus the 6 skipped bits fill one byte before WordPointer.
-    Mb = (MemoryBankEnum) parameterValue.ToObject<MemoryBankEnum>(ref Cursor, 2);
+    Mb = parameterValue.ToObject<MemoryBankEnum>(ref Cursor, 2);
     Cursor += 6;
-    WordPointer = (ushort) parameterValue.ToObject<ushort>(ref Cursor);
-    WordCount = (ushort) parameterValue.ToObject<ushort>(ref Cursor);
+    WordPointer = parameterValue.ToObject<ushort>(ref Cursor);
+    WordCount = parameterValue.ToObject<ushort>(ref Cursor);
   }
 
   internal override LlrpListBool GetParameterValue()

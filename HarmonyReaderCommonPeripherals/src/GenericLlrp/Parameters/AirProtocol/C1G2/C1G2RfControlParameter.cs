@@ -21,8 +21,8 @@ public class C1G2RfControlParameter : TlvParameter
   /// </summary>
   public C1G2RfControlParameter(LlrpListBool parameterValue) : this()
   {
-    ModeIndex = (ushort) parameterValue.ToObject<ushort>(ref Cursor);
-    Tari = (short) parameterValue.ToObject<short>(ref Cursor);
+    ModeIndex = parameterValue.ToObject<ushort>(ref Cursor);
+    Tari = parameterValue.ToObject<short>(ref Cursor);
   }
 
   internal override LlrpListBool GetParameterValue()

@@ -22,11 +22,11 @@ public class C1G2SingulationControlParameter : TlvParameter
 
   public C1G2SingulationControlParameter(LlrpListBool parameterValue) : this()
   {
-    Session = (LlrpTwoBits) parameterValue.ToObject<LlrpTwoBits>(ref Cursor);
+    Session = parameterValue.ToObject<LlrpTwoBits>(ref Cursor);
     // Skips the bits after the 2-bit Session so TagPopulation starts on the next field boundary.
     Cursor += 6;
-    TagPopulation = (ushort) parameterValue.ToObject<ushort>(ref Cursor);
-    TagTransitTime = (uint) parameterValue.ToObject<uint>(ref Cursor);
+    TagPopulation = parameterValue.ToObject<ushort>(ref Cursor);
+    TagTransitTime = parameterValue.ToObject<uint>(ref Cursor);
     // Any nested parameters follow the fixed fields. If none is the state-aware action, the
     // property is left null.
     var parameters = ParseLlrpParameters(parameterValue, ref Cursor);

@@ -17,8 +17,8 @@ public class C1G2SingulationDetailsParameter : AirProtocolSingulationDetailsPara
   /// </summary>
   public C1G2SingulationDetailsParameter(LlrpListBool parameterValue)
   {
-    NumCollissionSlots = (ushort) parameterValue.ToObject<ushort>(ref Cursor);
-    NumEmptySlots = (ushort) parameterValue.ToObject<ushort>(ref Cursor);
+    NumCollissionSlots = parameterValue.ToObject<ushort>(ref Cursor);
+    NumEmptySlots = parameterValue.ToObject<ushort>(ref Cursor);
   }
 
   internal override LlrpListBool GetParameterValue()

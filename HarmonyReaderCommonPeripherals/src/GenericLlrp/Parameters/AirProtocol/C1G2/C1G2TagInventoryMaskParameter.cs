@@ -21,18 +21,18 @@ public class C1G2TagInventoryMaskParameter : TlvParameter
 
   public C1G2TagInventoryMaskParameter(LlrpListBool parameterValue) : this()
   {
-    Mb = (MemoryBankEnum) parameterValue.ToObject<MemoryBankEnum>(ref Cursor, 2);
+    Mb = parameterValue.ToObject<MemoryBankEnum>(ref Cursor, 2);
     Cursor += 6;
-    Pointer = (ushort) parameterValue.ToObject<ushort>(ref Cursor);
+    Pointer = parameterValue.ToObject<ushort>(ref Cursor);
     // A 16-bit length in bits, not bytes, precedes the mask bits.
-    var num1 = (ushort) parameterValue.ToObject<ushort>(ref Cursor);
-    TagMask = (BitArray) parameterValue.ToObject<BitArray>(ref Cursor, num1);
+    var tagMaskLength = parameterValue.ToObject<ushort>(ref Cursor);
+    TagMask = parameterValue.ToObject<BitArray>(ref Cursor, tagMaskLength);
     // The mask is padded to a byte boundary. For example, a 20-bit mask has 20 % 8 = 4, so 4 pad
     // bits are skipped.
-    var num2 = TagMask.Count % 8;
-    if (num2 == 0)
+    var remainderBits = TagMask.Count % BitsInByte;
+    if (remainderBits == 0)
       return;
-    Cursor += 8 - num2;
+    Cursor += BitsInByte - remainderBits;
   }
 
   internal override LlrpListBool GetParameterValue()
@@ -42,12 +42,12 @@ public class C1G2TagInventoryMaskParameter : TlvParameter
     listBool.AppendReservedBits(6);
     listBool.AppendObject(Pointer);
     // The bit count is written as 16 bits, so the mask length must stay within 65535 bits.
-    listBool.AppendObject(TagMask.Count, 16);
+    listBool.AppendObject(TagMask.Count, BitsIn2Bytes);
     listBool.AppendObject(TagMask);
-    var num = TagMask.Count % 8;
-    if (num == 0)
+    var remainderBits = TagMask.Count % BitsInByte;
+    if (remainderBits == 0)
       return listBool;
-    listBool.AppendReservedBits(8 - num);
+    listBool.AppendReservedBits(BitsInByte - remainderBits);
     return listBool;
   }
 }

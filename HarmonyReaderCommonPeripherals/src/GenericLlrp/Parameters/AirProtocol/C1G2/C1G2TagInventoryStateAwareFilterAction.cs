@@ -20,8 +20,8 @@ public class C1G2TagInventoryStateAwareFilterAction : TlvParameter
   /// </summary>
   public C1G2TagInventoryStateAwareFilterAction(LlrpListBool parameterValue) : this()
   {
-    Target = (TargetEnum) parameterValue.ToObject<TargetEnum>(ref Cursor);
-    Action = (StateAwareActionEnum) parameterValue.ToObject<StateAwareActionEnum>(ref Cursor);
+    Target = parameterValue.ToObject<TargetEnum>(ref Cursor);
+    Action = parameterValue.ToObject<StateAwareActionEnum>(ref Cursor);
   }
 
   internal override LlrpListBool GetParameterValue()

@@ -22,9 +22,9 @@ public class C1G2TagInventoryStateAwareSingulationActionParameter : TlvParameter
   /// </summary>
   public C1G2TagInventoryStateAwareSingulationActionParameter(LlrpListBool parameterValue) : this()
   {
-    I = (IEnum) parameterValue.ToObject<IEnum>(ref Cursor, 1);
-    S = (SEnum) parameterValue.ToObject<SEnum>(ref Cursor, 1);
-    SAll = (SAllEnum) parameterValue.ToObject<SAllEnum>(ref Cursor, 1);
+    I = parameterValue.ToObject<IEnum>(ref Cursor, 1);
+    S = parameterValue.ToObject<SEnum>(ref Cursor, 1);
+    SAll = parameterValue.ToObject<SAllEnum>(ref Cursor, 1);
   }
 
   internal override LlrpListBool GetParameterValue()

@@ -19,7 +19,7 @@ public class C1G2TagInventoryStateUnawareFilterAction : TlvParameter
   /// </summary>
   public C1G2TagInventoryStateUnawareFilterAction(LlrpListBool parameterValue) : this()
   {
-    Action = (StateUnawareActionEnum) parameterValue.ToObject<StateUnawareActionEnum>(ref Cursor);
+    Action = parameterValue.ToObject<StateUnawareActionEnum>(ref Cursor);
   }
 
   internal override LlrpListBool GetParameterValue()

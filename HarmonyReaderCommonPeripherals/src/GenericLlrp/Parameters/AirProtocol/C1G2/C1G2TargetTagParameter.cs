@@ -26,16 +26,16 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.AirProtocol.C1G
         public C1G2TargetTagParameter(LlrpListBool parameterValue)
         {
             // The memory bank takes only two bits, so its value must fit in 0 to 3.
-            Mb = (MemoryBankEnum)parameterValue.ToObject<MemoryBankEnum>(ref Cursor, 2);
-            Match = (bool)parameterValue.ToObject<bool>(ref Cursor, null);
+            Mb = parameterValue.ToObject<MemoryBankEnum>(ref Cursor, 2);
+            Match = parameterValue.ToObject<bool>(ref Cursor, null);
             // Skips the five reserved bits that pad the bank and match flag out to one byte.
             Cursor += 5;
-            Pointer = (ushort)parameterValue.ToObject<ushort>(ref Cursor, null);
+            Pointer = parameterValue.ToObject<ushort>(ref Cursor, null);
             // The mask length is a bit count, not a byte count, and sizes the mask read next.
-            var tagMaskLength = (ushort)parameterValue.ToObject<ushort>(ref Cursor, null);
-            TagMask = (BitArray)parameterValue.ToObject<BitArray>(ref Cursor, tagMaskLength);
-            var tagDataLength = (ushort)parameterValue.ToObject<ushort>(ref Cursor, null);
-            TagData = (BitArray)parameterValue.ToObject<BitArray>(ref Cursor, tagDataLength);
+            var tagMaskLength = parameterValue.ToObject<ushort>(ref Cursor, null);
+            TagMask = parameterValue.ToObject<BitArray>(ref Cursor, tagMaskLength);
+            var tagDataLength = parameterValue.ToObject<ushort>(ref Cursor, null);
+            TagData = parameterValue.ToObject<BitArray>(ref Cursor, tagDataLength);
         }
 
 

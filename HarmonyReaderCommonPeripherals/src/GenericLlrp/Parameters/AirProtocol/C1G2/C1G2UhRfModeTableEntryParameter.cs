@@ -26,22 +26,22 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.AirProtocol.C1G
         {
             // Fields are read in wire order, which differs from the property order, so reordering
             // these lines misreads every later field.
-            ModeIdentifier = (uint)parameterValue.ToObject<uint>(ref Cursor, null);
-            DrValue = (bool)parameterValue.ToObject<bool>(ref Cursor, null);
-            EpcHagTAndCConformance = (bool)parameterValue.ToObject<bool>(ref Cursor, null);
+            ModeIdentifier = parameterValue.ToObject<uint>(ref Cursor, null);
+            DrValue = parameterValue.ToObject<bool>(ref Cursor, null);
+            EpcHagTAndCConformance = parameterValue.ToObject<bool>(ref Cursor, null);
             // Skips six reserved bits so that the two flags plus padding fill one byte before
             // MValue.
             Cursor += 6;
-            MValue = (byte)parameterValue.ToObject<byte>(ref Cursor, null);
-            ForwardLinkModulation = (byte)parameterValue.ToObject<byte>(ref Cursor, null);
+            MValue = parameterValue.ToObject<byte>(ref Cursor, null);
+            ForwardLinkModulation = parameterValue.ToObject<byte>(ref Cursor, null);
             // The width read for the spectral mask comes from the enum type, as no explicit length
             // is passed.
-            SpectralMaskIndicator = (SpectralMaskIndicatorEnum)parameterValue.ToObject<SpectralMaskIndicatorEnum>(ref Cursor, null);
-            BdrValue = (uint)parameterValue.ToObject<uint>(ref Cursor, null);
-            PieValue = (uint)parameterValue.ToObject<uint>(ref Cursor, null);
-            MinTariValue = (uint)parameterValue.ToObject<uint>(ref Cursor, null);
-            MaxTariValue = (uint)parameterValue.ToObject<uint>(ref Cursor, null);
-            StepTariValue = (uint)parameterValue.ToObject<uint>(ref Cursor, null);
+            SpectralMaskIndicator = parameterValue.ToObject<SpectralMaskIndicatorEnum>(ref Cursor, null);
+            BdrValue = parameterValue.ToObject<uint>(ref Cursor, null);
+            PieValue = parameterValue.ToObject<uint>(ref Cursor, null);
+            MinTariValue = parameterValue.ToObject<uint>(ref Cursor, null);
+            MaxTariValue = parameterValue.ToObject<uint>(ref Cursor, null);
+            StepTariValue = parameterValue.ToObject<uint>(ref Cursor, null);
         }
     }
 }

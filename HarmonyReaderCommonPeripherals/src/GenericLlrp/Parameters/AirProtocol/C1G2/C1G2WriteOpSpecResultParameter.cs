@@ -19,9 +19,9 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.AirProtocol.C1G
             
             // The result code is read first and the identifier second, so this order must match
             // the wire layout and not the property order.
-            Result = (C1G2WriteOpSpecResultEnum)parameterValue.ToObject<C1G2WriteOpSpecResultEnum>(ref Cursor, null);
-            OpSpecId = (ushort)parameterValue.ToObject<ushort>(ref Cursor, null);
-            NumWordsWritten = (ushort)parameterValue.ToObject<ushort>(ref Cursor, null);
+            Result = parameterValue.ToObject<C1G2WriteOpSpecResultEnum>(ref Cursor, null);
+            OpSpecId = parameterValue.ToObject<ushort>(ref Cursor, null);
+            NumWordsWritten = parameterValue.ToObject<ushort>(ref Cursor, null);
         }
 
     }

@@ -45,11 +45,11 @@ public class ImpinjC1G2DirectionConfigParameter: ImpinjCustomParameter
         RfMode = parameterValue.ToObject<byte>(ref Cursor);
         // Everything after RfMode is parsed as a run of nested parameters, so their order on the
         // wire is not fixed.
-        var lp = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor);
+        var parameters = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor);
         // This is null if the reader sent no transmit power parameter.
-        TransmitPower = (ImpinjTransmitPowerParameter)lp.FirstOrDefault(p => p is ImpinjTransmitPowerParameter);
+        TransmitPower = (ImpinjTransmitPowerParameter)parameters.FirstOrDefault(p => p is ImpinjTransmitPowerParameter);
         // This is an empty list, never null, when no filters are present.
-        C1G2Filter = lp.Where(p => p is C1G2FilterParameter).Cast<C1G2FilterParameter>().ToList();
+        C1G2Filter = parameters.Where(p => p is C1G2FilterParameter).Cast<C1G2FilterParameter>().ToList();
     }
 
     /// <inheritdoc/>

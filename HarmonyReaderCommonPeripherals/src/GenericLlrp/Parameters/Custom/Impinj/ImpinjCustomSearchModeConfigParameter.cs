@@ -42,11 +42,11 @@ public class ImpinjCustomSearchModeConfigParameter : ImpinjCustomParameter
     {
         // Every nested parameter is cast to ImpinjCustomParameter, so a non-Impinj child would
         // throw here.
-        var lp = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor).Cast<ImpinjCustomParameter>().ToList();
+        var parameters = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor).Cast<ImpinjCustomParameter>().ToList();
         // Children are matched by subtype rather than position, so either may be missing and left
         // null.
-        this.ImpinjCustomSelectParameter = (ImpinjCustomSelectParameter)lp.FirstOrDefault(p => p?.ParameterSubtype == ImpinjCustomParameterSubtypeEnum.ImpinjCustomSelect);
-        this.ImpinjCustomMicrocycleParameter = (ImpinjCustomMicrocycleParameter)lp.FirstOrDefault(p => p?.ParameterSubtype == ImpinjCustomParameterSubtypeEnum.ImpinjCustomMicrocycle);
+        this.ImpinjCustomSelectParameter = (ImpinjCustomSelectParameter)parameters.FirstOrDefault(p => p?.ParameterSubtype == ImpinjCustomParameterSubtypeEnum.ImpinjCustomSelect);
+        this.ImpinjCustomMicrocycleParameter = (ImpinjCustomMicrocycleParameter)parameters.FirstOrDefault(p => p?.ParameterSubtype == ImpinjCustomParameterSubtypeEnum.ImpinjCustomMicrocycle);
     }
 
     /// <inheritdoc/>

@@ -56,13 +56,13 @@ public class ImpinjCustomSelectParameter: ImpinjCustomParameter
     {
         Target = parameterValue.ToObject<ImpinjSelectTargetEnum>(ref Cursor);
         Action = parameterValue.ToObject<ImpinjSelectActionEnum>(ref Cursor);
-        var lp = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor);
+        var parameters = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor);
         // The Impinj custom parameters taken from the parsed nested parameters.
-        var clp = lp?.Where(p => p is ImpinjCustomParameter).Cast<ImpinjCustomParameter>().ToList() ?? new List<ImpinjCustomParameter>();
+        var impinjParameters = parameters?.Where(p => p is ImpinjCustomParameter).Cast<ImpinjCustomParameter>().ToList() ?? new List<ImpinjCustomParameter>();
         // Any of the three nested parameters is null when absent.
-        this.C1G2TagInventoryMaskParameter = (C1G2TagInventoryMaskParameter)(lp?.FirstOrDefault(p => p is C1G2TagInventoryMaskParameter));
-        this.ImpinjSelectRfModeParameter = (ImpinjSelectRfModeParameter)(clp.FirstOrDefault(p => p is ImpinjSelectRfModeParameter));
-        this.ImpinjSelectTransmitPowerParameter = (ImpinjSelectTransmitPowerParameter)(clp.FirstOrDefault(p => p?.ParameterSubtype == ImpinjCustomParameterSubtypeEnum.ImpinjSelectTransmitPower));
+        this.C1G2TagInventoryMaskParameter = (C1G2TagInventoryMaskParameter)(parameters?.FirstOrDefault(p => p is C1G2TagInventoryMaskParameter));
+        this.ImpinjSelectRfModeParameter = (ImpinjSelectRfModeParameter)(impinjParameters.FirstOrDefault(p => p is ImpinjSelectRfModeParameter));
+        this.ImpinjSelectTransmitPowerParameter = (ImpinjSelectTransmitPowerParameter)(impinjParameters.FirstOrDefault(p => p?.ParameterSubtype == ImpinjCustomParameterSubtypeEnum.ImpinjSelectTransmitPower));
     }
 
     /// <inheritdoc/>

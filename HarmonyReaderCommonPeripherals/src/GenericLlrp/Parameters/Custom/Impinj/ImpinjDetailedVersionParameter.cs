@@ -53,25 +53,25 @@ public class ImpinjDetailedVersionParameter: ImpinjCustomParameter
     {
         // Each string is preceded by its own ushort length, which is passed to the string read.
         // The six strings must be read in this exact order.
-        var ofs1 = parameterValue.ToObject<ushort>(ref Cursor);
-        ModelName = parameterValue.ToObject<string>(ref Cursor, ofs1);
+        var modelNameLength = parameterValue.ToObject<ushort>(ref Cursor);
+        ModelName = parameterValue.ToObject<string>(ref Cursor, modelNameLength);
 
-        var ofs2 = parameterValue.ToObject<ushort>(ref Cursor);
-        SerialNumber = parameterValue.ToObject<string>(ref Cursor, ofs2);
+        var serialNumberLength = parameterValue.ToObject<ushort>(ref Cursor);
+        SerialNumber = parameterValue.ToObject<string>(ref Cursor, serialNumberLength);
 
-        var ofs3 = parameterValue.ToObject<ushort>(ref Cursor);
-        SoftwareVersion = parameterValue.ToObject<string>(ref Cursor, ofs3);
+        var softwareVersionLength = parameterValue.ToObject<ushort>(ref Cursor);
+        SoftwareVersion = parameterValue.ToObject<string>(ref Cursor, softwareVersionLength);
             
-        var ofs4 = parameterValue.ToObject<ushort>(ref Cursor);
-        FirmwareVersion = parameterValue.ToObject<string>(ref Cursor, ofs4);
+        var firmwareVersionLength = parameterValue.ToObject<ushort>(ref Cursor);
+        FirmwareVersion = parameterValue.ToObject<string>(ref Cursor, firmwareVersionLength);
             
-        var ofs5 = parameterValue.ToObject<ushort>(ref Cursor);
-        FpgaVersion = parameterValue.ToObject<string>(ref Cursor, ofs5);
+        var fpgaVersionLength = parameterValue.ToObject<ushort>(ref Cursor);
+        FpgaVersion = parameterValue.ToObject<string>(ref Cursor, fpgaVersionLength);
             
-        var ofs6 = parameterValue.ToObject<ushort>(ref Cursor);
-        PcbaVersion = parameterValue.ToObject<string>(ref Cursor, ofs6);
+        var pcbaVersionLength = parameterValue.ToObject<ushort>(ref Cursor);
+        PcbaVersion = parameterValue.ToObject<string>(ref Cursor, pcbaVersionLength);
             
         // Trailing nested parameters are parsed to advance Cursor, but the results are not kept.
-        var lp = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor);
+        var parameters = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor);
     }
 }

@@ -24,7 +24,7 @@ public class ImpinjDiSpecParameter : ImpinjCustomParameter
     /// </summary>
     public ImpinjDiSpecParameter(DataTypes.LlrpListBool parameterValue) : base(parameterValue)
     {
-        DirectionSectors = (ImpinjDirectionSectorsParameter)parameterValue.ToObject<ImpinjDirectionSectorsParameter>(ref Cursor);
+        DirectionSectors = parameterValue.ToObject<ImpinjDirectionSectorsParameter>(ref Cursor);
         var parameters = ParseLlrpParameters(parameterValue, ref Cursor);
         // Any of these three may be absent and stays null; if one occurs twice only the first is
         // kept.

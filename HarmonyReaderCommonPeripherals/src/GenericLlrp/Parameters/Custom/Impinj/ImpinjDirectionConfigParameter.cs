@@ -48,8 +48,8 @@ public class ImpinjDirectionConfigParameter : ImpinjCustomParameter
         UpdateIntervalSeconds = parameterValue.ToObject<ushort>(ref Cursor);
         FieldOfView = parameterValue.ToObject<ImpinjDirectionFieldOfViewEnum>(ref Cursor);
         // Only the first tag population limit child is used. It stays null if none is sent.
-        var lp = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor);
-        DirectionUserTagPopulationLimit = (ImpinjDirectionUserTagPopulationLimitParameter)lp.FirstOrDefault(p => p is ImpinjDirectionUserTagPopulationLimitParameter);
+        var parameters = LlrpParameter.ParseLlrpParameters(parameterValue, ref Cursor);
+        DirectionUserTagPopulationLimit = (ImpinjDirectionUserTagPopulationLimitParameter)parameters.FirstOrDefault(p => p is ImpinjDirectionUserTagPopulationLimitParameter);
     }
     
     /// <inheritdoc/>

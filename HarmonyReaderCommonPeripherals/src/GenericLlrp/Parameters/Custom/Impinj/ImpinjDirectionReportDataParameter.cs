@@ -55,12 +55,12 @@ public class ImpinjDirectionReportDataParameter : ImpinjCustomParameter
         TagPopulationStatus = parameterValue.ToObject<ImpinjDirectionTagPopulationStatusEnum>(ref Cursor);
         FirstSeenSectorId = parameterValue.ToObject<byte>(ref Cursor);
         // The timestamp is microseconds since the Unix epoch.
-        long ft = parameterValue.ToObject<long>(ref Cursor);
+        long firstSeenMicroseconds = parameterValue.ToObject<long>(ref Cursor);
         // Microseconds are multiplied by 10 to get 100 ns ticks and then offset from the epoch.
         // For example, 1,000,000 µs becomes one second after 1970-01-01 UTC.
-        FirstSeenTimestampUtc = new DateTime(ft * 10 + DateTime.UnixEpoch.Ticks, DateTimeKind.Utc);
+        FirstSeenTimestampUtc = new DateTime(firstSeenMicroseconds * TimeSpan.TicksPerMicrosecond + DateTime.UnixEpoch.Ticks, DateTimeKind.Utc);
         LastSeenSectorId = parameterValue.ToObject<byte>(ref Cursor);
-        long lt = parameterValue.ToObject<long>(ref Cursor);
-        LastSeenTimestampUtc = new DateTime(lt * 10 + DateTime.UnixEpoch.Ticks, DateTimeKind.Utc);
+        long lastSeenMicroseconds = parameterValue.ToObject<long>(ref Cursor);
+        LastSeenTimestampUtc = new DateTime(lastSeenMicroseconds * TimeSpan.TicksPerMicrosecond + DateTime.UnixEpoch.Ticks, DateTimeKind.Utc);
     }
 }

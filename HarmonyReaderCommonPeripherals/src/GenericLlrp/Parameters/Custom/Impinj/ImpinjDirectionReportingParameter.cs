@@ -22,14 +22,14 @@ public class ImpinjDirectionReportingParameter : ImpinjCustomParameter
     /// </summary>
     public ImpinjDirectionReportingParameter(DataTypes.LlrpListBool parameterValue) : base(parameterValue)
     {
-        EnableUpdateReport = (bool)parameterValue.ToObject<bool>(ref Cursor, 1);
-        EnableEntryReport = (bool)parameterValue.ToObject<bool>(ref Cursor, 1);
-        EnableExitReport = (bool)parameterValue.ToObject<bool>(ref Cursor, 1);
-        EnableDiagnosticReport = (bool)parameterValue.ToObject<bool>(ref Cursor, 1);
+        EnableUpdateReport = parameterValue.ToObject<bool>(ref Cursor, 1);
+        EnableEntryReport = parameterValue.ToObject<bool>(ref Cursor, 1);
+        EnableExitReport = parameterValue.ToObject<bool>(ref Cursor, 1);
+        EnableDiagnosticReport = parameterValue.ToObject<bool>(ref Cursor, 1);
         // Skips the four reserved bits so the level starts on a byte boundary; GetParameterValue
         // writes the same four bits, keeping both directions in step.
         Cursor += 4;
-        DiagnosticReportLevel = (byte)parameterValue.ToObject<byte>(ref Cursor);
+        DiagnosticReportLevel = parameterValue.ToObject<byte>(ref Cursor);
     }
 
     /// <summary>

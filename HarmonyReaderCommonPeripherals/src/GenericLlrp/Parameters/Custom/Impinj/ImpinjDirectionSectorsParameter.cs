@@ -18,11 +18,11 @@ public class ImpinjDirectionSectorsParameter : ImpinjCustomParameter
     /// </summary>
     public ImpinjDirectionSectorsParameter(DataTypes.LlrpListBool parameterValue) : base(parameterValue)
     {
-        var enabledSectorCount = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        var enabledSectorCount = parameterValue.ToObject<ushort>(ref Cursor);
         EnabledSectorIds = new List<ushort>();
         for (var i = 0; i < enabledSectorCount; i++)
         {
-            EnabledSectorIds.Add((ushort)parameterValue.ToObject<ushort>(ref Cursor));
+            EnabledSectorIds.Add(parameterValue.ToObject<ushort>(ref Cursor));
         }
     }
 

@@ -17,7 +17,7 @@ public class ImpinjDirectionUserTagPopulationLimitParameter : ImpinjCustomParame
     /// </summary>
     public ImpinjDirectionUserTagPopulationLimitParameter(DataTypes.LlrpListBool parameterValue) : base(parameterValue)
     {
-        UserTagPopulationLimit = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        UserTagPopulationLimit = parameterValue.ToObject<ushort>(ref Cursor);
     }
 
     internal override DataTypes.LlrpListBool GetParameterValue()

@@ -16,7 +16,7 @@ public class ImpinjEnableGpsCoordinatesParameter : ImpinjCustomParameter
     /// </summary>
     public ImpinjEnableGpsCoordinatesParameter(DataTypes.LlrpListBool parameterValue) : base(parameterValue)
     {
-        GpsCoordinatesMode = (Enums.Custom.Impinj.ImpinjGpsCoordinatesModeEnum)parameterValue.ToObject<Enums.Custom.Impinj.ImpinjGpsCoordinatesModeEnum>(ref Cursor);
+        GpsCoordinatesMode = parameterValue.ToObject<Enums.Custom.Impinj.ImpinjGpsCoordinatesModeEnum>(ref Cursor);
     }
 
     internal override DataTypes.LlrpListBool GetParameterValue()

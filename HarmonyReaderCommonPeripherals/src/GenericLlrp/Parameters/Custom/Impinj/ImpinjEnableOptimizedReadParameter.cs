@@ -16,7 +16,7 @@ public class ImpinjEnableOptimizedReadParameter : ImpinjCustomParameter
     /// </summary>
     public ImpinjEnableOptimizedReadParameter(DataTypes.LlrpListBool parameterValue) : base(parameterValue)
     {
-        OptimizedReadMode = (Enums.Custom.Impinj.ImpinjOptimizedReadModeEnum)parameterValue.ToObject<Enums.Custom.Impinj.ImpinjOptimizedReadModeEnum>(ref Cursor);
+        OptimizedReadMode = parameterValue.ToObject<Enums.Custom.Impinj.ImpinjOptimizedReadModeEnum>(ref Cursor);
     }
 
     internal override DataTypes.LlrpListBool GetParameterValue()

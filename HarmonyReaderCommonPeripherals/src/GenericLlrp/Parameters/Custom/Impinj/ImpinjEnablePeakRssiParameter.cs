@@ -16,7 +16,7 @@ public class ImpinjEnablePeakRssiParameter : ImpinjCustomParameter
     /// </summary>
     public ImpinjEnablePeakRssiParameter(DataTypes.LlrpListBool parameterValue) : base(parameterValue)
     {
-        PeakRssiMode = (Enums.Custom.Impinj.ImpinjPeakRssiModeEnum)parameterValue.ToObject<Enums.Custom.Impinj.ImpinjPeakRssiModeEnum>(ref Cursor);
+        PeakRssiMode = parameterValue.ToObject<Enums.Custom.Impinj.ImpinjPeakRssiModeEnum>(ref Cursor);
     }
 
     internal override DataTypes.LlrpListBool GetParameterValue()

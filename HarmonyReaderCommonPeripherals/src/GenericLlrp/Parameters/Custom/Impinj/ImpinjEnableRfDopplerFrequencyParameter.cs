@@ -16,7 +16,7 @@ public class ImpinjEnableRfDopplerFrequencyParameter : ImpinjCustomParameter
     /// </summary>
     public ImpinjEnableRfDopplerFrequencyParameter(DataTypes.LlrpListBool parameterValue) : base(parameterValue)
     {
-        RfDopplerFrequencyMode = (Enums.Custom.Impinj.ImpinjRfDopplerFrequencyModeEnum)parameterValue.ToObject<Enums.Custom.Impinj.ImpinjRfDopplerFrequencyModeEnum>(ref Cursor);
+        RfDopplerFrequencyMode = parameterValue.ToObject<Enums.Custom.Impinj.ImpinjRfDopplerFrequencyModeEnum>(ref Cursor);
     }
     
     internal override DataTypes.LlrpListBool GetParameterValue()

@@ -16,7 +16,7 @@ public class ImpinjEnableRfPhaseAngleParameter : ImpinjCustomParameter
     /// </summary>
     public ImpinjEnableRfPhaseAngleParameter(DataTypes.LlrpListBool parameterValue) : base(parameterValue)
     {
-        RfPhaseAngleMode = (Enums.Custom.Impinj.ImpinjRfPhaseAngleModeEnum)parameterValue.ToObject<Enums.Custom.Impinj.ImpinjRfPhaseAngleModeEnum>(ref Cursor);
+        RfPhaseAngleMode = parameterValue.ToObject<Enums.Custom.Impinj.ImpinjRfPhaseAngleModeEnum>(ref Cursor);
     }
 
     internal override DataTypes.LlrpListBool GetParameterValue()

@@ -16,7 +16,7 @@ public class ImpinjEnableSerializedTidParameter : ImpinjCustomParameter
     /// </summary>
     public ImpinjEnableSerializedTidParameter(DataTypes.LlrpListBool parameterValue) : base(parameterValue)
     {
-        SerializedTidMode = (Enums.Custom.Impinj.ImpinjSerializedTidModeEnum)parameterValue.ToObject<Enums.Custom.Impinj.ImpinjSerializedTidModeEnum>(ref Cursor);
+        SerializedTidMode = parameterValue.ToObject<Enums.Custom.Impinj.ImpinjSerializedTidModeEnum>(ref Cursor);
     }
 
     internal override DataTypes.LlrpListBool GetParameterValue()

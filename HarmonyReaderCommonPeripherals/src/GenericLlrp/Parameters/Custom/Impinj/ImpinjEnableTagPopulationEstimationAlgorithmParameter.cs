@@ -17,7 +17,7 @@ public class ImpinjEnableTagPopulationEstimationAlgorithmParameter : ImpinjCusto
     /// </summary>
     public ImpinjEnableTagPopulationEstimationAlgorithmParameter(DataTypes.LlrpListBool parameterValue) : base(parameterValue)
     {
-        TagPopulationEstimationMode = (Enums.Custom.Impinj.ImpinjTagPopulationEstimationModeEnum)parameterValue.ToObject<Enums.Custom.Impinj.ImpinjTagPopulationEstimationModeEnum>(ref Cursor);
+        TagPopulationEstimationMode = parameterValue.ToObject<Enums.Custom.Impinj.ImpinjTagPopulationEstimationModeEnum>(ref Cursor);
     }
 
     internal override DataTypes.LlrpListBool GetParameterValue()

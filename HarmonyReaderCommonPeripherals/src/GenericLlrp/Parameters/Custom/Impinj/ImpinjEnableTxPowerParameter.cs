@@ -17,7 +17,7 @@ public class ImpinjEnableTxPowerParameter : ImpinjCustomParameter
     /// </summary>
     public ImpinjEnableTxPowerParameter(DataTypes.LlrpListBool parameterValue) : base(parameterValue)
     {
-        TxPowerReportingMode = (Enums.Custom.Impinj.ImpinjTxPowerReportingModeEnum)parameterValue.ToObject<Enums.Custom.Impinj.ImpinjTxPowerReportingModeEnum>(ref Cursor);
+        TxPowerReportingMode = parameterValue.ToObject<Enums.Custom.Impinj.ImpinjTxPowerReportingModeEnum>(ref Cursor);
     }
     
     internal override DataTypes.LlrpListBool GetParameterValue()

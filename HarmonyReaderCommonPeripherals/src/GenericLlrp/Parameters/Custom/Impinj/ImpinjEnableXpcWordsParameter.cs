@@ -16,7 +16,7 @@ public class ImpinjEnableXpcWordsParameter : ImpinjCustomParameter
     /// </summary>
     public ImpinjEnableXpcWordsParameter(DataTypes.LlrpListBool parameterValue) : base(parameterValue)
     {
-        XpcWordsMode = (Enums.Custom.Impinj.ImpinjXpcWordsModeEnum)parameterValue.ToObject<Enums.Custom.Impinj.ImpinjXpcWordsModeEnum>(ref Cursor);
+        XpcWordsMode = parameterValue.ToObject<Enums.Custom.Impinj.ImpinjXpcWordsModeEnum>(ref Cursor);
     }
 
     internal override DataTypes.LlrpListBool GetParameterValue()

@@ -17,16 +17,16 @@ public class ImpinjFixedFrequencyListParameter : ImpinjCustomParameter
 
     public ImpinjFixedFrequencyListParameter(DataTypes.LlrpListBool parameterValue) : base(parameterValue)
     {
-        FixedFrequencyMode = (Enums.Custom.Impinj.ImpinjFixedFrequencyModeEnum)parameterValue.ToObject<Enums.Custom.Impinj.ImpinjFixedFrequencyModeEnum>(ref Cursor);
+        FixedFrequencyMode = parameterValue.ToObject<Enums.Custom.Impinj.ImpinjFixedFrequencyModeEnum>(ref Cursor);
         // Skips the 16 reserved bits that GetParameterValue writes after the mode, so the count is
         // read from the right place.
         Cursor += 16;
-        var cnt = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        var channelCount = parameterValue.ToObject<ushort>(ref Cursor);
         // The count is only a capacity hint; the list still gets exactly that many entries.
-        ChannelList = new List<ushort>(cnt);
-        for (var i = 0; i < cnt; i++)
+        ChannelList = new List<ushort>(channelCount);
+        for (var i = 0; i < channelCount; i++)
         {
-            ChannelList.Add((ushort)parameterValue.ToObject<ushort>(ref Cursor));
+            ChannelList.Add(parameterValue.ToObject<ushort>(ref Cursor));
         }
     }
 

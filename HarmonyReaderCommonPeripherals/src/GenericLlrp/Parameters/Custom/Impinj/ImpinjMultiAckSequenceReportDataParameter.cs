@@ -19,13 +19,13 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.Custom.Impinj
             : base(parameterValue)
         {
             // The timestamp is a count of microseconds since the Unix epoch.
-            var utcTimeStamp = parameterValue.ToLong(ref Cursor);
+            var microseconds = parameterValue.ToLong(ref Cursor);
 
             // Multiplying by 10 turns microseconds into 100 ns ticks; for example 1,000,000 µs
             // becomes 10,000,000 ticks, which is one second after the epoch. A wire value that
             // pushes the tick count outside the range DateTime allows makes this constructor
             // throw.
-            UtcTimeStamp = new DateTime((utcTimeStamp * 10) + DateTime.UnixEpoch.Ticks, DateTimeKind.Utc);
+            UtcTimeStamp = new DateTime((microseconds * TimeSpan.TicksPerMicrosecond) + DateTime.UnixEpoch.Ticks, DateTimeKind.Utc);
             AntennaId = parameterValue.ToObject<byte>(ref Cursor);
             ChannelIndex = parameterValue.ToObject<byte>(ref Cursor);
             // The RSSI is read last, as a signed 16-bit value, after the two single-byte antenna

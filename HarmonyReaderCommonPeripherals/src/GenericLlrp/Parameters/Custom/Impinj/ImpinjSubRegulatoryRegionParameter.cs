@@ -21,7 +21,7 @@ public class ImpinjSubRegulatoryRegionParameter : ImpinjCustomParameter
     {
         // Read order must match GetParameterValue: base header first, then this field, or the
         // cursor lands mid-field.
-        SubRegulatoryRegion = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        SubRegulatoryRegion = parameterValue.ToObject<ushort>(ref Cursor);
     }
 
     /// <summary>

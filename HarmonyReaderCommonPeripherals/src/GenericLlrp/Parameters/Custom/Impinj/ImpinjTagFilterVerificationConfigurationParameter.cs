@@ -21,7 +21,7 @@ public class ImpinjTagFilterVerificationConfigurationParameter : ImpinjCustomPar
     {
         // The enum is read through the cursor after the base header, so its encoded width must
         // stay the same as in GetParameterValue.
-        TagFilterVerificationMode = (ImpinjTagFilterVerificationModeEnum)parameterValue.ToObject<ImpinjTagFilterVerificationModeEnum>(ref Cursor);
+        TagFilterVerificationMode = parameterValue.ToObject<ImpinjTagFilterVerificationModeEnum>(ref Cursor);
     }
 
     /// <summary>

@@ -21,7 +21,7 @@ public class ImpinjTransmitPowerParameter : ImpinjCustomParameter
     {
         // Only the power value is read here; nested custom parameters that follow are not assigned
         // by this constructor.
-        TransmitPower = (ushort)parameterValue.ToObject<ushort>(ref Cursor);
+        TransmitPower = parameterValue.ToObject<ushort>(ref Cursor);
     }
 
     internal override LlrpListBool GetParameterValue()
