@@ -195,7 +195,7 @@ public class ZebraScannerSsiPeripheralService : GenericPeripheralService, IPerip
             {
                 Log.Warning("Invalid CRC for message: {Bytes}", bytes.ToHexString());
                 // Replies with a NAK carrying the value 0x01 so the decoder can resend the frame.
-                await SendMessage((ZebraSsiOpcode)0xD1, [0x01]);
+                await SendMessage(ZebraSsiOpcode.CmdNak, [0x01]);
                 return;
             }
 
@@ -322,13 +322,13 @@ public class ZebraScannerSsiPeripheralService : GenericPeripheralService, IPerip
 
     private async Task SendMessageWithSemaphore(ZebraSsiOpcode opcode, IEnumerable<byte>? parameters = null)
     {
-        var timoutCts = new CancellationTokenSource(TimeSpan.FromSeconds(1));
+        var timeoutCts = new CancellationTokenSource(TimeSpan.FromSeconds(1));
         try
         {
             // Sends wait here for the reply to the previous message; after one second the send
             // goes ahead anyway, so a device that does not reply slows each send but does not stop
             // it.
-            await messageSemaphore.WaitAsync(timoutCts.Token);
+            await messageSemaphore.WaitAsync(timeoutCts.Token);
         }
         catch (OperationCanceledException)
         {

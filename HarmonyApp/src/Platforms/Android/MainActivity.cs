@@ -9,6 +9,7 @@ using Android.Runtime;
 using Android.Views;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;
+using HarmonyApp.Platforms.Android.Peripherals.ZebraDataWedge;
 using HarmonyApp.Transport;
 using HarmonyReaderCommon.Interfaces;
 using Serilog;
@@ -32,9 +33,9 @@ namespace HarmonyApp.Platforms.Android;
     // CSL
     BluetoothDevice.ActionFound,
     // Datawedge
-    "com.symbol.datawedge.api.RESULT_ACTION",
-    "com.symbol.datawedge.api.NOTIFICATION_ACTION",
-    "com.zebra.datacapture1.ACTION",
+    ZebraDataWedgeBroadcastReceiver.DataWedgeResultAction,
+    ZebraDataWedgeBroadcastReceiver.DataWedgeNotificationAction,
+    ZebraDataWedgeBroadcastReceiver.DataCaptureActionResult,
     Intent.CategoryDefault,
     "com.obrovan.harmony.RECEIVER_NOT_EXPORTED"
 })]
@@ -62,23 +63,23 @@ public class MainActivity : MauiAppCompatActivity
     public override bool DispatchKeyEvent(KeyEvent? e)
     {
         var keyCode = (int)e!.KeyCode;
-        var keyEvent = e.Action == KeyEventActions.Down;
+        var isKeyDown = e.Action == KeyEventActions.Down;
         // TryAdd succeeds only on the first event ever seen for this key code, which is always
         // broadcast.
-        if (!keyValueDictionary.TryAdd(keyCode, keyEvent))
+        if (!keyValueDictionary.TryAdd(keyCode, isKeyDown))
         {
             // Succeeds only if the stored value is the opposite of this one, i.e. the key actually
             // changed between down and up.
-            if (keyValueDictionary.TryUpdate(keyCode, keyEvent, !keyEvent))
+            if (keyValueDictionary.TryUpdate(keyCode, isKeyDown, !isKeyDown))
             {
-                Log.Debug("Sending key event broadcast with recent value {Value}", keyEvent);
-                SendBroadcast(new Intent().SetAction("com.obrovan.harmony.KEY_EVENT").PutExtra("KEY_CODE", keyCode).PutExtra("KEY_VALUE", keyEvent));
+                Log.Debug("Sending key event broadcast with recent value {Value}", isKeyDown);
+                SendBroadcast(new Intent().SetAction("com.obrovan.harmony.KEY_EVENT").PutExtra("KEY_CODE", keyCode).PutExtra("KEY_VALUE", isKeyDown));
             }
         }
         else
         {
-            Log.Debug("Keycode {Code} not found, sending event with value {Value}", keyCode, keyEvent);
-            SendBroadcast(new Intent().SetAction("com.obrovan.harmony.KEY_EVENT").PutExtra("KEY_CODE", keyCode).PutExtra("KEY_VALUE", keyEvent));
+            Log.Debug("Keycode {Code} not found, sending event with value {Value}", keyCode, isKeyDown);
+            SendBroadcast(new Intent().SetAction("com.obrovan.harmony.KEY_EVENT").PutExtra("KEY_CODE", keyCode).PutExtra("KEY_VALUE", isKeyDown));
         }
         return base.DispatchKeyEvent(e);
     }

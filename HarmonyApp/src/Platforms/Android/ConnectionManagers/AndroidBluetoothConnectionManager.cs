@@ -135,12 +135,12 @@ public class AndroidBluetoothConnectionManager : BroadcastReceiver, IConnectionM
 
                     foreach (var device in bondedDevices)
                     {
-                        var tryRegisterDevice = BluetoothDeviceToPeripheralGroup(device);
-                        if (tryRegisterDevice != null)
-                            if (!currentPeripheralGroups.Contains(tryRegisterDevice))
+                        var peripheralGroup = BluetoothDeviceToPeripheralGroup(device);
+                        if (peripheralGroup != null)
+                            if (!currentPeripheralGroups.Contains(peripheralGroup))
                             {
-                                currentPeripheralGroups.Add(tryRegisterDevice);
-                                OnAttached?.Invoke(tryRegisterDevice);
+                                currentPeripheralGroups.Add(peripheralGroup);
+                                OnAttached?.Invoke(peripheralGroup);
                             }
                     }
 
@@ -166,10 +166,10 @@ public class AndroidBluetoothConnectionManager : BroadcastReceiver, IConnectionM
     /// </summary>
     public Task EnsurePermissions(Func<string, string, Task<bool>> requestPermission)
     {
-        var grantedOrDeniedPermissionBluetoothScan = Application.Context.CheckSelfPermission(bluetoothPermission);
-        Log.Information("Current Bluetooth permission: {GrantedOrDenied}", grantedOrDeniedPermissionBluetoothScan);
+        var grantedOrDeniedPermission = Application.Context.CheckSelfPermission(bluetoothPermission);
+        Log.Information("Current Bluetooth permission: {GrantedOrDenied}", grantedOrDeniedPermission);
 
-        if (grantedOrDeniedPermissionBluetoothScan == Permission.Granted)
+        if (grantedOrDeniedPermission == Permission.Granted)
         {
             Log.Information("BluetoothConnect permission available");
         }
@@ -235,9 +235,9 @@ public class AndroidBluetoothConnectionManager : BroadcastReceiver, IConnectionM
             return null;
         }
 
-        var uUiDs = remoteDevice.GetUuids();
+        var uuids = remoteDevice.GetUuids();
 
-        if (uUiDs == null)
+        if (uuids == null)
         {
             Log.Information("UUIds are null for address {Address}", bluetoothDevice.Address);
             return null;
@@ -245,7 +245,7 @@ public class AndroidBluetoothConnectionManager : BroadcastReceiver, IConnectionM
 
         // The UUIDs are parsed again as Guid, so the comparison ignores letter case, for example
         // "00001101-...-00805F9B34FB" still matches SerialUuid.
-        var guids = uUiDs.Select(u => new Guid(u.ToString()!)).ToList();
+        var guids = uuids.Select(u => new Guid(u.ToString()!)).ToList();
         if (guids.Contains(new Guid(SerialUuid)))
         {
             if (string.IsNullOrEmpty(bluetoothDevice.Name)) return null;

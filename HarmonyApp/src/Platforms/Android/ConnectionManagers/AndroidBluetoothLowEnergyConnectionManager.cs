@@ -69,9 +69,8 @@ public class AndroidBluetoothLowEnergyConnectionManager : IConnectionManager
         // detached, so every later call adds it again.
         adapter.DeviceDiscovered += AdapterOnDeviceDiscovered;
 
-        // BLUETOOTH_SCAN is checked by its string name. It is a runtime permission only from API
-        // 31.
-        var grantedOrDeniedPermission = Application.Context.CheckSelfPermission("android.permission.BLUETOOTH_SCAN");
+        // BLUETOOTH_SCAN is a runtime permission only from API 31.
+        var grantedOrDeniedPermission = Application.Context.CheckSelfPermission(global::Android.Manifest.Permission.BluetoothScan);
 
         if (grantedOrDeniedPermission == Permission.Granted)
         {
@@ -165,7 +164,7 @@ public class AndroidBluetoothLowEnergyConnectionManager : IConnectionManager
     /// </summary>
     public async Task EnsurePermissions(Func<string, string, Task<bool>> requestPermission)
     {
-        var grantedOrDeniedPermissionBluetoothScan = Application.Context.CheckSelfPermission("android.permission.BLUETOOTH_SCAN");
+        var grantedOrDeniedPermissionBluetoothScan = Application.Context.CheckSelfPermission(global::Android.Manifest.Permission.BluetoothScan);
         Log.Information("Current Bluetooth permission: {GrantedOrDenied}", grantedOrDeniedPermissionBluetoothScan);
 
         if (grantedOrDeniedPermissionBluetoothScan == Permission.Granted)
@@ -176,7 +175,7 @@ public class AndroidBluetoothLowEnergyConnectionManager : IConnectionManager
         {
             var currentActivity = await Platform.WaitForActivityAsync(CancellationToken.None);
 
-            if (ActivityCompat.ShouldShowRequestPermissionRationale(currentActivity, "android.permission.BLUETOOTH_SCAN"))
+            if (ActivityCompat.ShouldShowRequestPermissionRationale(currentActivity, global::Android.Manifest.Permission.BluetoothScan))
             {
                 Log.Information("Required to show request permission rationale for BluetoothScan");
                 MainThread.BeginInvokeOnMainThread(() =>

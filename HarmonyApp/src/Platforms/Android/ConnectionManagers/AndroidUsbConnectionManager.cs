@@ -85,9 +85,9 @@ public class AndroidUsbConnectionManager : BroadcastReceiver, IConnectionManager
             Log.Information("Currently connected device: {DeviceInformation}", GetUsbDeviceInformation(device));
             // A device is listed only when it maps to a known vendor and a serial driver matches
             // its serial number.
-            var tryRegisterDevice = TryRegisterDevice(device);
-            if (tryRegisterDevice != null)
-                res.Add(tryRegisterDevice);
+            var peripheralGroup = TryRegisterDevice(device);
+            if (peripheralGroup != null)
+                res.Add(peripheralGroup);
         }
 
         return res;
@@ -102,13 +102,13 @@ public class AndroidUsbConnectionManager : BroadcastReceiver, IConnectionManager
         var probeTable = UsbSerialProber.DefaultProbeTable;
         // Adds the three Zebra product IDs to the library's default probe table, using the CDC ACM
         // driver. The same IDs appear in the ProductId enum.
-        probeTable.AddProduct(0x05E0, 0x1381, typeof(CdcAcmSerialDriver));
-        probeTable.AddProduct(0x05E0, 0x1900, typeof(CdcAcmSerialDriver));
-        probeTable.AddProduct(0x05E0, 0x1200, typeof(CdcAcmSerialDriver));
+        probeTable.AddProduct((int)VendorId.Zebra, (int)ProductId.ZebraRfd40, typeof(CdcAcmSerialDriver));
+        probeTable.AddProduct((int)VendorId.Zebra, (int)ProductId.ZebraUnknown1, typeof(CdcAcmSerialDriver));
+        probeTable.AddProduct((int)VendorId.Zebra, (int)ProductId.ZebraUnknown2, typeof(CdcAcmSerialDriver));
         var prober = new UsbSerialProber(probeTable);
         var drivers = prober.FindAllDrivers(usbManager);
 
-        var devices = new List<UsbSerialPort>();
+        var serialPorts = new List<UsbSerialPort>();
         foreach (var driver in drivers)
         {
             var ports = driver.Ports;
@@ -118,11 +118,11 @@ public class AndroidUsbConnectionManager : BroadcastReceiver, IConnectionManager
                 var productId = port.Driver.Device.ProductId;
                 Log.Information("Driver found for vendorId {VendorId}, productId {ProductId}", vendorId, productId);
 
-                devices.Add(port);
+                serialPorts.Add(port);
             }
         }
 
-        return devices;
+        return serialPorts;
     }
 
     private static PeripheralGroup? UsbDeviceToPeripheralGroup(UsbDevice usbDevice)
@@ -176,11 +176,11 @@ public class AndroidUsbConnectionManager : BroadcastReceiver, IConnectionManager
         if (peripheralGroup != null)
         {
             Log.Information("Adding peripheral group {PeripheralGroup} for usb device {ProductName}", peripheralGroup, usbDevice.ProductName);
-            var result = ProbeUsbDevices(usbManager);
+            var serialPorts = ProbeUsbDevices(usbManager);
             // The match is by USB serial number. Two devices with no serial number (both null)
             // would match each other.
-            var driver = result.FirstOrDefault(u => u.Driver.Device.SerialNumber == usbDevice.SerialNumber);
-            if (driver == null)
+            var port = serialPorts.FirstOrDefault(u => u.Driver.Device.SerialNumber == usbDevice.SerialNumber);
+            if (port == null)
                 return null;
             Log.Information("Driver found for device {DeviceInformation}", GetUsbDeviceInformation(usbDevice));
             return peripheralGroup;

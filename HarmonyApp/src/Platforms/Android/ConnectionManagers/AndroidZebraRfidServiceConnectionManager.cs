@@ -47,7 +47,6 @@ public class AndroidZebraRfidServiceConnectionManager : Java.Lang.Object, IConne
             packageName = type.Namespace.ToLower() + "." + type.Name;
         }
 
-        var model = DeviceInformation.Model;
         if (DeviceInformation.ZebraModel.Equals(ZebraModel.Tc20))
         {
             serviceIntent = new Intent(packageName);

@@ -5,6 +5,7 @@ using Java.IO;
 using Java.Lang;
 using Serilog;
 using Application = Android.App.Application;
+using Context = Android.Content.Context;
 
 namespace HarmonyApp.Platforms.Android.Transport;
 
@@ -31,12 +32,12 @@ public class AndroidBluetoothTransport : TransportBase<AndroidBluetoothTransport
 
     private static readonly ILogger Log = Serilog.Log.ForContext<AndroidBluetoothTransport>();
 
-    public AndroidBluetoothTransport(AndroidBluetoothTransportParameters transportParameters) : base((ITransportParameters)transportParameters)
+    public AndroidBluetoothTransport(AndroidBluetoothTransportParameters transportParameters) : base(transportParameters)
     {
         macAddress = transportParameters.MacAddress;
         uuid = transportParameters.Uuid;
 
-        AndroidBluetoothManager? btManager = (AndroidBluetoothManager?)Application.Context.GetSystemService("bluetooth");
+        AndroidBluetoothManager? btManager = (AndroidBluetoothManager?)Application.Context.GetSystemService(Context.BluetoothService);
         bluetoothAdapter = btManager?.Adapter;
     }
 

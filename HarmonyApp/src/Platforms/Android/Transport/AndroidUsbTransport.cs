@@ -49,15 +49,15 @@ public class AndroidUsbTransport : TransportBase<AndroidUsbTransport>, ITranspor
         {
             // Only the first probed driver with the matching device id is used, and only its first
             // port.
-            var driver = AndroidUsbConnectionManager.ProbeUsbDevices(usbManager)
+            var port = AndroidUsbConnectionManager.ProbeUsbDevices(usbManager)
                 .FirstOrDefault(u => u.Driver.Device.DeviceId == deviceId);
-            if (driver == null)
+            if (port == null)
             {
                 Log.Error("Usb device not found");
                 return false;
             }
 
-            serialPort = driver.Driver.Ports.FirstOrDefault();
+            serialPort = port.Driver.Ports.FirstOrDefault();
             if (serialPort == null)
             {
                 Log.Error("Serial port not found");

@@ -48,8 +48,8 @@ public class AndroidZebraRfidManagerTransport : TransportBase<AndroidZebraRfidMa
     {
         // A CR LF is appended to each message before ASCII encoding. Any non-ASCII character
         // becomes '?'.
-        var returnValue = Encoding.ASCII.GetBytes(data + "\r\n");
-        WriteToReceiveChannel(returnValue).ContinueWith(t =>
+        var bytes = Encoding.ASCII.GetBytes(data + "\r\n");
+        WriteToReceiveChannel(bytes).ContinueWith(t =>
         {
             Log.Debug("RX ZebraRfidManager: {Data}", data);
             if (t.IsFaulted)

@@ -13,7 +13,7 @@ public class JavascriptWebViewClient : WebViewClient
     /// redirects.
     /// </summary>
     private bool isLoadingFinished;
-    private bool loadingErrorOccured;
+    private bool loadingErrorOccurred;
     private bool redirect;
     private string javascript;
 
@@ -43,7 +43,7 @@ public class JavascriptWebViewClient : WebViewClient
     {
         // Error state is reset per page start, so an earlier failure does not mark a later
         // successful load as failed.
-        loadingErrorOccured = false;
+        loadingErrorOccurred = false;
         isLoadingFinished = false;
         try
         {
@@ -68,7 +68,7 @@ public class JavascriptWebViewClient : WebViewClient
             isLoadingFinished = true;
             try
             {
-                PageLoadingFinished?.Invoke(loadingErrorOccured);
+                PageLoadingFinished?.Invoke(loadingErrorOccurred);
             }
             catch (Java.Lang.Exception e)
             {
@@ -88,7 +88,7 @@ public class JavascriptWebViewClient : WebViewClient
     {
         // Any HTTP, SSL or network error during the load, including for subresources, marks the
         // whole load as failed.
-        loadingErrorOccured = true;
+        loadingErrorOccurred = true;
         base.OnReceivedHttpError(view, request, errorResponse);
         Log.Information("Received HTTP error on {Method} {Url}: {StatusCode} {Message}", request?.Method, request?.Url,
             errorResponse?.StatusCode, errorResponse?.ReasonPhrase);
@@ -96,14 +96,14 @@ public class JavascriptWebViewClient : WebViewClient
 
     public override void OnReceivedSslError(WebView? view, SslErrorHandler? handler, SslError? error)
     {
-        loadingErrorOccured = true;
+        loadingErrorOccurred = true;
         base.OnReceivedSslError(view, handler, error);
         Log.Warning("Received SSL error on {Url}: {Message}", error?.Url, error?.PrimaryError);
     }
 
     public override void OnReceivedError(WebView? view, IWebResourceRequest? request, WebResourceError? error)
     {
-        loadingErrorOccured = true;
+        loadingErrorOccurred = true;
         base.OnReceivedError(view, request, error);
         Log.Information("Received error on {Method} {Url}: {Message}", request?.Method, request?.Url, error?.Description);
     }

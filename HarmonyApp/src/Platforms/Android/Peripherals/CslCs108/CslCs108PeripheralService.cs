@@ -571,7 +571,7 @@ namespace HarmonyApp.Platforms.Android.Peripherals.CslCs108
 
         public Task RfidStartReading()
         {
-            const int range = 10;
+            const int powerUnitsPerDbm = 10;
             var rfid = highLevelInterface.rfid;
 
             // Starting is ignored unless the reader is idle. Calling this while already reading
@@ -586,7 +586,7 @@ namespace HarmonyApp.Platforms.Android.Peripherals.CslCs108
                 rfid.SetTagDelayTime(0);
                 // The setting is multiplied by 10 for the library's power units. For example, 30
                 // becomes 300. The default fallback is scaled the same way.
-                rfid.SetPowerLevel((int)((Settings?.Rfid?.OutputPower ?? SettingsRoot.GetDefault().Rfid.OutputPower) * range), 0);
+                rfid.SetPowerLevel((int)((Settings?.Rfid?.OutputPower ?? SettingsRoot.GetDefault().Rfid.OutputPower) * powerUnitsPerDbm), 0);
 
                 var target = CSLibrary.Constants.Selected.ALL;
                 var session = CSLibrary.Constants.Session.S1;

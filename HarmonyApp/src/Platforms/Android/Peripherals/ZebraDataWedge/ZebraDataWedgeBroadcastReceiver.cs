@@ -375,8 +375,8 @@ public class ZebraDataWedgeBroadcastReceiver : BroadcastReceiver
 
             pluginConfig.PutBundle("PARAM_LIST", paramList);
 
-            var getConfigProfileConfig = GetBaseProfileConfig("UPDATE");
-            getConfigProfileConfig.PutBundle("PLUGIN_CONFIG", pluginConfig);
+            var barcodeProfileConfig = GetBaseProfileConfig("UPDATE");
+            barcodeProfileConfig.PutBundle("PLUGIN_CONFIG", pluginConfig);
 
             var correctMessageReceivedTask = new TaskCompletionSource<bool>();
 
@@ -399,7 +399,7 @@ public class ZebraDataWedgeBroadcastReceiver : BroadcastReceiver
                 var timeOutTask =
                     Task.Delay(TimeSpan.FromSeconds(5), cancellationToken);
                 statusReceived += StatusReceived;
-                await SendActionAndWaitForReply(DataWedgeExtraSetConfig, getConfigProfileConfig, cancellationToken);
+                await SendActionAndWaitForReply(DataWedgeExtraSetConfig, barcodeProfileConfig, cancellationToken);
                 await Task.WhenAny(correctMessageReceivedTask.Task, timeOutTask);
                 Log.Information("Configuring barcodes done");
             }
@@ -633,15 +633,15 @@ public class ZebraDataWedgeBroadcastReceiver : BroadcastReceiver
         {
             if (intent.HasExtra(DataWedgeNotification))
             {
-                var notificationExtraDataStr = intent.GetBundleExtra(DataWedgeNotification);
-                var notificationType = notificationExtraDataStr?.GetString("NOTIFICATION_TYPE");
+                var notificationExtras = intent.GetBundleExtra(DataWedgeNotification);
+                var notificationType = notificationExtras?.GetString("NOTIFICATION_TYPE");
                 switch (notificationType)
                 {
                     case "SCANNER_STATUS":
-                        var status = notificationExtraDataStr!.GetString("STATUS");
+                        var status = notificationExtras!.GetString("STATUS");
                         Log.Information(
                             "ScannerStatusNotification, status: {Status}, profileName: {ProfileName}", status,
-                            notificationExtraDataStr.GetString("PROFILE_NAME"));
+                            notificationExtras.GetString("PROFILE_NAME"));
 
                         // Callback that is used to process the enabled barcodes
                         statusReceived?.Invoke(status!);
@@ -657,8 +657,8 @@ public class ZebraDataWedgeBroadcastReceiver : BroadcastReceiver
                     case "PROFILE_SWITCH":
                         Log.Information(
                             "ProfileSwitchNotification, name: {Name}, enabled: {Enabled}",
-                            notificationExtraDataStr!.GetString("PROFILE_NAME"),
-                            notificationExtraDataStr.GetBoolean("PROFILE_ENABLED"));
+                            notificationExtras!.GetString("PROFILE_NAME"),
+                            notificationExtras.GetBoolean("PROFILE_ENABLED"));
                         break;
                     case "CONFIGURATION_UPDATE":
                         Log.Information("Configuration update");
@@ -666,8 +666,8 @@ public class ZebraDataWedgeBroadcastReceiver : BroadcastReceiver
                     case "WORKFLOW_STATUS":
                         Log.Information(
                             "WorkflowStatusNotification, status: {Status}, profileName: {ProfileName}",
-                            notificationExtraDataStr!.GetString("STATUS"),
-                            notificationExtraDataStr.GetString("PROFILE_NAME"));
+                            notificationExtras!.GetString("STATUS"),
+                            notificationExtras.GetString("PROFILE_NAME"));
                         break;
                     default:
                         Log.Information("Unknown notification type: {NotificationType}", notificationType);
