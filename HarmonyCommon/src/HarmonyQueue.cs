@@ -75,10 +75,9 @@ public class HarmonyQueue<T>
         T returnValue;
         try
         {
-            var peekedItem = this.peekedObject;
             // A held peeked item is returned first. Only when none is held is a new item taken
             // from the buffer.
-            returnValue = this.hasPeeked ? peekedItem! : await DataflowBlock.ReceiveAsync(buffer, cancellationToken);
+            returnValue = this.hasPeeked ? this.peekedObject! : await DataflowBlock.ReceiveAsync(buffer, cancellationToken);
         }
         catch (TaskCanceledException)
         {

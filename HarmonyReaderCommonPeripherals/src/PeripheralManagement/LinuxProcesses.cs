@@ -43,7 +43,7 @@ public static class LinuxProcesses<T>
                 // Both redirected streams are drained while the tool runs so it cannot block on a
                 // full pipe.
                 var readingTask = process.StandardOutput.ReadToEndAsync();
-                var errorTask = process.StandardError.ReadToEndAsync();
+                _ = process.StandardError.ReadToEndAsync();
 
                 await Task.WhenAny(Task.Run(() =>
                 {
@@ -63,7 +63,6 @@ public static class LinuxProcesses<T>
 
                 // Standard error is drained but discarded, so only standard output is
                 // returned.
-
                 await Task.WhenAny(readingTask, cancellationTask);
 
                 if (cancellationToken.IsCancellationRequested)
