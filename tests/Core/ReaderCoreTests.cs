@@ -213,20 +213,30 @@ public sealed class ReaderCoreTests : IAsyncLifetime
     [Fact]
     public async Task AutomaticStopReadGivesRfidSummaryWithTheTriggerId()
     {
-        await StartWithOneTag(RfidSettings(Mode.Triggered));
+        var reader = await StartWithOneTag(RfidSettings(Mode.Triggered));
 
         const string triggerId = "65a1b2c3d4e5f60718293a4b";
-        rig.TriggerProcessor.Trigger(new ReadPointTrigger
+        void StartWithAutomaticStop() => rig.TriggerProcessor.Trigger(new ReadPointTrigger
         {
             Type = ReadPointTriggerType.RfidStartReading, StoredIdAsString = triggerId,
             Rfid = new RfidTriggerParameters { AutomaticallyStop = true },
         });
+        StartWithAutomaticStop();
 
         await WaitFor(() => rig.Seen(ReadPointActionType.RfidSummary) != null);
         var summary = rig.Seen(ReadPointActionType.RfidSummary)!;
         Assert.Equal(triggerId, summary.TriggerId);
         Assert.Equal(OneTagRfidPeripheral.Tag, summary.Rfid.Primary!.Epc);
         Assert.Equal(triggerId, rig.Actions.First(a => a.Type == ReadPointActionType.RfidEnabledChange).TriggerId);
+
+        // A reader that reports the stop after its stop call returns still ends the 2 s wait, so it
+        // is not stopped a second time by the wait's timeout.
+        reader.ReportsStopLater = true;
+        var stops = reader.Stops;
+        StartWithAutomaticStop();
+        await WaitFor(() => rig.All(ReadPointActionType.RfidSummary).Count() == 2);
+        await Task.Delay(2500);
+        Assert.Equal(stops + 1, reader.Stops);
     }
 
     [Fact]
@@ -353,9 +363,16 @@ public sealed class ReaderCoreTests : IAsyncLifetime
             return Task.CompletedTask;
         }
 
+        public int Stops;
+        public bool ReportsStopLater;
+
         public Task RfidStopReading()
         {
-            SetEnabled(false);
+            Interlocked.Increment(ref Stops);
+            if (ReportsStopLater)
+                _ = Task.Delay(100).ContinueWith(_ => SetEnabled(false));
+            else
+                SetEnabled(false);
             return Task.CompletedTask;
         }
 

@@ -1383,12 +1383,6 @@ public class PeripheralManager : IAsyncDisposable
                                 oldCancellationTokenSource?.Cancel();
                                 oldCancellationTokenSource?.Dispose();
                             }
-
-                            // This disposes the source the 2 second wait below observes; if that
-                            // happens before the wait checks IsCancellationRequested, the check
-                            // throws ObjectDisposedException, which is caught below and
-                            // disconnects the peripheral.
-                            automaticStopCancellationTokenSource.Dispose();
                         }
                     }
 
@@ -1420,6 +1414,10 @@ public class PeripheralManager : IAsyncDisposable
                     rfidStartStopLastTriggerId = null;
                     rfidAutomaticallyStopStarted = null;
                 }
+
+                // Disposed once the wait is over and the handler is detached, so a disabled event
+                // raised after the stop still ends the wait.
+                automaticStopCancellationTokenSource.Dispose();
             }
             catch (Exception e)
             {
