@@ -53,6 +53,25 @@ public sealed class ZebraFsTests : IAsyncLifetime
         Assert.Null(rig.Seen(ReadPointActionType.BarcodeRead));
     }
 
+    [Fact]
+    public async Task ATriggerWhileAReadIsPendingIsSentOnceThatReadIsIn()
+    {
+        device.AnswersTriggers = false;
+        rig.Trigger(ReadPointTriggerType.BarcodeRead);
+        await PeripheralRig.WaitFor(() => device.ReceivedCommands.Count == 1);
+
+        rig.Trigger(ReadPointTriggerType.BarcodeRead);
+        await Task.Delay(500);
+        Assert.Single(device.ReceivedCommands);
+
+        // The pending read's no-read is not reported; the deferred trigger reads the code.
+        device.AnswersTriggers = true;
+        await device.SendResult("NOREAD,NOREAD");
+        await PeripheralRig.WaitFor(() => rig.Seen(ReadPointActionType.BarcodeRead) != null);
+        Assert.Equal(2, device.ReceivedCommands.Count);
+        Assert.Null(rig.Seen(ReadPointActionType.NoBarcodeRead));
+    }
+
     [Theory]
     [InlineData("I25", BarcodeType.Interleaved2Of5)]
     [InlineData("QRCODE", BarcodeType.QrCode)]

@@ -23,6 +23,11 @@ public sealed class ZebraFsDevice : IAsyncDisposable
     /// </summary>
     public string? Barcode { get; set; } = "4901234567894,EAN13";
 
+    /// <summary>
+    /// False leaves triggers unanswered, as while a decode is still running; SendResult answers.
+    /// </summary>
+    public bool AnswersTriggers { get; set; } = true;
+
     public ConcurrentQueue<string> ReceivedCommands { get; } = new();
 
     public int ResultConnectionCount => resultClients.Count;
@@ -80,7 +85,7 @@ public sealed class ZebraFsDevice : IAsyncDisposable
         while (await reader.ReadLineAsync(cancellationToken) is { } command)
         {
             ReceivedCommands.Enqueue(command);
-            if (command == "TRIGGER")
+            if (command == "TRIGGER" && AnswersTriggers)
                 await SendResult(Barcode ?? "NOREAD,NOREAD");
         }
     }

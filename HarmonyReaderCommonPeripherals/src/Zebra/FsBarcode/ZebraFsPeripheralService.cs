@@ -85,10 +85,11 @@ public class ZebraFsPeripheralService : GenericPeripheralService, IPeripheralBar
 
     protected override async Task Disconnect(CancellationToken cancellationToken)
     {
-        // Detaches the watchdog handler, so after any disconnect this instance no longer
-        // disconnects on silence.
-        keepAliveCheckTimer!.Elapsed -= KeepAliveCheckTimerElapsed;
+        // Stops the watchdog; the next Connect starts it again.
+        keepAliveCheckTimer!.Stop();
         backgroundReceiverCancellationTokenSource?.Cancel();
+        // A read still pending gets no result on this connection, so the next trigger is sent.
+        isCurrentlyReading = false;
         if (resultTransport != null)
             await resultTransport.Disconnect(cancellationToken);
         await base.Disconnect(cancellationToken);
@@ -103,8 +104,8 @@ public class ZebraFsPeripheralService : GenericPeripheralService, IPeripheralBar
             // NOREAD for it is not reported, and a new trigger is sent once it is in.
             if(isCurrentlyReading)
                 isCancelRequested = true;
-                
-            await TriggerBarcode();
+            else
+                await TriggerBarcode();
         }
     }
     
