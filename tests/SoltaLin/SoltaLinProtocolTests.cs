@@ -7,6 +7,7 @@ using HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages;
 using HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Commands;
 using HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Notifications;
 using HarmonyReaderCommon.Peripherals.GenericSoltaLin.Messages.Responses;
+using HarmonyReaderCommon.Peripherals.GenericSoltaLin.Models.Enumerations;
 
 namespace Harmony.Tests.SoltaLin;
 
@@ -81,5 +82,17 @@ public class SoltaLinProtocolTests
         Assert.Equal([1, 0x78, 0x56, 0x34, 0x12, 8, 3, 0, 0, 0, 0, 1, 0xAA, 0xBB], write[7..^2]);
 
         Assert.Throws<SoltaLinException>(() => new SoltaLinCommandBeep { FrequencyInHz = 2000, DurationInMs = 100, DutyCycle = 50 }.Serialize());
+    }
+
+    [Fact]
+    public void SetupWriteSendsItsRegionAndAnnouncesTheAntennaMaskOnlyWithAntennas()
+    {
+        var setup = new SoltaLinCommandLoadReadSetup
+        {
+            ReadWrite = ReadWriteEnum.Write, Region = SoltaLinRegionEnum.Japan500Mw, Antennas = [],
+        }.Serialize();
+
+        // Flags Region|SelectedAntenna, then region 7 and selected antenna 0xFF.
+        Assert.Equal([0x10, 0x08, 0, 0, 7, 0xFF], setup[7..^2]);
     }
 }

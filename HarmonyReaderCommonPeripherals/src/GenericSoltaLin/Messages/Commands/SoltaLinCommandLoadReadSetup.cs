@@ -77,8 +77,7 @@ public class SoltaLinCommandLoadReadSetup : SoltaLinMessage
                 if (this.Region != null)
                 {
                     this.SetupFlags |= SetupFlagsEnum.Region;
-                    // A zero byte is sent whatever Region holds.
-                    setupValues.Add(0);
+                    setupValues.Add((byte)this.Region.Value);
                 }
 
                 // Values go in flag bit order (Q 0x20 before Session 0x40), as the module and the
@@ -112,11 +111,10 @@ public class SoltaLinCommandLoadReadSetup : SoltaLinMessage
                     setupValues.Add(this.InventoryRounds.Value);
                 }
 
-                // The AntennaMask flag is always set, but the mask byte is appended only when
-                // antennas are given. An empty list leaves a flag with no data behind it.
-                this.SetupFlags |= SetupFlagsEnum.AntennaMask;
+                // The AntennaMask flag and its byte are sent only when antennas are given.
                 if (Antennas != null && Antennas.Count > 0)
                 {
+                    this.SetupFlags |= SetupFlagsEnum.AntennaMask;
                     var antennaMask = 0;
                     foreach (var antenna in Antennas)
                     {
