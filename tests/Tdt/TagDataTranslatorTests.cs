@@ -93,6 +93,7 @@ public class TagDataTranslatorTests
     [InlineData(Sgtin96Tag, "", "ELEMENT_STRING", "Unable to find output level.")]
     [InlineData("urn:epc:tag:sgtin-96:8.0614141.812345.6789", "", "BINARY", "No Option could be found")]
     [InlineData("1111011100111000000001100001010000010100000100010010001101000101100001", "", "GS1_DIGITAL_LINK", "Unable to decode the encoding indicator")] // truncated SGTIN+
+    [InlineData("1111011100111000000001100001010000010100000100010010001101000101100000001", "", "GS1_DIGITAL_LINK", "Unable to decode the length indicator")] // serial cut in its length
     public void Translate_MalformedInput_ReturnsFailure(string input, string parameters, string format, string error)
     {
         var result = tdt.Translate(input, parameters, format);

@@ -71,9 +71,10 @@ public static class AiDecoder
             return EncodedAiFunctions.DelimitedOrTerminatedNumeric.Decode(cursor.Data, lengthIndicatorNumberOfBits, cursor);
         }
         
-        // A component with no fixed bit length is variable length: an optional encoding indicator,
+        // A component with no fixed bit length, or a first component that is a variable-length
+        // integer, is variable length (as the encoder treats it): an optional encoding indicator,
         // then a length indicator, then the data.
-        if ((tableFRow.E == null && isFirstComponent) || (tableFRow.L == null && !isFirstComponent))
+        if (((tableFRow.E == null || tableFRow.B == "Variable-length integer without encoding indicator") && isFirstComponent) || (tableFRow.L == null && !isFirstComponent))
         {
             var lengthIndicatorNumberOfBits = GetLengthIndicatorBitLength(tableFRow, isFirstComponent);
             
@@ -94,13 +95,17 @@ public static class AiDecoder
 
             var maxLengthOfComponent  = int.Parse(isFirstComponent ? tableFRow.H : tableFRow.O);
             var lengthIndicator = DecodeLengthIndicator(lengthIndicatorNumberOfBits, cursor);
+            if (lengthIndicator.IsError)
+            {
+                return TdtResult<string>.Failure(lengthIndicator.Error);
+            }
             // A zero length indicator is rejected as invalid, not decoded as an empty value.
-            if (lengthIndicator == 0)
+            if (lengthIndicator.Value == 0)
             {
                 return TdtResult<string>.Failure("The length of the component indicated by the length indicator cannot be 0");
             }
             
-            return DecodeVariableLengthComponent(cursor, specSection, lengthIndicator, maxLengthOfComponent);
+            return DecodeVariableLengthComponent(cursor, specSection, lengthIndicator.Value, maxLengthOfComponent);
         }
         return ProcessFixedLengthBinaryComponent(tableFRow, cursor, isFirstComponent);
     }
@@ -136,13 +141,13 @@ public static class AiDecoder
         return TdtResult<string>.Ok(isFirstComponent ? tableFRow.C : tableFRow.J);
     }
 
-    private static int DecodeLengthIndicator(int lengthIndicatorNumberOfBits, Cursor cursor)
+    private static TdtResult<int> DecodeLengthIndicator(int lengthIndicatorNumberOfBits, Cursor cursor)
     {
         if (lengthIndicatorNumberOfBits > cursor.Remainder.Length)
         {
-            TdtResult<string>.Failure("Unable to decode the length indicator, because there are not enough bits.");
+            return TdtResult<int>.Failure("Unable to decode the length indicator, because there are not enough bits.");
         }
-        return Convert.ToInt32(cursor.Move(lengthIndicatorNumberOfBits), 2);
+        return TdtResult<int>.Ok(Convert.ToInt32(cursor.Move(lengthIndicatorNumberOfBits), 2));
     }
 
     private static TdtResult<string> DecodeVariableLengthComponent(
