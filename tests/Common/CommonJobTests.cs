@@ -41,6 +41,9 @@ public class CommonJobTests
         // Every country of the table is a code the settings can select.
         Assert.All(RfidRegulatory.CountryRegulationCombinations,
             c => Assert.True(Enum.TryParse<CountriesISO3166>(c.CountryIso3166, out _), c.CountryIso3166));
+        // China's channels, selected by index, all lie in its 920.625-924.375 MHz band.
+        Assert.All(RfidRegulatory.FrequencyRegulations.Single(r => r.FrequencyRegulation == FrequencyRegulationEnum.China_920).ChannelsInMhz,
+            channel => Assert.InRange(channel, 920.625M, 924.375M));
     }
 
     private static ReadPointTrigger MakeTrigger() => new()

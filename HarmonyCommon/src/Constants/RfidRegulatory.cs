@@ -144,12 +144,12 @@ namespace HarmonyCommon.Constants
                     FrequencyRegulation = FrequencyRegulationEnum.Chile_913_HighPower,
                     AllowChannelSelection = false   // frequency hopping
                 },
-                new FrequencyRegulationConfiguration  // China (920.6-924.4 - 17 Channels)
+                new FrequencyRegulationConfiguration  // China (920.6-924.4 - 16 Channels)
                 {
                     FrequencyRegulation = FrequencyRegulationEnum.China_920,
                     /// <remarks> 
-                    /// According to reader manuals, the 17 channels can be selected 
-                    /// by passing the channel index values 1-17; referring to the channel range 920.625-924.375 MHz
+                    /// According to reader manuals, the 16 channels can be selected 
+                    /// by passing the channel index values 1-16; referring to the channel range 920.625-924.375 MHz
                     /// </remarks>
                     AllowChannelSelection = true, 
                     ChannelsInMhz = new List<decimal>
@@ -169,8 +169,7 @@ namespace HarmonyCommon.Constants
                         923.625M,
                         923.875M,
                         924.125M,
-                        924.375M,
-                        952.4M
+                        924.375M
                     }
                 },
                 new FrequencyRegulationConfiguration   // Colombia (915-928)
