@@ -4,6 +4,7 @@ using HarmonyReaderCommon.Peripherals.GenericLlrp.DataTypes;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Enums;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Messages;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.AirProtocol.C1G2;
+using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReaderDeviceCapabilities;
 using HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.ReportsNotificationsAndKeepAlives;
 
 namespace Harmony.Tests.Llrp;
@@ -100,6 +101,15 @@ public class LlrpEncodingTests
         Assert.Equal(32, parsed.Pointer);
         Assert.Equal(target.TagMask, parsed.TagMask);
         Assert.Equal(target.TagData, parsed.TagData);
+    }
+
+    [Fact]
+    public void ReceiveSensitivityIsReadAsASignedValue()
+    {
+        // Index 1, sensitivity -8500 (0xDECC).
+        var bits = new LlrpListBool(Convert.FromHexString("0001DECC").SelectMany(b => Enumerable.Range(0, 8).Select(i => (b & (0x80 >> i)) != 0)));
+
+        Assert.Equal(-8500, new ReceiveSensitivityTableEntryParameter(bits).ReceiveSensitivityValue);
     }
 
     [Fact]

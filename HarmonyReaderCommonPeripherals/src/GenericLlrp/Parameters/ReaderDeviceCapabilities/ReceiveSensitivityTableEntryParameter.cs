@@ -18,16 +18,16 @@ public class ReceiveSensitivityTableEntryParameter : TlvParameter
     // AbsoluteReceiveSensitivityValue is defined in dBm represented as an integer value from –
     // 32768 to +32767. If the AbsoluteReceiveSensitivityValue is -85 dBm the integer value
     // placed in the LLRP ReceiveSensitivityTableEntry parameter would be –8500.
-    public ushort ReceiveSensitivityValue { get; private set; }
+    public short ReceiveSensitivityValue { get; private set; }
     
     /// <summary>
-    /// Both fields are read as unsigned 16-bit values, so a negative dBm value on the wire appears
-    /// as a large unsigned number; for example, -8500 reads as 57036.
+    /// The index is read as an unsigned and the value as a signed 16-bit value, so -8500 on the
+    /// wire reads as -8500.
     /// </summary>
     public ReceiveSensitivityTableEntryParameter(LlrpListBool parameterValue)
     {
         Index = parameterValue.ToObject<ushort>(ref Cursor);
-        ReceiveSensitivityValue = parameterValue.ToObject<ushort>(ref Cursor);
+        ReceiveSensitivityValue = parameterValue.ToObject<short>(ref Cursor);
     }
     
     internal override LlrpListBool GetParameterValue() => throw new NotSupportedException();
