@@ -42,7 +42,7 @@ namespace HarmonyReaderCommon.Peripherals.GenericLlrp.Parameters.Custom.Impinj
         #region Properties
 
         /// <inheritdoc />
-        public override ImpinjCustomParameterSubtypeEnum ParameterSubtype => ImpinjCustomParameterSubtypeEnum.DetailedVersion;
+        public override ImpinjCustomParameterSubtypeEnum ParameterSubtype => ImpinjCustomParameterSubtypeEnum.FrequencyCapabilities;
 
         /// <summary>
         ///     Gets or sets the frequency list.
