@@ -513,12 +513,12 @@ public class ZebraScannerSsiPeripheralService : GenericPeripheralService, IPerip
 
         // The no-read timer runs for defaultScanTimeout and only a decode cancels it; the session
         // is stopped first so the timer covers only the new scan.
-        noBarcodeReadCancellationTokenSource = new CancellationTokenSource();
+        var cancellationTokenSource = noBarcodeReadCancellationTokenSource = new CancellationTokenSource();
         Task.Run(async () =>
         {
             try
             {
-                await Task.Delay(defaultScanTimeout, noBarcodeReadCancellationTokenSource.Token);
+                await Task.Delay(defaultScanTimeout, cancellationTokenSource.Token);
                 Log.Information("No barcode was read");
                 OnNoBarcodeRead?.Invoke();
             }
@@ -528,10 +528,10 @@ public class ZebraScannerSsiPeripheralService : GenericPeripheralService, IPerip
             }
             finally
             {
-                // The shared field is cleared when the timer ends, so a later decode with no scan
-                // running finds null and cancels nothing.
-                noBarcodeReadCancellationTokenSource?.Dispose();
-                noBarcodeReadCancellationTokenSource = null;
+                // The shared field is cleared when the timer ends, unless a later scan holds it, so
+                // a later decode with no scan running finds null and cancels nothing.
+                Interlocked.CompareExchange(ref noBarcodeReadCancellationTokenSource, null, cancellationTokenSource);
+                cancellationTokenSource.Dispose();
             }
         });
 
