@@ -71,10 +71,9 @@ public static class AiDecoder
             return EncodedAiFunctions.DelimitedOrTerminatedNumeric.Decode(cursor.Data, lengthIndicatorNumberOfBits, cursor);
         }
         
-        // A component with no fixed bit length, or a first component that is a variable-length
-        // integer, is variable length (as the encoder treats it): an optional encoding indicator,
+        // A component is variable length by the encoder's rule: an optional encoding indicator,
         // then a length indicator, then the data.
-        if (((tableFRow.E == null || tableFRow.B == "Variable-length integer without encoding indicator") && isFirstComponent) || (tableFRow.L == null && !isFirstComponent))
+        if (AiEncoder.DetermineIfVariableLengthComponent(tableFRow, isFirstComponent))
         {
             var lengthIndicatorNumberOfBits = GetLengthIndicatorBitLength(tableFRow, isFirstComponent);
             

@@ -59,7 +59,7 @@ public static class AiEncoder
         return EncodeVariableLength(component, encodingFunction, lengthIndicatorBits, maxLength);
     }
 
-    private static bool DetermineIfVariableLengthComponent(Row tableFRow, bool isFirstComponent)
+    internal static bool DetermineIfVariableLengthComponent(Row tableFRow, bool isFirstComponent)
     {
         if (isFirstComponent)
         {
